@@ -1,0 +1,27 @@
+using System;
+using BelbeTia.Services;
+
+namespace Comrade.UI.WPF
+{
+    /// <summary>
+    /// Opens a file search for the game; it needs a Service parameter.
+    /// </summary>
+    public class BrowseGameFilesCommand : ComradeRoutedCommand
+    {
+        protected override bool OnCanExecute(object parameter)
+        {
+            return parameter is Service;
+        }
+
+        protected override void OnExecute(object parameter)
+        {
+            Service service = parameter as Service;
+            if (service == null)
+                return;
+
+            // CommonName is inserted without URL encoding, so its spaces and symbols reach the
+            // query exactly as they are.
+            ApplicationState.GotoURL(String.Format("http://www.fileplanet.com/search.aspx?q={0}", service.CommonName));
+        }
+    }
+}

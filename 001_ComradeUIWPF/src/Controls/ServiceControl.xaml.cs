@@ -1,0 +1,32 @@
+namespace Comrade.UI.WPF.Controls
+{
+    using Comrade;
+    using Comrade.UI.WPF;
+    using BelbeTia.Core;
+    using BelbeTia.DWL;
+    using BelbeTia.Presence;
+    using BelbeTia.Presence.Encore.Managers;
+    using BelbeTia.Presence.Managers;
+    using BelbeTia.Purchases;
+    using BelbeTia.Servers;
+    using BelbeTia.Servers.Managers;
+    using BelbeTia.Services;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Threading;
+
+    public partial class ServiceControl : UserControl
+    {
+        /// <summary>
+        /// Only loads the markup. The selection handler below takes no action.
+        /// </summary>
+        public ServiceControl()
+        {
+            InitializeComponent();
+        }
+
+        private void FishSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+        }
+    }
+}

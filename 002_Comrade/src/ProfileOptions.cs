@@ -1,0 +1,52 @@
+using System.Xml.Serialization;
+using System.Windows.Forms;
+
+namespace Comrade
+{
+    namespace ProfileOptionsEnums
+    {
+        /// <summary>
+        /// determines Home Window target tabpage
+        /// </summary>
+        public enum HomeWindowTab
+        {
+            /// <summary>
+            /// Values are explicit, so reordering or inserting members keeps each tab's stored
+            /// number; new tabs should take the next unused value.
+            /// </summary>
+            MyGames = 0,
+            MyFiles = 1,
+            TALRILIXStore = 2,
+            Profiles = 3,
+            SmartMatch = 4,
+        }
+        /// <summary>
+        /// Options for sorting games list in Player Info Games page
+        /// </summary>
+        public enum PlayerInfoSortGames
+        {
+            /// <summary>
+            /// Only Common is pinned to 0; the rest count up from it, so inserting a member shifts
+            /// every later stored value.
+            /// </summary>
+            Common = 0, Name, LastPlayed, MostPlayed, Installed, Active,
+
+
+        }
+
+        /// <summary>
+        /// Options for sorting downloads list in Player Info Downloads page
+        /// </summary>
+        public enum PlayerInfoSortDownloads
+        {
+            Active = 0, Date, Name
+        }
+        /// <summary>
+        /// ViewMode options for Home Window MyGames page
+        /// </summary>
+        public enum ViewMode
+        {
+            List = 0, Tile
+        }
+    }
+}

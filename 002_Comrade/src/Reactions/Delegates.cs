@@ -1,0 +1,5 @@
+namespace Comrade.Reactions
+{
+    // Patching/UpdateLib
+    public delegate void DownloadNoticeDelegate(int fileID);
+}

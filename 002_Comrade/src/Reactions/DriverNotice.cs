@@ -1,0 +1,75 @@
+using System;
+using System.Windows.Forms;
+
+using Comrade.Common;
+
+namespace Comrade.Reactions
+{
+    public class DriverNotice : NoticeBase
+    {
+        string _description;
+        string _version;
+
+        public static DriverNotice CreateNotice(string description, string version)
+        {
+            NoticeRecord nr = App.ProfileOptions.NvidiaDriverNotice;
+            // Once dismissed, no notice is created and callers receive null.
+            if (nr.Dismissed)
+                return null;
+
+            // Only the Seen flag carries over into the new instance; a dismissed record already
+            // returned null above, so Dismissed starts unset here.
+            return new DriverNotice(description, version) { _seen = nr.Seen };
+        }
+
+        string _downloadURL = "http://www.nvidia.com/Download/index.aspx?lang=en-us";
+
+        protected DriverNotice(string description, string version)
+            : base("Update", false, null)
+        {
+            _description = description;
+            _version = version;
+        }
+
+        public string DownloadURL { get { return _downloadURL; } }
+
+        protected override void OnPropertyChanged(string property)
+        {
+            if (property == "Seen" || property == "Dismissed")
+            {
+                // A fresh record is built from both flags on every change, so the stored profile
+                // always holds the current Seen and Dismissed together rather than one stale
+                // value.
+                NoticeRecord nr = new NoticeRecord();
+                nr.Seen = Seen;
+                nr.Dismissed = Dismissed;
+
+                App.ProfileOptions.NvidiaDriverNotice = nr;
+            }
+
+            base.OnPropertyChanged(property);
+        }
+
+        public override string Title
+        {
+            get { return "Recommended Update"; }
+        }
+
+        public override string Details
+        {
+            // The version shown is fixed text; the version passed to the constructor is not used
+            // here.
+            get { return String.Format("For optimal performance, we recommend you have a driver version newer than {0}.", "174.74"); }
+        }
+
+        public override string Description
+        {
+            get { return "Updated Display Driver for: " + _description; }
+        }
+
+        public override void Notice()
+        {
+            UIEvents.OnShowNotice(this);
+        }
+    }
+}
