@@ -1,6 +1,6 @@
 namespace BelbeTia.Downloader
 {
-    using BelbeTia.Core.Web;
+    using System.Web;
     using Microsoft.VisualC;
     using Microsoft.Win32;
     using System;
