@@ -40,6 +40,7 @@ namespace ComradeServer
         public void Start()
         {
             UpdateService.Register(this);
+            MetricsService.Register(this);
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             thread = new Thread(Serve) { IsBackground = true, Name = "StandInServer" };
