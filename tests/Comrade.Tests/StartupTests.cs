@@ -105,13 +105,14 @@ namespace Comrade.Tests
             versioning.Init(false);
             List<PatchState> states = new List<PatchState>();
             List<int> progress = new List<int>();
-            ManualResetEvent haveResults = new ManualResetEvent(false), ready = new ManualResetEvent(false);
-            versioning.StateChanged += (s, e) => { states.Add(versioning.State); if (versioning.State == PatchState.HaveResults) haveResults.Set(); };
+            ManualResetEvent checkDone = new ManualResetEvent(false), ready = new ManualResetEvent(false);
+            versioning.StateChanged += (s, e) => { states.Add(versioning.State); if (versioning.State == PatchState.Idle) checkDone.Set(); };
             versioning.DownloadProgress += (s, e) => progress.Add(e.PctComplete);
             versioning.PatchReadyChanged += (s, e) => ready.Set();
 
             versioning.UpdateCheck(false);
-            Assert.True(haveResults.WaitOne(10000));
+            Assert.True(checkDone.WaitOne(10000));
+            Assert.Equal(new[] { PatchState.Checking, PatchState.CheckComplete, PatchState.HaveResults, PatchState.Idle }, states.ToArray());
             Assert.True(versioning.PatchAvailable);
             Assert.False(versioning.PatchMandatory);
             Assert.Equal("Comrade 1.0.1", versioning.PatchName);
@@ -122,8 +123,7 @@ namespace Comrade.Tests
             Assert.True(versioning.PatchReady);
             Assert.NotEmpty(progress);
             Assert.Equal(100, progress[progress.Count - 1]);
-            Assert.Equal(new[] { PatchState.Checking, PatchState.CheckComplete, PatchState.HaveResults, PatchState.Idle,
-                PatchState.Downloading, PatchState.DownloadingComplete, PatchState.Idle }, states.ToArray());
+            Assert.Equal(new[] { PatchState.Downloading, PatchState.DownloadingComplete, PatchState.Idle }, states.GetRange(4, 3).ToArray());
         }
 
         [Fact]
@@ -163,6 +163,50 @@ namespace Comrade.Tests
             {
                 Registry.LocalMachine.DeleteSubKeyTree(@"Software\Classes\comrade", false);
                 Registry.LocalMachine.DeleteSubKeyTree(@"Software\MozillaPlugins\@comrade.belbetia.com/comrade", false);
+            }
+        }
+    }
+}
+
+namespace Comrade.Tests
+{
+    using System.Drawing;
+    using System.Windows.Forms;
+
+    /// <summary>The WinForms helpers of namespace BelbeTia.Controls, under Mono.</summary>
+    public class WinFormsControlTests
+    {
+        [Fact]
+        public void ImageListBoxDrawsEachItemsImageBesideItsText()
+        {
+            using (Bitmap red = new Bitmap(16, 16))
+            using (BelbeTia.Controls.ImageListBox list = new BelbeTia.Controls.ImageListBox())
+            using (Bitmap shot = new Bitmap(100, 40))
+            {
+                using (Graphics g = Graphics.FromImage(red))
+                    g.Clear(Color.Red);
+                list.Size = new Size(100, 40);
+                list.Items.Add("game");
+                list.ImageItems.Add(red);
+                list.DrawToBitmap(shot, new Rectangle(0, 0, 100, 40));
+                Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(8, list.ItemHeight / 2).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void FormShowsOverANativeOwnerCentred()
+        {
+            using (System.Windows.Forms.Form owner = new System.Windows.Forms.Form())
+            using (BelbeTia.Controls.Form form = new BelbeTia.Controls.Form())
+            {
+                owner.StartPosition = FormStartPosition.Manual;
+                owner.SetBounds(100, 100, 400, 300);
+                owner.Show();
+                form.StartPosition = FormStartPosition.CenterParent;
+                form.Size = new Size(200, 100);
+                form.Show(owner.Handle);
+                Assert.True(form.Visible);
+                Assert.Equal(new Point(200, 200), form.Location);
             }
         }
     }
