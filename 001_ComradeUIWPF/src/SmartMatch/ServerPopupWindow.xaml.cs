@@ -206,7 +206,7 @@ namespace Comrade.UI.WPF.SmartMatch
 		{
 			try
 			{
-				Clipboard.SetDataObject(serverInfo.JoinIPAndPort, true);
+				System.Windows.Clipboard.SetDataObject(serverInfo.JoinIPAndPort, true);
 			}
 			catch (Exception ex)
 			{
