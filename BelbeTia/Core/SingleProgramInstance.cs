@@ -106,24 +106,21 @@ namespace BelbeTia.Core
 
 		private void Accept(IAsyncResult result)
 		{
-			TcpClient client;
+			string data;
 			try
 			{
-				client = _listener.EndAcceptTcpClient(result);
-				_listener.BeginAcceptTcpClient(Accept, null);
+				using (TcpClient client = _listener.EndAcceptTcpClient(result))
+				{
+					_listener.BeginAcceptTcpClient(Accept, null);
+					using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.UTF8))
+						data = reader.ReadToEnd();
+				}
 			}
-			catch (ObjectDisposedException)
+			catch (Exception)
 			{
+				// The listener was stopped (Dispose), or the other copy went away while sending.
 				return;
 			}
-			catch (SocketException)
-			{
-				return;
-			}
-			string data;
-			using (client)
-			using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.UTF8))
-				data = reader.ReadToEnd();
 			if (_context != null)
 				_context.Post(delegate { OnDataReceived(data); }, null);
 			else
@@ -159,13 +156,9 @@ namespace BelbeTia.Core
 
 		public void Dispose()
 		{
-			if (_listener != null)
-			{
-				_listener.Stop();
-				_listener = null;
-			}
 			if (_lock != null)
 			{
+				_listener.Stop();
 				File.Delete(_infoFile);
 				_lock.Dispose();
 				_lock = null;
