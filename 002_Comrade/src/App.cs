@@ -10,6 +10,15 @@ namespace Comrade
 			get { return ApplicationState.Instance.ReadyState; }
 		}
 
+		#region Start-up and notices
+
+		public static Reactions.Notices Notices
+		{
+			get { return ApplicationState.Instance.Notices; }
+		}
+
+		#endregion
+
 		#region Presence
 		#endregion
 

@@ -1,5 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.Windows.Forms;
+
+using Comrade.Reactions;
 
 namespace Comrade
 {
@@ -71,6 +74,25 @@ namespace Comrade
 		{
 			ShuttingDown = true;
 		}
+
+		#region Start-up and notices
+
+		private readonly Notices _notices = new Notices();
+
+		/// <summary>
+		/// The UI thread, which timers and process events are handed to.
+		/// </summary>
+		public ISynchronizeInvoke SynchronizingObject { get; set; }
+
+		/// <summary>
+		/// The alerts, newest first.
+		/// </summary>
+		public Notices Notices
+		{
+			get { return _notices; }
+		}
+
+		#endregion
 
 		#region Presence
 		#endregion

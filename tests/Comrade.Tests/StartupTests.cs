@@ -141,6 +141,19 @@ namespace Comrade.Tests
         }
 
         [Fact]
+        public void ProcessWatcherCallsBackOnceTheProcessEndsOrFailsToStart()
+        {
+            new ApplicationState();
+            ManualResetEvent ended = new ManualResetEvent(false);
+            Assert.NotNull(ProcessWatcher.CreateProcessWatcher("/bin/true", () => ended.Set()));
+            Assert.True(ended.WaitOne(10000));
+
+            int calls = 0;
+            Assert.Null(ProcessWatcher.CreateProcessWatcher("/no/such/patch.exe", () => calls++));
+            Assert.Equal(1, calls);
+        }
+
+        [Fact]
         public void RegistryCheckFindsTheMissingProtocolKeyAndTheFixWritesIt()
         {
             string exe = @"C:\Games\Comrade\Comrade.exe";
