@@ -53,6 +53,13 @@ namespace BelbeTia.Downloader
             }
         }
 
+        public unsafe DateTime DateAvailable
+        {
+            get {
+                return Module1.PreorderGetDateAvailable((CPreorder*)(void*)((nint)_downloadRecord + 8));
+            }
+        }
+
         public unsafe int NextCheckTime
         {
             get {

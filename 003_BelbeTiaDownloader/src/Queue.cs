@@ -1,7 +1,6 @@
 namespace BelbeTia.Downloader
 {
     using System.Web;
-    using Microsoft.VisualC;
     using Microsoft.Win32;
     using System;
     using System.Collections.Generic;
@@ -583,7 +582,7 @@ namespace BelbeTia.Downloader
                     ulong num2;
                     ulong totalBytes = 0L;
                     num2 = 0L;
-                    if (!GetDiskFreeSpaceExA(directory, out bytesFree, out totalBytes, out num2))
+                    if (!GetDiskFreeSpace(directory, out bytesFree, out totalBytes, out num2))
                     {
                         result = false;
                     }
