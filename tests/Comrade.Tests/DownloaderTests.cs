@@ -1,0 +1,235 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BelbeTia.Downloader;
+using Microsoft.Win32;
+using Xunit;
+using Record = BelbeTia.Downloader.Record;
+
+namespace Comrade.Tests
+{
+    /// <summary>
+    /// The download queue (003) and its engine, driven through Queue and Record against the stand-in's file service.
+    /// </summary>
+    [Collection("StandIn")]
+    public class DownloaderTests : IDisposable
+    {
+        private readonly StandInFixture standIn;
+        private readonly Queue queue;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "comrade-downloads-" + Guid.NewGuid().ToString("N"));
+
+        public DownloaderTests(StandInFixture standIn)
+        {
+            this.standIn = standIn;
+            queue = Queue.Instance;
+            Queue.UserId = 1;
+            queue.RemoveAll();
+            Registry.CurrentUser.DeleteSubKeyTree(Queue.KeySoftware + @"\Subscription", false);
+            Record.DefaultDirectory = folder;
+        }
+
+        public void Dispose()
+        {
+            queue.RemoveAll();
+            Registry.CurrentUser.DeleteSubKeyTree(Queue.KeySoftware + @"\Subscription", false);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+        }
+
+        private Record Add(string query)
+        {
+            Assert.True(Queue.Add(Queue.Parse("comrade://download/?" + query), 1));
+            return queue.Records.Last();
+        }
+
+        private static void Pump(Func<bool> done)
+        {
+            for (int i = 0; i < 1000 && !done(); i++)
+            {
+                Queue.Think(DateTime.Now);
+                Thread.Sleep(10);
+            }
+            Assert.True(done());
+        }
+
+        private byte[] Served(string name)
+        {
+            return File.ReadAllBytes(Path.Combine(standIn.DataDir, "files", name));
+        }
+
+        [Fact]
+        public void ComradeLinkIsQueuedForTheUserAndDownloaded()
+        {
+            Assert.Null(Queue.Parse("comrade://download/?title=no%20file"));
+            Queue.DownloadProtocol link = Queue.Parse("Open comrade://download/?fileid:1&title=My%2520notes");
+            Assert.Equal("1", link.FileId);
+            Assert.True(Queue.Add(link, 1));
+            Assert.True(Queue.Add(Queue.Parse(link.Protocol), 1));
+            Record record = Assert.Single(queue.Records);
+            int progress = 0;
+            record.PropertyChanged += (s, e) => progress += e.PropertyName == "BytesReceived" ? 1 : 0;
+            Assert.True(Queue.WorkToBeDone);
+
+            Pump(() => record.State == Record.DownloadState.dsFinished);
+
+            Assert.Equal(Record.DetailedStateEnum.stateDownload_Complete, record.DetailedState);
+            Assert.Equal("My notes", record.Title);
+            Assert.Equal("readme.txt", record.Filename);
+            Assert.Equal(Served("readme.txt"), File.ReadAllBytes(Path.Combine(folder, "readme.txt")));
+            Assert.Equal(record.BytesTotal, record.BytesReceived);
+            Assert.True(progress > 0);
+            Assert.False(Queue.WorkToBeDone);
+            Assert.Equal(1, queue.GetStateCount(CDownloadRecord.DownloadState.downloaded));
+        }
+
+        [Fact]
+        public void DownloadIsPausedCancelledRetriedAndResumedFromItsPartialFile()
+        {
+            Record record = Add("fileid=1&realfilename=notes.txt");
+            record.IsPaused = true;
+            for (int i = 0; i < 10; i++)
+                Queue.Think(DateTime.Now);
+            Assert.Equal(Record.DownloadState.dsPending, record.State);
+            Assert.False(record.IsRunning);
+
+            Assert.True(record.Cancel(true));
+            Pump(() => record.State == Record.DownloadState.dsError);
+            Assert.Equal(Record.DetailedStateEnum.stateDownload_Canceled, record.DetailedState);
+            Assert.True(record.Retry());
+
+            // A partial file of the wrong bytes is gone on from, so the whole file fails its hash.
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(Path.Combine(folder, "notes.txt"), new byte[100]);
+            record.IsPaused = false;
+            Pump(() => record.DetailedState == Record.DetailedStateEnum.stateFinalError_BadHash);
+            Assert.Equal(Record.DownloadState.dsError, record.State);
+
+            Assert.True(record.Retry());
+            Pump(() => record.State == Record.DownloadState.dsFinished);
+            Assert.Equal(Served("readme.txt"), File.ReadAllBytes(record.GetRunFilePath()));
+        }
+
+        [Fact]
+        public void WrongFileIdOrSizeEndsInAnError()
+        {
+            Record missing = Add("fileid=999");
+            Pump(() => missing.State == Record.DownloadState.dsError);
+            Assert.Equal(Record.DetailedStateEnum.stateError_GHTTPFileNotFound, missing.DetailedState);
+
+            Record wrongSize = Add("fileid=1&filesize=5");
+            Pump(() => wrongSize.State == Record.DownloadState.dsError);
+            Assert.Equal(Record.DetailedStateEnum.stateFinalError_WrongFileSize, wrongSize.DetailedState);
+        }
+
+        [Fact]
+        public void FinishedZipUnzipsWithProgress()
+        {
+            Record record = Add("fileid=2");
+            Pump(() => record.State == Record.DownloadState.dsFinished);
+            Assert.True(record.IsZipFile);
+            string target = Path.Combine(folder, "unzipped");
+            FileOperationUnzip unzip = new FileOperationUnzip(record);
+            unzip.Init(record.GetRunFilePath(), target);
+            int percent = 0;
+            AsyncCompletedEventArgs result = null;
+            unzip.ProgressChanged += (s, e) => percent = Math.Max(percent, e.ProgressPercentage);
+            unzip.Completed += (s, e) => result = e;
+
+            unzip.StartAsync();
+
+            Assert.True(SpinWait.SpinUntil(() => result != null && percent == 100, 10000));
+            Assert.Null(result.Error);
+            Assert.False(unzip.IsBusy);
+            Assert.Equal(FileOperationUnzip.GetUncompressedSize(record.GetRunFilePath()),
+                (ulong)Directory.GetFiles(target, "*", SearchOption.AllDirectories).Sum(file => new FileInfo(file).Length));
+            Assert.True(File.Exists(Path.Combine(target, "maps", "harbour.txt")));
+            unzip.Close();
+        }
+
+        [Fact]
+        public void RemoveDeletesTheFilesOnlyWhenAsked()
+        {
+            Record kept = Add("fileid=1");
+            Record deleted = Add("fileid=2");
+            Pump(() => kept.State == Record.DownloadState.dsFinished && deleted.State == Record.DownloadState.dsFinished);
+            string keptFile = kept.GetRunFilePath();
+            string deletedFile = deleted.GetRunFilePath();
+
+            queue.Remove(kept, false);
+            queue.Remove(2, true);
+
+            Assert.Empty(queue.Records);
+            Assert.Null(kept.Preorder);
+            Assert.True(File.Exists(keptFile));
+            Assert.False(File.Exists(deletedFile));
+            Add("fileid=1");
+            Assert.Single(queue.Records);
+        }
+
+        [Fact]
+        public void LicensedDownloadWaitsForTheEula()
+        {
+            Record record = Add("fileid=3");
+            Pump(() => record.State == Record.DownloadState.dsPendingEULA);
+            Assert.Equal("You may play this game; you may not sell it.", record.InstallEULA);
+
+            record.AcceptEULA();
+            Pump(() => record.State == Record.DownloadState.dsFinished);
+        }
+
+        [Fact]
+        public void PreorderIsRefusedAccess()
+        {
+            Record record = Add("fileid=4");
+            Pump(() => record.State == Record.DownloadState.dsError);
+            Assert.True(record.IsPreorder);
+            Assert.Equal(Record.DetailedStateEnum.stateFinalError_NoPreorderAccess, record.DetailedState);
+            Assert.Equal(PreorderInfo.StateEnum.WaitingForKey, record.Preorder.State);
+            Assert.Equal(new DateTime(2031, 6, 1), record.Preorder.DateAvailable);
+            Assert.Equal(0ul, record.BytesReceived);
+        }
+
+        [Fact]
+        public void PspFileIsCopiedToTheMemoryStickFolder()
+        {
+            Record record = Add("fileid=5&realfilename=save.bin");
+            Pump(() => record.State == Record.DownloadState.dsFinished);
+            Assert.Equal(Record.PSPTypesEnum.PSP_SAVEGAME, record.PSPFileType);
+
+            record.TransferToPSP();
+
+            string copy = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PSP", "PSP", "SAVEDATA", "save.bin");
+            Assert.Equal(Served("readme.txt"), File.ReadAllBytes(copy));
+            File.Delete(copy);
+        }
+
+        [Fact]
+        public void DiskSpaceMustExceedTheFileSize()
+        {
+            ulong free;
+            Assert.True(Queue.IsDiskSpaceAvailable(Add("fileid=1&filesize=1000"), folder + "/..", out free));
+            Assert.True(free > 1000);
+            Assert.False(Queue.IsDiskSpaceAvailable(Add("fileid=2&filesize=" + (free + 1)), folder + "/..", out free));
+        }
+
+        [Fact]
+        public void EachUserSeesOnlyTheirOwnDownloads()
+        {
+            Record mine = Add("fileid=1");
+            Assert.True(Queue.Add(Queue.Parse("comrade://download/?fileid=1"), 2));
+            Assert.Same(mine, Assert.Single(queue.Records));
+            try
+            {
+                Queue.UserId = 2;
+                Assert.NotSame(mine, Assert.Single(queue.Records));
+                Assert.Null(mine.Preorder);
+            }
+            finally
+            {
+                Queue.UserId = 1;
+            }
+        }
+    }
+}
