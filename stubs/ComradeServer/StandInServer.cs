@@ -39,6 +39,7 @@ namespace ComradeServer
 
         public void Start()
         {
+            FileService.Register(this);
             UpdateService.Register(this);
             MetricsService.Register(this);
             listener.Prefixes.Add(BaseUrl);
