@@ -37,7 +37,7 @@ namespace Comrade
 		{
 			//load our metrics sync channel for the driver and queue
 			Metrics.SynchronizationObject = SynchronizingObject;
-			Metrics.Server = @"http://stats.metrics.example/b/ss//6";
+			Metrics.Server = ConfigurationSettings.AppSettings["Metrics.Server"];
 			Metrics.Version = Versioning.VER_UNIQUEID;
 
 
@@ -76,7 +76,7 @@ namespace Comrade
 			}
 
 			// make the download queue log to the same file we're using
-			BelbeTia.Downloader.Queue.DebugLevel = Log.LogLevel.Level;
+			BelbeTia.Downloader.Queue.DebugLevel = (System.Diagnostics.TraceLevel)Log.LogLevel.Level;
 			// Log.LogFile must contain a '.', or LastIndexOf returns -1 and Substring throws. For
 			// example, "comrade.log" gives the queue a DebugPath of "comrade".
 			BelbeTia.Downloader.Queue.DebugPath = Log.LogFile.Substring(0, Log.LogFile.LastIndexOf('.'));

@@ -15,10 +15,14 @@ namespace Comrade
 		private static ApplicationState _instance;
 		private ReadyState _readyState = ReadyState.Login;
 
-		// It takes the ApplicationSetup as soon as that is in the build (start-up issue).
-		public ApplicationState()
+		/// <summary>
+		/// The state of the program that <paramref name="setup"/> has set up.
+		/// </summary>
+		public ApplicationState(ApplicationSetup setup)
 		{
 			_instance = this;
+			SynchronizingObject = setup.SynchronizingObject;
+			CommandLine = setup.CommandLine;
 		}
 
 		/// <summary>
@@ -82,7 +86,12 @@ namespace Comrade
 		/// <summary>
 		/// The UI thread, which timers and process events are handed to.
 		/// </summary>
-		public ISynchronizeInvoke SynchronizingObject { get; set; }
+		public ISynchronizeInvoke SynchronizingObject { get; private set; }
+
+		/// <summary>
+		/// The command line to act on: the program's own, or a later copy's that asks for another login.
+		/// </summary>
+		public CommandLine CommandLine { get; set; }
 
 		/// <summary>
 		/// The alerts, newest first.

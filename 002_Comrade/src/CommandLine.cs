@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using System.Text;
 
 using BelbeTia.Core.Diagnostics;
+using BelbeTia.Downloader;
 
 namespace Comrade
 {
 	/// <summary>
 	/// The program's command line: options -login:NAME, -password:WORD, -debug:LEVEL (a number or
-	/// a Logger.Category name), -patchfailed (also with '/' and '=') and a comrade: link. Anything
-	/// else is ignored.
+	/// a Logger.Category name), -patchfailed (also with '/' and '=') and a comrade: link, whose login
+	/// (or nick) is the login when no -login is given. Anything else is ignored.
 	/// </summary>
 	public class CommandLine
 	{
@@ -18,12 +19,13 @@ namespace Comrade
 		private Logger.Category _debugLevel = Logger.Category.None;
 		private bool _patchFailed;
 		private string _protocolString;
+		private Queue.DownloadProtocol _downloadProtocol;
 
 		public CommandLine(string commandLine)
 		{
 			foreach (string arg in Split(commandLine))
 			{
-				if (arg.StartsWith("comrade:", StringComparison.OrdinalIgnoreCase))
+				if (Queue.IsProtocolString(arg))
 				{
 					_protocolString = arg;
 					continue;
@@ -49,6 +51,10 @@ namespace Comrade
 						break;
 				}
 			}
+			if (_protocolString != null)
+				_downloadProtocol = Queue.Parse(_protocolString);
+			if (string.IsNullOrEmpty(_login) && _downloadProtocol != null)
+				_login = string.IsNullOrEmpty(_downloadProtocol.Login) ? _downloadProtocol.Nick : _downloadProtocol.Login;
 		}
 
 		/// <summary>The account to sign in with.</summary>
@@ -80,12 +86,19 @@ namespace Comrade
 			get { return _protocolString; }
 		}
 
+		/// <summary>The download the link asks for, until it is consumed; null when there is none.</summary>
+		public Queue.DownloadProtocol DownloadProtocol
+		{
+			get { return _downloadProtocol; }
+		}
+
 		/// <summary>
 		/// The link has been handled and is not to be handled again.
 		/// </summary>
 		public void ConsumeProtocol()
 		{
 			_protocolString = null;
+			_downloadProtocol = null;
 		}
 
 		/// <summary>

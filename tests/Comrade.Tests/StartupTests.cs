@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using BelbeTia.Core;
+using BelbeTia.Core.Diagnostics;
 using Comrade.Reactions;
 using Microsoft.CSharp;
 using Microsoft.Win32;
@@ -43,6 +44,25 @@ namespace Comrade.Tests
                 Assert.True(got.WaitOne(10000));
                 Assert.Contains(link, received);
             }
+        }
+
+        [Fact]
+        public void CommandLineYieldsTheLoginAndTheDownloadOfItsLink()
+        {
+            CommandLine link = new CommandLine("\"C:\\Program Files\\Comrade\\Comrade.exe\" /patchfailed \"comrade:download?fileid=42&nick=bobby&login=bob\"");
+            Assert.True(link.PatchFailed);
+            Assert.Equal("bob", link.Login);
+            Assert.Equal("42", link.DownloadProtocol.FileId);
+            Assert.Equal("bobby", link.DownloadProtocol.Nick);
+            link.ConsumeProtocol();
+            Assert.Null(link.ProtocolString);
+            Assert.Null(link.DownloadProtocol);
+
+            CommandLine options = new CommandLine("Comrade.exe -login:alice -password=secret -debug:4 comrade:download?nick=bobby");
+            Assert.Equal("alice", options.Login);
+            Assert.Equal("secret", options.Password);
+            Assert.Equal(BelbeTia.Core.Diagnostics.Logger.Category.Verbose, options.DebugLevel);
+            Assert.Null(options.DownloadProtocol);
         }
 
         [Fact]
@@ -141,9 +161,34 @@ namespace Comrade.Tests
         }
 
         [Fact]
+        public void SetupTakesTheCommandLineThePatchedCopyLeftAndTurnsOnLogging()
+        {
+            // What the copy that applied a patch left for the copy the patch starts again.
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\BelbeTia\Comrade"))
+                key.SetValue("ReLaunchParms", "-debug:verbose comrade:download?fileid=42&login=bob");
+            ApplicationSetup setup = new ApplicationSetup();
+            try
+            {
+                setup.Initialize(new[] { "-login:alice" });
+                Assert.Equal("bob", setup.CommandLine.Login);
+                Assert.Equal("42", setup.CommandLine.DownloadProtocol.FileId);
+                Assert.Equal("-login:alice", setup.Versioning.ReLaunchParms);
+                Assert.True(Log.LogToFile);
+                Assert.Equal(System.Diagnostics.TraceLevel.Verbose, BelbeTia.Downloader.Queue.DebugLevel);
+                Assert.Equal("Comrade", Path.GetFileName(Information.DataRoot));
+                Assert.Null(new Versioning().ReLaunchParms);
+            }
+            finally
+            {
+                Log.LogToFile = Log.LogTime = false;
+                Log.LogLevel.Level = Logger.Category.Warning;
+            }
+        }
+
+        [Fact]
         public void ProcessWatcherCallsBackOnceTheProcessEndsOrFailsToStart()
         {
-            new ApplicationState();
+            new ApplicationState(new ApplicationSetup());
             ManualResetEvent ended = new ManualResetEvent(false);
             Assert.NotNull(ProcessWatcher.CreateProcessWatcher("/bin/true", () => ended.Set()));
             Assert.True(ended.WaitOne(10000));
