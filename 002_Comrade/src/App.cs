@@ -15,5 +15,14 @@ namespace Comrade
 
 		#region Games
 		#endregion
+
+		#region SmartMatch
+		#endregion
+
+		#region Library
+		#endregion
+
+		#region Start-up
+		#endregion
 	}
 }

@@ -77,5 +77,14 @@ namespace Comrade
 
 		#region Games
 		#endregion
+
+		#region SmartMatch
+		#endregion
+
+		#region Library
+		#endregion
+
+		#region Start-up
+		#endregion
 	}
 }
