@@ -39,6 +39,7 @@ namespace ComradeServer
 
         public void Start()
         {
+            PresenceService.Register(this);
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             thread = new Thread(Serve) { IsBackground = true, Name = "StandInServer" };

@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using BelbeTia.Core;
+using BelbeTia.GOA;
+using BelbeTia.Presence;
+using Xunit;
+
+namespace Comrade.Tests
+{
+    /// <summary>
+    /// Sign-in, comrades, statuses, requests, chat and profiles through BelbeTia.Presence.Connection
+    /// against the presence stand-in (accounts alice 1001, bob 1002, carol 1003 of its accounts.txt).
+    /// </summary>
+    [Collection("StandIn")]
+    public class PresenceTests : IDisposable
+    {
+        private const int Alice = 1001, Bob = 1002, Carol = 1003;
+        private readonly List<Connection> connections = new List<Connection>();
+
+        public PresenceTests()
+        {
+            Information.DataRoot = Path.Combine(Path.GetTempPath(), "comrade-presence-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Information.DataRoot);
+        }
+
+        public void Dispose()
+        {
+            foreach (Connection c in connections)
+            {
+                if (c.IsConnected)
+                {
+                    foreach (Buddy b in new List<Buddy>(c.Buddies))
+                        c.DeleteBuddy(b.ID);
+                    c.Disconnect();
+                }
+            }
+            Directory.Delete(Information.DataRoot, true);
+        }
+
+        private Connection SignIn(string login, string password)
+        {
+            Connection c = new Connection();
+            connections.Add(c);
+            Assert.True(c.Connect(login, password), c.LastError);
+            return c;
+        }
+
+        [Fact]
+        public void SignInByNickOrEmailAndSignOut()
+        {
+            Connection c = SignIn("alice", "alice-pass");
+            Assert.Equal(ConnectionState.Connected, c.State);
+            Assert.Equal(Alice, c.ConnectedProfile.ID);
+            Assert.Equal("alice@example.com", c.ConnectedProfile.Email);
+            Assert.False(string.IsNullOrEmpty(c.GetLoginTicket()));
+
+            c.Disconnect();
+            Assert.Equal(ConnectionState.Uninitialized, c.State);
+            Assert.Null(c.ConnectedProfile);
+
+            Assert.Equal(Alice, SignIn("ALICE@example.com", "alice-pass").ConnectedProfile.ID);
+        }
+
+        [Fact]
+        public void WrongPasswordOrUnknownAccountGivesTheError()
+        {
+            Connection c = new Connection();
+            int errors = 0;
+            c.Error += delegate { errors++; };
+
+            Assert.False(c.Connect("alice", "wrong"));
+            Assert.Equal(ConnectionState.Disconnected, c.State);
+            Assert.Equal(DisconnectReason.LoginFailed, c.DisconnectReason);
+            Assert.Contains("password", c.LastError);
+
+            Assert.False(c.Connect("nobody", "alice-pass"));
+            Assert.Contains("no account", c.LastError);
+            Assert.Equal(2, errors);
+            Assert.Null(c.ConnectedProfile);
+        }
+
+        /// <summary>
+        /// A signed-in elsewhere ends the first session: it drops with a socket error on its next
+        /// Think, and Reconnect signs it in again.
+        /// </summary>
+        [Fact]
+        public void DropAndReconnect()
+        {
+            Connection first = SignIn("bob", "bob-pass");
+            SignIn("bob", "bob-pass");
+
+            first.Think();
+            Assert.Equal(ConnectionState.Disconnected, first.State);
+            Assert.Equal(DisconnectReason.SocketError, first.DisconnectReason);
+
+            first.Reconnect();
+            Assert.True(first.IsConnected);
+        }
+
+        [Fact]
+        public void RequestAcceptStatusAndRemove()
+        {
+            Connection a = SignIn("alice", "alice-pass");
+            Connection b = SignIn("bob", "bob-pass");
+            Message request = null;
+            b.BuddyRequestReceived += (s, e) => request = e.Message;
+
+            a.SendBuddyRequest(Bob, "be my comrade");
+            Assert.True(a.IsPendingBuddy(Bob));
+            Assert.False(a.IsBuddy(Bob));
+            b.Think();
+            Assert.Equal(Alice, request.From);
+            Assert.Equal(Bob, request.To);
+            Assert.Equal("be my comrade", request.Text);
+
+            b.AuthorizeBuddyRequest(Alice);
+            a.Think();
+            Assert.True(a.IsBuddy(Bob));
+            Assert.True(b.IsBuddy(Alice));
+            Assert.Equal(GPStatus.Online, a.Buddies[Bob].Status);
+            Assert.Equal(1, b.BuddiesOnline());
+
+            int statusChanges = 0;
+            b.StatusChanged += delegate { statusChanges++; };
+            a.SetStatus(GPStatus.Playing, "in a match", "chess://10.0.0.5:6500/join");
+            b.Think();
+            Buddy alice = b.Buddies[Alice];
+            Assert.Equal(GPStatus.Playing, alice.Status);
+            Assert.Equal("10.0.0.5:6500", alice.Location.Address);
+            Assert.Equal(LocationLink.Join, alice.Location.Link);
+            Assert.Equal(1, b.BuddiesWithStatus(GPStatus.Playing));
+            Assert.Equal(1, statusChanges);
+            Assert.Contains(b.ReverseBuddies(), p => p.ID == Alice);
+
+            a.DeleteBuddy(Bob);
+            b.Think();
+            Assert.False(a.Buddies.Contains(Bob));
+            Assert.False(b.Buddies.Contains(Alice));
+        }
+
+        /// <summary>
+        /// A denied request leaves the asker's list; a blocked player's requests and messages never
+        /// arrive.
+        /// </summary>
+        [Fact]
+        public void DenyAndBlock()
+        {
+            Connection a = SignIn("alice", "alice-pass");
+            Connection c = SignIn("carol", "carol-pass");
+            int requests = 0, messages = 0;
+            a.BuddyRequestReceived += delegate { requests++; };
+            a.MessageReceived += delegate { messages++; };
+
+            c.SendBuddyRequest(Alice, "hello");
+            a.Think();
+            a.DenyBuddyRequest(Carol);
+            c.Think();
+            Assert.False(c.Buddies.Contains(Alice));
+
+            a.IgnoreProfile(Carol);
+            c.SendBuddyRequest(Alice, "again");
+            c.SendMessage(Alice, "hey");
+            a.Think();
+            Assert.Equal(1, requests);
+            Assert.Equal(0, messages);
+        }
+
+        [Fact]
+        public void ChatMessageReachesTheBuddy()
+        {
+            Connection a = SignIn("alice", "alice-pass");
+            Connection b = SignIn("bob", "bob-pass");
+            Message received = null;
+            b.MessageReceived += (s, e) => received = e.Message;
+
+            Assert.True(a.SendMessage(Bob, "hello\tthere\n100%"));
+            b.Think();
+
+            Assert.Equal(Alice, received.From);
+            Assert.Equal("hello\tthere\n100%", received.Text);
+        }
+
+        /// <summary>
+        /// Search by part of a nick, email or name; an edited profile and its public mask reach other
+        /// players; a shared buddy list can be fetched.
+        /// </summary>
+        [Fact]
+        public void FindEditAndShareProfiles()
+        {
+            Connection a = SignIn("alice", "alice-pass");
+            Connection b = SignIn("bob", "bob-pass");
+            Assert.Contains(a.SearchProfiles("bak"), p => p.ID == Bob && p.UniqueNick == "bob");
+            Assert.Contains(a.SearchProfiles("Carol Co"), p => p.ID == Carol);
+
+            Profile mine = a.ConnectedProfile;
+            mine.FirstName = "Alicia";
+            mine.BirthDay = 13;
+            mine.SaveToServer();
+            a.SetInfoMask(GPPublicMask.buddyList | GPPublicMask.dateOfBirth);
+            Profile seen = b.GetProfile(Alice);
+            seen.UpdateFromServer();
+            Assert.Equal("Alicia Archer", seen.FullName);
+            Assert.Equal(13, seen.BirthDay);
+            Assert.Equal(GPPublicMask.buddyList | GPPublicMask.dateOfBirth, seen.PublicMask);
+
+            a.SendBuddyRequest(Carol, "");
+            SignIn("carol", "carol-pass").AuthorizeBuddyRequest(Alice);
+            OperationEventArgs done = null;
+            b.ProfileBuddyListStateChanged += (s, e) => done = e;
+            b.ProfileBuddyList(Alice);
+            Assert.True(done.Operation.Completed && done.Operation.Succeeded);
+            Assert.Equal(new[] { Carol }, ((OperationProfileBuddyList)done.Operation).ProfileIds);
+            Assert.Equal(OperationState.None, b.ProfileBuddyListState);
+        }
+
+        [Fact]
+        public void BuddySyncFindsContactsOnOtherMessengers()
+        {
+            Connection a = SignIn("alice", "alice-pass");
+            BuddySyncManager sync = new BuddySyncManager(a);
+            sync.Load();
+            Assert.Equal(2, sync.Items.Count);
+            BuddySyncData bob = sync.Items[0];
+            Assert.Equal(Bob, bob.ProfileID);
+            Assert.Equal("AIM", bob.IMService);
+            Assert.Equal("bob.baker", bob.IMName);
+            Assert.Equal(Carol, sync.Items[1].ProfileID);
+
+            bob.Processed = true;
+            sync.Save();
+            sync.Load();
+            Assert.True(sync.Items[0].Processed);
+            Assert.False(sync.Items[1].Processed);
+        }
+    }
+}
