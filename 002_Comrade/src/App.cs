@@ -11,6 +11,10 @@ namespace Comrade
 		}
 
 		#region Presence
+		public static BelbeTia.Presence.Connection Connection
+		{
+			get { return ApplicationState.Instance.Connection; }
+		}
 		#endregion
 
 		#region Games

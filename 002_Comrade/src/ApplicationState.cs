@@ -73,6 +73,170 @@ namespace Comrade
 		}
 
 		#region Presence
+		private readonly BelbeTia.Presence.Connection _connection = new BelbeTia.Presence.Connection();
+		private readonly ChatSessionManager _chatSessionManager = new ChatSessionManager();
+		private readonly Timer _thinkTimer = new Timer();
+		private PeopleManager _peopleManager;
+		private BigBuddyManager _bigBuddyManager;
+		private GroupManager _groupManager;
+		private GroupManagement.BuddyList _buddyList;
+
+		/// <summary>
+		/// The connection to the presence server, for sign-in, buddies and chat.
+		/// </summary>
+		public BelbeTia.Presence.Connection Connection
+		{
+			get { return _connection; }
+		}
+
+		/// <summary>
+		/// The people of the signed-in player's world; null while nobody is signed in.
+		/// </summary>
+		public PeopleManager PeopleManager
+		{
+			get { return _peopleManager; }
+		}
+
+		public ChatSessionManager ChatSessionManager
+		{
+			get { return _chatSessionManager; }
+		}
+
+		public BigBuddyManager BigBuddyManager
+		{
+			get { return _bigBuddyManager; }
+		}
+
+		/// <summary>
+		/// The root of the signed-in player's buddy list tree.
+		/// </summary>
+		public GroupManager GroupManager
+		{
+			get { return _groupManager; }
+		}
+
+		/// <summary>
+		/// The buddy list tree, flattened for the buddy list window.
+		/// </summary>
+		public GroupManagement.BuddyList BuddyList
+		{
+			get { return _buddyList; }
+		}
+
+		/// <summary>
+		/// Signs in, reads the ambassadors and the player's groups, and starts taking in what the
+		/// server sends; the ready state becomes Connected. False when the sign-in failed (the
+		/// connection's Error and LastError tell why).
+		/// </summary>
+		public bool LogOn(string login, string password)
+		{
+			if (!_connection.Connect(login, password))
+				return false;
+			_connection.MessageReceived += Connection_MessageReceived;
+			_connection.BuddyRequestReceived += Connection_BuddyRequestReceived;
+			_peopleManager = new PeopleManager(_connection);
+			_bigBuddyManager = new BigBuddyManager(_connection);
+			_groupManager = new GroupManager(_connection, _bigBuddyManager);
+			_groupManager.Load(GroupsFile);
+			if (_buddyList == null)
+				_buddyList = new GroupManagement.BuddyList();
+			_thinkTimer.Interval = 1000;
+			_thinkTimer.Tick -= ThinkTimer_Tick;
+			_thinkTimer.Tick += ThinkTimer_Tick;
+			_thinkTimer.Start();
+			SetReadyState(ReadyState.Connected);
+			return true;
+		}
+
+		/// <summary>
+		/// Closes the chats, keeps the changed groups and signs out; the ready state goes through
+		/// LoggingOff back to Login.
+		/// </summary>
+		public bool LogOff()
+		{
+			if (_peopleManager == null)
+				return false;
+			SetReadyState(ReadyState.LoggingOff);
+			_thinkTimer.Stop();
+			_connection.MessageReceived -= Connection_MessageReceived;
+			_connection.BuddyRequestReceived -= Connection_BuddyRequestReceived;
+			_chatSessionManager.Close();
+			if (_buddyList.IsDirty)
+			{
+				_groupManager.Save(GroupsFile);
+				_buddyList.IsDirty = false;
+			}
+			_groupManager.Destroy();
+			_peopleManager.Close();
+			_peopleManager = null;
+			_connection.Disconnect();
+			SetReadyState(ReadyState.Login);
+			return true;
+		}
+
+		/// <summary>
+		/// Takes in what the presence server sent and tidies the people; the program calls it every
+		/// second while signed in.
+		/// </summary>
+		public void Think()
+		{
+			_connection.Think();
+			if (_peopleManager != null)
+				_peopleManager.Think();
+		}
+
+		/// <summary>
+		/// The mode a buddy is seen in, from his status.
+		/// </summary>
+		public static BelbeTia.Presence.OnlineMode GetOnlineMode(BelbeTia.Presence.Buddy buddy)
+		{
+			switch (buddy.Status)
+			{
+				case BelbeTia.GOA.GPStatus.Offline:
+					return BelbeTia.Presence.OnlineMode.Offline;
+				case BelbeTia.GOA.GPStatus.Away:
+					return BelbeTia.Presence.OnlineMode.Away;
+				case BelbeTia.GOA.GPStatus.Playing:
+				case BelbeTia.GOA.GPStatus.Staging:
+					return BelbeTia.Presence.OnlineMode.Playing;
+				default:
+					return BelbeTia.Presence.OnlineMode.Online;
+			}
+		}
+
+		/// <summary>
+		/// A location can be followed when it names a server to join.
+		/// </summary>
+		public bool CanGoToLocation(BelbeTia.Presence.Location location)
+		{
+			return location != null && location.Link != BelbeTia.GOA.LocationLink.None && location.Address.Length > 0;
+		}
+
+		private string GroupsFile
+		{
+			get { return System.IO.Path.Combine(_connection.ConnectedProfile.DataRoot, "groups.txt"); }
+		}
+
+		private void ThinkTimer_Tick(object sender, EventArgs e)
+		{
+			Think();
+		}
+
+		/// <summary>
+		/// A message goes to the chat session with its sender, which is opened if need be.
+		/// </summary>
+		private void Connection_MessageReceived(object sender, BelbeTia.Presence.MessageEventArgs e)
+		{
+			IChatSession session = _chatSessionManager.GetGpSession(e.Message);
+			session.Messages.Add(e.Message);
+			UIEvents.OnShowBuddyChat(session, false);
+			UIEvents.OnSoundNewMessage(session, false);
+		}
+
+		private void Connection_BuddyRequestReceived(object sender, BelbeTia.Presence.MessageEventArgs e)
+		{
+			UIEvents.OnShowBuddyAuthorization(e.Message, false);
+		}
 		#endregion
 
 		#region Games

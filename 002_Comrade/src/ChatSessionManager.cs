@@ -62,6 +62,7 @@ namespace Comrade
                     session = new BigBuddyChatSession();
                 }
 
+                session.OwnerID = owner;
                 session.Attach(buddy);
                 _chatSessions.Add(session);
                 return session;

@@ -34,8 +34,8 @@ namespace Comrade
 				if (value == _buddy) return;
 				
 				// Unhooks the old buddy before _buddy is overwritten, since HookBuddy needs both
-				// values. The weak listener means the buddy's event does not keep this Person
-				// alive.
+				// values. The buddy holds this Person while it is hooked (a plain handler, because
+				// the weak event manager is WPF's and the logic runs without WPF).
 				HookBuddy(_buddy, value);
 				var info = new PropertyChangedInfoEventArgs("Buddy", _buddy, value);
 				_buddy = value;
@@ -174,10 +174,10 @@ namespace Comrade
 		void HookBuddy(Buddy oldBuddy, Buddy newBuddy)
 		{
 			if (oldBuddy != null)
-				PropertyChangedEventManager.RemoveListener(oldBuddy, this, string.Empty);
+				oldBuddy.PropertyChanged -= BuddyPropertyChanged;
 			
 			if (newBuddy != null)
-				PropertyChangedEventManager.AddListener(newBuddy, this, string.Empty);
+				newBuddy.PropertyChanged += BuddyPropertyChanged;
 		}
 
 		bool IWeakEventListener.ReceiveWeakEvent(Type managerType, object sender, EventArgs e)

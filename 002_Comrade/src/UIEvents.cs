@@ -6,6 +6,89 @@ namespace Comrade
 	public static class UIEvents
 	{
 		#region Presence
+		public delegate void ShowBuddyChatEventHandler(object sender, ShowBuddyChatEventArgs e);
+
+		public delegate void SoundNewMessageEventHandler(object sender, SoundNewMessageEventArgs e);
+
+		public delegate void ShowBuddyAuthorizationEventHandler(object sender, ShowBuddyAuthorizationEventArgs e);
+
+		public class ShowBuddyChatEventArgs : System.EventArgs
+		{
+			public ShowBuddyChatEventArgs(IChatSession chatSession, bool activate)
+			{
+				ChatSession = chatSession;
+				Activate = activate;
+			}
+
+			public IChatSession ChatSession { get; private set; }
+
+			public bool Activate { get; private set; }
+		}
+
+		public class SoundNewMessageEventArgs : System.EventArgs
+		{
+			public SoundNewMessageEventArgs(IChatSession chatSession, bool whenWindowFocused)
+			{
+				ChatSession = chatSession;
+				WhenWindowFocused = whenWindowFocused;
+			}
+
+			public IChatSession ChatSession { get; private set; }
+
+			/// <summary>
+			/// Sound even when the session's window has the focus.
+			/// </summary>
+			public bool WhenWindowFocused { get; private set; }
+		}
+
+		public class ShowBuddyAuthorizationEventArgs : System.EventArgs
+		{
+			public ShowBuddyAuthorizationEventArgs(BelbeTia.Presence.Message message, bool activate)
+			{
+				Message = message;
+				Activate = activate;
+			}
+
+			/// <summary>
+			/// The request: its sender and text.
+			/// </summary>
+			public BelbeTia.Presence.Message Message { get; private set; }
+
+			public bool Activate { get; private set; }
+		}
+
+		/// <summary>
+		/// Show the window of a chat session.
+		/// </summary>
+		public static event ShowBuddyChatEventHandler ShowBuddyChat;
+
+		/// <summary>
+		/// A message arrived in a chat session.
+		/// </summary>
+		public static event SoundNewMessageEventHandler SoundNewMessage;
+
+		/// <summary>
+		/// A player asks to become a buddy: let the user accept or deny.
+		/// </summary>
+		public static event ShowBuddyAuthorizationEventHandler ShowBuddyAuthorization;
+
+		public static void OnShowBuddyChat(IChatSession chatSession, bool activate)
+		{
+			if (ShowBuddyChat != null)
+				ShowBuddyChat(null, new ShowBuddyChatEventArgs(chatSession, activate));
+		}
+
+		public static void OnSoundNewMessage(IChatSession chatSession, bool whenWindowFocused)
+		{
+			if (SoundNewMessage != null)
+				SoundNewMessage(null, new SoundNewMessageEventArgs(chatSession, whenWindowFocused));
+		}
+
+		public static void OnShowBuddyAuthorization(BelbeTia.Presence.Message message, bool activate)
+		{
+			if (ShowBuddyAuthorization != null)
+				ShowBuddyAuthorization(null, new ShowBuddyAuthorizationEventArgs(message, activate));
+		}
 		#endregion
 
 		#region Games

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BelbeTia.Core;
 using BelbeTia.GOA;
 using BelbeTia.Presence;
@@ -17,6 +18,7 @@ namespace Comrade.Tests
     {
         private const int Alice = 1001, Bob = 1002, Carol = 1003;
         private readonly List<Connection> connections = new List<Connection>();
+        private ApplicationState state;
 
         public PresenceTests()
         {
@@ -26,6 +28,12 @@ namespace Comrade.Tests
 
         public void Dispose()
         {
+            if (state != null && state.Connection.IsConnected)
+            {
+                foreach (Buddy b in new List<Buddy>(state.Connection.Buddies))
+                    state.Connection.DeleteBuddy(b.ID);
+                state.LogOff();
+            }
             foreach (Connection c in connections)
             {
                 if (c.IsConnected)
@@ -232,6 +240,131 @@ namespace Comrade.Tests
             sync.Load();
             Assert.True(sync.Items[0].Processed);
             Assert.False(sync.Items[1].Processed);
+        }
+
+        /// <summary>
+        /// Alice signs in through ApplicationState and Bob accepts her request: he shows in her online
+        /// group and as a Person with his mode, and leaves both when she removes him.
+        /// </summary>
+        [Fact]
+        public void SignedInStateFollowsBuddiesInGroupsAndPeople()
+        {
+            Connection bob = SignIn("bob", "bob-pass");
+            state = new ApplicationState();
+            Assert.True(state.LogOn("alice", "alice-pass"));
+            Assert.Equal(ReadyState.Connected, state.ReadyState);
+            Assert.Same(state.GroupManager, state.BuddyList.Root);
+            Message request = null;
+            UIEvents.ShowBuddyAuthorizationEventHandler show = (s, e) => request = e.Message;
+            UIEvents.ShowBuddyAuthorization += show;
+            try
+            {
+                bob.SendBuddyRequest(Alice, "play?");
+                state.Think();
+                Assert.Equal(Bob, request.From);
+            }
+            finally
+            {
+                UIEvents.ShowBuddyAuthorization -= show;
+            }
+
+            state.Connection.AuthorizeBuddyRequest(Bob);
+            Group online = Filter(BuddyFilterGroup.BuddyGroupType.Online);
+            Item bobItem = online.Find(Bob, typeof(BuddyItem));
+            Assert.Equal("bob", bobItem.Name);
+            Assert.Contains(bobItem, state.BuddyList);
+            Person person = state.PeopleManager.GetPerson(Bob);
+            Assert.True(person.IsBuddy);
+            Assert.Equal(OnlineMode.Online, person.OnlineMode);
+
+            bob.Think();
+            bob.SetStatus(GPStatus.Away, "out", "");
+            state.Think();
+            Assert.Equal(OnlineMode.Away, person.OnlineMode);
+
+            state.Connection.DeleteBuddy(Bob);
+            Assert.Null(online.Find(Bob, typeof(BuddyItem)));
+            Assert.False(person.IsBuddy);
+            Assert.Null(person.Buddy);
+        }
+
+        /// <summary>
+        /// A message opens the session of its sender, owned by the receiver, which later calls reuse;
+        /// the session's messages become its history when it closes.
+        /// </summary>
+        [Fact]
+        public void ChatSessionReceivesSendsAndKeepsHistory()
+        {
+            Connection bob = SignIn("bob", "bob-pass");
+            state = new ApplicationState();
+            state.LogOn("alice", "alice-pass");
+            IChatSession shown = null;
+            UIEvents.ShowBuddyChatEventHandler show = (s, e) => shown = e.ChatSession;
+            UIEvents.ShowBuddyChat += show;
+            try
+            {
+                bob.SendMessage(Alice, "hello alice");
+                state.Think();
+            }
+            finally
+            {
+                UIEvents.ShowBuddyChat -= show;
+            }
+            Assert.Equal(Alice, shown.OwnerID);
+            Assert.Equal(Bob, shown.PrimaryID);
+            Assert.Equal("bob", shown.Title);
+            Assert.Equal(Bob, shown.Messages.Single().From);
+            Assert.Same(shown, state.ChatSessionManager.GetGpSession(Alice, Bob));
+
+            Message received = null;
+            bob.MessageReceived += (s, e) => received = e.Message;
+            Assert.True(shown.SendMessage("hello bob"));
+            bob.Think();
+            Assert.Equal(Alice, received.From);
+
+            state.ChatSessionManager.CloseChatSession(shown);
+            IChatSession again = state.ChatSessionManager.GetGpSession(Alice, Bob);
+            Assert.NotSame(shown, again);
+            Assert.Equal(new[] { "hello alice", "hello bob" }, again.History.Select(m => m.Text));
+            again.PurgeHistory();
+            state.ChatSessionManager.CloseChatSession(again);
+            Assert.Empty(state.ChatSessionManager.GetGpSession(Alice, Bob).History);
+        }
+
+        /// <summary>
+        /// A user group with a buddy, and which groups are expanded, are still there at the next
+        /// sign-in.
+        /// </summary>
+        [Fact]
+        public void UserGroupsStayBetweenSignIns()
+        {
+            state = new ApplicationState();
+            state.LogOn("alice", "alice-pass");
+            UserBuddyGroup team = new UserBuddyGroup();
+            team.Name = "Team";
+            state.GroupManager.Items.Insert(0, team);
+            team.Init();
+            BuddyItem bob = new BuddyItem();
+            bob.ID = Bob;
+            team.Items.Add(bob);
+            bob.Init();
+            Assert.Equal(new Item[] { team, bob }, state.BuddyList.Take(2));
+            Filter(BuddyFilterGroup.BuddyGroupType.Online).Expanded = false;
+
+            state.LogOff();
+            Assert.Null(state.BuddyList.Root);
+            state.LogOn("alice", "alice-pass");
+
+            Group kept = (Group)state.GroupManager.Items[0];
+            Assert.IsType<UserBuddyGroup>(kept);
+            Assert.Equal("Team", kept.Name);
+            Assert.Equal("bob", kept.Items.Single().Name);
+            Assert.False(Filter(BuddyFilterGroup.BuddyGroupType.Online).Expanded);
+        }
+
+        private Group Filter(BuddyFilterGroup.BuddyGroupType type)
+        {
+            return state.GroupManager.Items.OfType<BuddyFilterGroup>().Single(g => g.GroupType == type);
         }
     }
 }

@@ -64,7 +64,7 @@ namespace Comrade.GroupManagement
 		void Instance_ReadyStateChanged(object sender, EventArgs e)
 		{
 			// Set the group manager as the root of the buddy list when we log on, and revert it when we log off.
-			if (App.ReadyState == ReadyState.LoggedOn)
+			if (App.ReadyState == ReadyState.Connected)
 			{
 				// Setting Root rebuilds the entire flat list from the group manager.
 				Root = ApplicationState.Instance.GroupManager;

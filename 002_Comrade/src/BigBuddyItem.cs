@@ -1,0 +1,9 @@
+namespace Comrade
+{
+	/// <summary>
+	/// An ambassador in the ambassadors' group.
+	/// </summary>
+	public class BigBuddyItem : BuddyItem
+	{
+	}
+}
