@@ -1,4 +1,5 @@
 using System;
+using BelbeTia.Presence;
 
 namespace Comrade.UI.WPF
 {

@@ -80,6 +80,8 @@ namespace Comrade
 		private BigBuddyManager _bigBuddyManager;
 		private GroupManager _groupManager;
 		private GroupManagement.BuddyList _buddyList;
+		private BelbeTia.Presence.BuddySyncManager _buddySyncManager;
+		private MetaData.ProfileDataManager _profileDataManager;
 
 		/// <summary>
 		/// The connection to the presence server, for sign-in, buddies and chat.
@@ -124,6 +126,63 @@ namespace Comrade
 		}
 
 		/// <summary>
+		/// Which contacts on other messengers are players here.
+		/// </summary>
+		public BelbeTia.Presence.BuddySyncManager BuddySyncManager
+		{
+			get { return _buddySyncManager; }
+		}
+
+		public MetaData.ProfileDataManager ProfileDataManager
+		{
+			get { return _profileDataManager; }
+		}
+
+		/// <summary>
+		/// The person with this profile ID.
+		/// </summary>
+		public static Person GetPerson(int id)
+		{
+			return Instance.PeopleManager.GetPerson(id);
+		}
+
+		/// <summary>
+		/// Opens, or brings up, the chat with a player.
+		/// </summary>
+		public IChatSession CreateGpSession(int id)
+		{
+			IChatSession session = _chatSessionManager.GetGpSession(_connection.ConnectedProfile.ID, id);
+			UIEvents.OnShowBuddyChat(session, true);
+			return session;
+		}
+
+		/// <summary>
+		/// The signed-in player's own mode.
+		/// </summary>
+		public BelbeTia.Presence.OnlineMode GetOnlineMode()
+		{
+			if (!_connection.IsConnected)
+				return BelbeTia.Presence.OnlineMode.Offline;
+			return GetOnlineMode(_connection.Status);
+		}
+
+		/// <summary>
+		/// Sets the signed-in player's mode; his status text and location stay.
+		/// </summary>
+		public void SetOnlineMode(BelbeTia.Presence.OnlineMode mode)
+		{
+			BelbeTia.GOA.GPStatus status = BelbeTia.GOA.GPStatus.Online;
+			if (mode == BelbeTia.Presence.OnlineMode.Offline)
+				status = BelbeTia.GOA.GPStatus.Offline;
+			else if (mode == BelbeTia.Presence.OnlineMode.Away)
+				status = BelbeTia.GOA.GPStatus.Away;
+			else if (mode == BelbeTia.Presence.OnlineMode.Playing)
+				status = BelbeTia.GOA.GPStatus.Playing;
+			if (status != _connection.Status)
+				_connection.SetStatus(status, _connection.StatusString, _connection.LocationString);
+		}
+
+		/// <summary>
 		/// Signs in, reads the ambassadors and the player's groups, and starts taking in what the
 		/// server sends; the ready state becomes Connected. False when the sign-in failed (the
 		/// connection's Error and LastError tell why).
@@ -138,6 +197,8 @@ namespace Comrade
 			_bigBuddyManager = new BigBuddyManager(_connection);
 			_groupManager = new GroupManager(_connection, _bigBuddyManager);
 			_groupManager.Load(GroupsFile);
+			_buddySyncManager = new BelbeTia.Presence.BuddySyncManager(_connection);
+			_profileDataManager = new MetaData.ProfileDataManager(_connection);
 			if (_buddyList == null)
 				_buddyList = new GroupManagement.BuddyList();
 			_thinkTimer.Interval = 1000;
@@ -190,7 +251,12 @@ namespace Comrade
 		/// </summary>
 		public static BelbeTia.Presence.OnlineMode GetOnlineMode(BelbeTia.Presence.Buddy buddy)
 		{
-			switch (buddy.Status)
+			return GetOnlineMode(buddy.Status);
+		}
+
+		private static BelbeTia.Presence.OnlineMode GetOnlineMode(BelbeTia.GOA.GPStatus status)
+		{
+			switch (status)
 			{
 				case BelbeTia.GOA.GPStatus.Offline:
 					return BelbeTia.Presence.OnlineMode.Offline;

@@ -281,6 +281,10 @@ namespace Comrade.Tests
             bob.SetStatus(GPStatus.Away, "out", "");
             state.Think();
             Assert.Equal(OnlineMode.Away, person.OnlineMode);
+            state.SetOnlineMode(OnlineMode.Playing);
+            bob.Think();
+            Assert.Equal(OnlineMode.Playing, state.GetOnlineMode());
+            Assert.Equal(GPStatus.Playing, bob.Buddies[Alice].Status);
 
             state.Connection.DeleteBuddy(Bob);
             Assert.Null(online.Find(Bob, typeof(BuddyItem)));
@@ -314,7 +318,7 @@ namespace Comrade.Tests
             Assert.Equal(Bob, shown.PrimaryID);
             Assert.Equal("bob", shown.Title);
             Assert.Equal(Bob, shown.Messages.Single().From);
-            Assert.Same(shown, state.ChatSessionManager.GetGpSession(Alice, Bob));
+            Assert.Same(shown, state.CreateGpSession(Bob));
 
             Message received = null;
             bob.MessageReceived += (s, e) => received = e.Message;

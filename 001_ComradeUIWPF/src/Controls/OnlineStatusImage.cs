@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
+using BelbeTia.Presence;
 using Comrade;
 using Comrade.UI.WPF.Util;
 

@@ -1,4 +1,5 @@
 using BelbeTia.Core.Properties;
+using BelbeTia.Presence;
 using System;
 using System.Globalization;
 using System.Windows.Data;
