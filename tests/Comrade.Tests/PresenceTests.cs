@@ -276,6 +276,9 @@ namespace Comrade.Tests
             Person person = state.PeopleManager.GetPerson(Bob);
             Assert.True(person.IsBuddy);
             Assert.Equal(OnlineMode.Online, person.OnlineMode);
+            Comrade.MetaData.ProfileData data = state.ProfileDataManager.GetProfileData(Bob, true);
+            Assert.Equal(1, data.BuddyCount);
+            Assert.Equal(DateTime.Today, data.LastTimeOnline.Date);
 
             bob.Think();
             bob.SetStatus(GPStatus.Away, "out", "");
