@@ -10,19 +10,29 @@ namespace Comrade
 			get { return ApplicationState.Instance.ReadyState; }
 		}
 
-		#region Start-up and notices
+		#region Presence
+		public static BelbeTia.Presence.Connection Connection
+		{
+			get { return ApplicationState.Instance.Connection; }
+		}
+		#endregion
+
+		#region Games
+		#endregion
+
+		#region SmartMatch
+		#endregion
+
+		#region Library
+		#endregion
+
+		#region Start-up
 
 		public static Reactions.Notices Notices
 		{
 			get { return ApplicationState.Instance.Notices; }
 		}
 
-		#endregion
-
-		#region Presence
-		#endregion
-
-		#region Games
 		#endregion
 	}
 }

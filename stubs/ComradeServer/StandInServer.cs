@@ -40,6 +40,7 @@ namespace ComradeServer
         public void Start()
         {
             FileService.Register(this);
+            PresenceService.Register(this);
             UpdateService.Register(this);
             MetricsService.Register(this);
             listener.Prefixes.Add(BaseUrl);
