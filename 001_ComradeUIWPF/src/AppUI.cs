@@ -9,9 +9,7 @@ using BelbeTia.Services;
 using System.Threading;
 using BelbeTia.Controls.WPF;
 using Comrade;
-using Comrade.Servers;
 using Comrade.UI.WPF;
-using Comrade.Downloader;
 
 namespace Comrade.UI.WPF
 {
@@ -29,7 +27,6 @@ namespace Comrade.UI.WPF
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using System.Collections.Specialized;
-    using Comrade.Servers;
 
     public partial class App : Application, System.ComponentModel.INotifyPropertyChanged
     {

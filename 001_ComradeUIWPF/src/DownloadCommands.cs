@@ -183,7 +183,7 @@ namespace Comrade.UI.WPF
 				if(parameter is Record)
 				{
 					Record download = (Record)parameter;
-					return download.State == Record.DownloadState.Completed;
+					return download.State == Record.DownloadState.dsFinished;
 				}
 
 				return false;
@@ -700,7 +700,7 @@ namespace Comrade.UI.WPF
 
 					// The delete-files option is offered, and pre-checked, only when at least one
 					// selected download has completed.
-					if (di.Record != null && di.Record.State == Record.DownloadState.Completed)
+					if (di.Record != null && di.Record.State == Record.DownloadState.dsFinished)
 					{
 						task.Preference ="Also delete actual file(s) from the hard drive";
 						task.IsPreferenceChecked = true;
@@ -771,9 +771,7 @@ namespace Comrade.UI.WPF
 				{
 					// Only paused, queued or stopped records that pass the pre-download check are
 					// resumed; completed, running and errored ones are not touched.
-					if(  (record.State == Record.DownloadState.Paused || 
-						  record.State == Record.DownloadState.Queued || 
-						  record.State == Record.DownloadState.Stopped) && 
+					if(  record.State == Record.DownloadState.dsPending && 
 						  DownloadUtils.PreDownloadCheck(record))
 					{
 						record.IsPaused = false;
@@ -799,7 +797,7 @@ namespace Comrade.UI.WPF
 
 				Record record = (Record)parameter;
 
-				return (record != null && record.State == Record.DownloadState.Error); 
+				return (record != null && record.State == Record.DownloadState.dsError); 
 			}
 
 			protected override void OnExecute(object parameter)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Deployment.Application;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -9,16 +8,12 @@ using System.Windows.Navigation;
 using BelbeTia.Core.Reactions;
 using BelbeTia.Services;
 using BelbeTia.Controls.WPF;
-using BelbeTia.Core.Web;
 using System.Windows.Threading;
 using Comrade.UI.WPF.Pages;
 using System.Windows.Controls.Primitives;
 using System.Text.RegularExpressions;
 using System.Web;
-using Comrade.Routing;
-using BelbeTia.UI.WPF;
 using BelbeTia.Core.Diagnostics;
-using Comrade.UI.WPF.Dialogs.DigitalLibrary;
 using System.Windows.Media.Effects;
 using Comrade.ProfileOptionsEnums;
 using BelbeTia.Downloader;
@@ -148,7 +143,7 @@ namespace Comrade.UI.WPF
             Instance.RestoreAndActivate();
 
             // force to correct tab
-            App.State.ProfileOptions.HomeWindowTab = HomeWindowTab.ProgressPage;
+            App.State.ProfileOptions.HomeWindowTab = HomeWindowTab.Profiles;
 
             Instance.frame.Navigate(page);
         }
@@ -163,7 +158,7 @@ namespace Comrade.UI.WPF
             Instance.RestoreAndActivate();
 
             // force to correct tab
-            App.State.ProfileOptions.HomeWindowTab = HomeWindowTab.ProgressPage;
+            App.State.ProfileOptions.HomeWindowTab = HomeWindowTab.Profiles;
 
             Instance.frame.Navigate(uri, data);
         }
@@ -196,9 +191,9 @@ namespace Comrade.UI.WPF
                     UIEvents.SelectedFileID = activeItem.Record.FileID;
 
                     if (activeItem.IsGame)
-                        ApplicationState.Instance.ProfileOptions.HomeWindowTab = HomeWindowTab.GamesPage;
+                        ApplicationState.Instance.ProfileOptions.HomeWindowTab = HomeWindowTab.MyGames;
                     else
-                        ApplicationState.Instance.ProfileOptions.HomeWindowTab = HomeWindowTab.FilesPage;
+                        ApplicationState.Instance.ProfileOptions.HomeWindowTab = HomeWindowTab.MyFiles;
                 }
             }
 
@@ -215,13 +210,13 @@ namespace Comrade.UI.WPF
             if (item == null)
                 return;
 
-            ApplicationState.Instance.ProfileOptions.HomeWindowTab = item.IsGame ? HomeWindowTab.GamesPage : HomeWindowTab.FilesPage;
+            ApplicationState.Instance.ProfileOptions.HomeWindowTab = item.IsGame ? HomeWindowTab.MyGames : HomeWindowTab.MyFiles;
         }
 
         public static void ShowFiles()
         {
             Instance.RestoreAndActivate();
-            ApplicationState.Instance.ProfileOptions.HomeWindowTab = HomeWindowTab.FilesPage;
+            ApplicationState.Instance.ProfileOptions.HomeWindowTab = HomeWindowTab.MyFiles;
         }
 
         public static void ShowGames(string name)
@@ -231,7 +226,7 @@ namespace Comrade.UI.WPF
             if (!string.IsNullOrEmpty(name))
                 Metrics.TrackAction(null, "comrade://ShowMyGames", "UI", name);
 
-            ApplicationState.Instance.ProfileOptions.HomeWindowTab = HomeWindowTab.GamesPage;
+            ApplicationState.Instance.ProfileOptions.HomeWindowTab = HomeWindowTab.MyGames;
         }
 
         //used to store the last we requested
@@ -260,7 +255,7 @@ namespace Comrade.UI.WPF
         {
             Instance.RestoreAndActivate();
 
-            App.State.ProfileOptions.HomeWindowTab = HomeWindowTab.FindGamesPage;
+            App.State.ProfileOptions.HomeWindowTab = HomeWindowTab.TALRILIXStore;
         }
 
         public static void ShowFindBuddy()
@@ -299,7 +294,7 @@ namespace Comrade.UI.WPF
         public static void ShowSmartMatch()
         {
             Instance.RestoreAndActivate();
-            App.State.ProfileOptions.HomeWindowTab = HomeWindowTab.SmartMatchPage;
+            App.State.ProfileOptions.HomeWindowTab = HomeWindowTab.SmartMatch;
         }
 
         /// <summary>
@@ -331,7 +326,7 @@ namespace Comrade.UI.WPF
         /// <param name="service"></param>
         public static void ShowSmartMatchRecents(Service service)
         {
-            App.State.ProfileOptions.LastSmartMatchTab = Comrade.SmartMatch.SmartMatchTab.RecentServers;
+            App.State.ProfileOptions.LastSmartMatchTab = Comrade.SmartMatch.SmartMatchTab.Recents;
             App.State.ProfileOptions.LastSmartMatchServiceID = service.ID;
             ShowSmartMatch();
         }
@@ -349,7 +344,7 @@ namespace Comrade.UI.WPF
 
             // The tab is set before ShowSmartMatch so the page opens on the server view; the
             // server is queried after the page is shown.
-            App.State.ProfileOptions.LastSmartMatchTab = Comrade.SmartMatch.SmartMatchTab.SmartMatchServer;
+            App.State.ProfileOptions.LastSmartMatchTab = Comrade.SmartMatch.SmartMatchTab.Recents;
             
             ShowSmartMatch(service);
             SmartMatch.SmartMatchControl.ShowServer(serverAndPort);
@@ -427,7 +422,7 @@ namespace Comrade.UI.WPF
             {
                 // Opens the user's profile only when the profile tab is the saved tab and the
                 // frame has shown nothing yet, so an earlier Navigate call is kept.
-                if (App.State.ProfileOptions.HomeWindowTab == HomeWindowTab.ProgressPage
+                if (App.State.ProfileOptions.HomeWindowTab == HomeWindowTab.Profiles
                     && !frame.HasContent)
                 {
                     HomeWindow.ShowProfile(-1);

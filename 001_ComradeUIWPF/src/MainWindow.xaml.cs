@@ -15,7 +15,6 @@ using BelbeTia.Core.Diagnostics;
 using System.Drawing.Printing;
 using Comrade.UI.WPF.Controls;
 using BelbeTia.Controls.WPF;
-using Comrade.UI.WPF.Views;
 
 namespace Comrade.UI.WPF
 {

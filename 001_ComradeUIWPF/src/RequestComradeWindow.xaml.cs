@@ -6,12 +6,8 @@ using System.Collections.Specialized;
 using BelbeTia.Presence;
 using BelbeTia.Controls.WPF;
 using gui = Comrade.UI.WPF;
-using Comrade.StatsAdapters;
-using Comrade.Activities;
 using Properties = Comrade.Properties;
-using BelbeTia.Core.Presence;
 using BelbeTia.Core.Reactions;
-using BelbeTia.Core.Protocols.P2Presence;
 using BelbeTia.Core;
 
 namespace Comrade.UI.WPF

@@ -2,12 +2,9 @@ namespace Comrade.UI.WPF
 {
     using Comrade.UI.WPF.SmartMatch;
     using BelbeTia.DWL;
-    using BelbeTia.DWL.Manager;
     using BelbeTia.Presence;
     using BelbeTia.Servers;
-    using BelbeTia.Servers.Managers;
     using BelbeTia.Services;
-    using BelbetiaHelper;
     using System;
     using System.Collections.Specialized;
     using System.ComponentModel;

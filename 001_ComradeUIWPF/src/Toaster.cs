@@ -1,7 +1,6 @@
 using System;
 using Properties = Comrade.Properties;
 using Comrade.Reactions;
-using Comrade.Activities;
 using BelbeTia.Core.Win32;
 using BelbeTia.Core.Reactions;
 using System.Collections.Specialized;

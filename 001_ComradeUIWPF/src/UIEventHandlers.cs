@@ -10,8 +10,6 @@ using System.Windows.Controls;
 
 using BelbeTia.Core.Win32;
 using BelbeTia.Downloader;
-using BelbeTia.Downloader.Download;
-using BelbeTia.Downloader.Install;
 
 using BelbeTia.Controls.WPF;
 using Comrade.UI.WPF;
@@ -405,7 +403,7 @@ namespace Comrade.UI.WPF
         private static void UIEvents_DownloadStateChanged(object sender, UIEvents.DownloadStateEventArgs e)
         {
             if (e == null || e.Record == null) return;
-            if (e.Record.State == BelbeTia.Downloader.Record.DownloadState.Stopped)
+            if (e.Record.State == BelbeTia.Downloader.Record.DownloadState.dsPending)
             {
                 if (e.Record.DetailedState == BelbeTia.Downloader.Record.DetailedStateEnum.Retrying || e.Record.DetailedState == BelbeTia.Downloader.Record.DetailedStateEnum.PreDownloadRetrying)
                 {

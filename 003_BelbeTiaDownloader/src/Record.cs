@@ -122,11 +122,15 @@ namespace BelbeTia.Downloader
             stateInitialize_RetrievingInfoForFileID = 62,
             stateInitialize_RetrievingManifest = 63,
 
+            // stopped, to be retried once the download folder has been checked
+            Retrying = 64,
+            PreDownloadRetrying = 65,
+
             /// <summary>
             /// state_MAX marks the end of the range; the detailed states are cast by number, so
             /// entries added later must keep the existing values.
             /// </summary>
-            state_MAX = 64,
+            state_MAX = 66,
         }
         #endregion
 

@@ -3,11 +3,8 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Comrade.UI.WPF.MyGames;
 using Comrade.DigitalLibrary;
-using Comrade.DownloadTasks;
-using Comrade.UI.Shell;
-using BelbeTia.Downloader.Record;
+using static BelbeTia.Downloader.Record;
 
 namespace Comrade.UI.WPF.Controls
 {
@@ -31,7 +28,7 @@ namespace Comrade.UI.WPF.Controls
         private void filterDownloads(object sender, FilterEventArgs e)
         {
             DigitalItem item = e.Item as DigitalItem;
-            e.Accepted = item != null && item.Record != null && item.Record.State == DownloadState.Downloading;
+            e.Accepted = item != null && item.Record != null && item.Record.State == DownloadState.dsLoading;
         }
 
 

@@ -5,8 +5,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using Comrade.ProfileOptionsEnums;
-using Comrade.UI.WPF.Dialogs.DigitalLibrary;
-using Comrade.UI.WPF.Dialogs;
 
 namespace Comrade.UI.WPF.Controls
 {

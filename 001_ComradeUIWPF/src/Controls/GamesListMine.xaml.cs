@@ -6,11 +6,9 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using Comrade.DigitalLibrary;
-using Comrade.DownloadTasks;
-using Comrade.UI.WPF.DownloadCommands;
-using Comrade.UI.WPF.MyGames;
+using static Comrade.UI.WPF.DownloadCommands;
 using BelbeTia.Controls.WPF;
-using BelbeTia.Downloader.Record;
+using static BelbeTia.Downloader.Record;
 
 
 namespace Comrade.UI.WPF.Controls
@@ -69,7 +67,7 @@ namespace Comrade.UI.WPF.Controls
                     view.CustomSort = new DigitalItem.LastPlayedSorter();
                     break;
 
-                case ProfileOptionsEnums.PlayerInfoSortGames.PlayDuration:
+                case ProfileOptionsEnums.PlayerInfoSortGames.MostPlayed:
                     view.CustomSort = new DigitalItem.PlayDurationSorter();
                     break;
 
@@ -120,7 +118,7 @@ namespace Comrade.UI.WPF.Controls
                 }
                 else      //just grab the first downloading item
                 {
-                    if ((digitem.Record != null) && (digitem.Record.State != DownloadState.Ready))
+                    if ((digitem.Record != null) && (digitem.Record.State != DownloadState.dsFinished))
                     {
                         // Each non-Ready item overwrites the previous one, so the last such item
                         // in view order ends up selected.

@@ -75,12 +75,12 @@ namespace Comrade.UI.WPF.Controls
                         view.CustomSort = new DigitalItem.NameSorter();
                         break;
                     }
-                case ProfileOptionsEnums.PlayerInfoSortDownloads.DateDownloaded:
+                case ProfileOptionsEnums.PlayerInfoSortDownloads.Date:
                     {
                         view.CustomSort = new DigitalItem.DateDownloadedSorter();
                         break;
                     }
-                case ProfileOptionsEnums.PlayerInfoSortDownloads.IsActive:
+                case ProfileOptionsEnums.PlayerInfoSortDownloads.Active:
                     {
                         view.CustomSort = new DigitalItem.ActiveDownloadSorter();
                         break;
@@ -217,13 +217,13 @@ namespace Comrade.UI.WPF.Controls
                 {
                     listview.SelectedItem = item;
                     listview.ScrollIntoView(item);
-                    ApplicationState.Instance.ProfileOptions.HomeWindowTab = ProfileOptionsEnums.HomeWindowTab.MyDownloads;
+                    ApplicationState.Instance.ProfileOptions.HomeWindowTab = ProfileOptionsEnums.HomeWindowTab.MyFiles;
                     // Remembered so item_PropertyChanged can switch to the games screen if this
                     // item later becomes a game.
                     _isSelectedNotGame = !item.IsGame;
                     return true;
                 }
-                else if (item.Record != null && item.Record.State != Record.DownloadState.Finished)
+                else if (item.Record != null && item.Record.State != Record.DownloadState.dsFinished)
                     lastNonFinished = item;
             }
 

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Comrade.UI.WPF.SmartMatch;
-using Comrade.Util;
 using BelbeTia.Presence;
 
 namespace Comrade.UI.WPF.Controls

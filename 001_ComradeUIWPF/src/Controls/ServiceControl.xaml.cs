@@ -5,11 +5,7 @@ namespace Comrade.UI.WPF.Controls
     using BelbeTia.Core;
     using BelbeTia.DWL;
     using BelbeTia.Presence;
-    using BelbeTia.Presence.Encore.Managers;
-    using BelbeTia.Presence.Managers;
-    using BelbeTia.Purchases;
     using BelbeTia.Servers;
-    using BelbeTia.Servers.Managers;
     using BelbeTia.Services;
     using System.Windows;
     using System.Windows.Controls;

@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using Comrade.UI.WPF.DownloadCommands;
+using static Comrade.UI.WPF.DownloadCommands;
 
 namespace Comrade.UI.WPF.Controls
 {

@@ -114,7 +114,7 @@ namespace Comrade.UI.WPF.SmartMatch
 				case SmartMatchTab.Recents:
 					SmartMatchInfo.ProfileServers.Recents.Remove(serverInfo.JoinIPAndPort);
 					break;
-				case SmartMatchTab.ServerList:
+				case SmartMatchTab.Redial:
 					App.State.ServerManager.Redial.Remove(serverInfo.ServerData);
 					break;
 			}
@@ -183,7 +183,7 @@ namespace Comrade.UI.WPF.SmartMatch
 		/// </summary>
 		public static void ShowServer(string joinIPAndPort)
 		{
-			App.State.ProfileOptions.LastSmartMatchTab = SmartMatchTab.Historic;
+			App.State.ProfileOptions.LastSmartMatchTab = SmartMatchTab.Recents;
 			if (_instance != null)
 				_instance.showServer(joinIPAndPort);
 			else

@@ -1,4 +1,3 @@
-using BelbeTia.Core.Properties;
 using BelbeTia.Presence;
 using System;
 using System.Globalization;
