@@ -53,6 +53,19 @@ namespace BelbeTia.Controls.WPF
 		}
 
 		/// <summary>
+		/// The first open window of the program that is a T, or null.
+		/// </summary>
+		public static T Find<T>() where T : Window
+		{
+			foreach (Window window in Application.Current.Windows)
+			{
+				if (window is T)
+					return (T)window;
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// Centers the window over another one (over the work area of its monitor when it is
 		/// maximized); nothing changes when the other one is missing, hidden or minimized.
 		/// </summary>

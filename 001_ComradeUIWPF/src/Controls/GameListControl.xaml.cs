@@ -3,6 +3,7 @@ namespace Comrade.UI.WPF.Controls
     using Comrade.Functions;
     using Comrade.UI.WPF.Pages;
     using Comrade.UI.WPF.SmartMatch;
+    using BelbeTia.Controls.WPF;
     using BelbeTia.Core;
     using BelbeTia.Servers;
     using System;
@@ -50,7 +51,7 @@ namespace Comrade.UI.WPF.Controls
 
                 SmartMatchPage page = new SmartMatchPage();
                 page.ApplyNavigationParams(new SmartMatchPageNavigationParams(SmartMatchPageOptions.None, game));
-                WPFHelper.Find<MainWindow>().NavigateFromPoint(page,
+                WpfHelper.Find<MainWindow>().NavigateFromPoint(page,
                    h, 0, w, h, p.X, h, TimeSpan.FromMilliseconds(350));
             }
         }

@@ -279,7 +279,7 @@ namespace Comrade.UI.WPF.Controls
 
             foreach (string item in idList)
             {
-                if (Util.IsNumeric(item))
+                if (BelbeTia.Core.Util.IsNumeric(item))
                 {
                     Service serv = ApplicationState.Instance.ServiceManager.GetFromID(int.Parse(item));
                     if (serv == null)
