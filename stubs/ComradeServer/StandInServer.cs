@@ -39,6 +39,7 @@ namespace ComradeServer
 
         public void Start()
         {
+            PatchService.Register(this);
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             thread = new Thread(Serve) { IsBackground = true, Name = "StandInServer" };

@@ -1,0 +1,4 @@
+namespace BelbeTia.Services
+{
+	public delegate void ServiceChangedEventHandler(object sender, ServiceChangedEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace BelbeTia.Services
+{
+	public delegate void ServiceFileChangedEventHandler(object sender, ServiceFileChangedEventArgs e);
+}
