@@ -16,8 +16,30 @@ namespace BelbeTia.DWL
 
 		private readonly Service service;
 		private PatchInfo info;
+		private bool isChecked;
+		private UpdateCheckedHandler updateChecked;
 
-		public event UpdateCheckedHandler UpdateChecked;
+		/// <summary>
+		/// Raised once the check has answered; a handler added after that is called at once.
+		/// </summary>
+		public event UpdateCheckedHandler UpdateChecked
+		{
+			add
+			{
+				lock (this)
+				{
+					updateChecked += value;
+					if (!isChecked)
+						return;
+				}
+				value(this);
+			}
+			remove
+			{
+				lock (this)
+					updateChecked -= value;
+			}
+		}
 
 		/// <summary>
 		/// Starts the check.
@@ -42,8 +64,14 @@ namespace BelbeTia.DWL
 				Log.Warning("Unable to check for a patch of " + service.UniqueName, e.Error);
 			else
 				info = new PatchInfo(service, e.Result);
-			if (UpdateChecked != null)
-				UpdateChecked(this);
+			UpdateCheckedHandler handler;
+			lock (this)
+			{
+				isChecked = true;
+				handler = updateChecked;
+			}
+			if (handler != null)
+				handler(this);
 		}
 	}
 }
