@@ -14,6 +14,10 @@ namespace Comrade
 		#endregion
 
 		#region Games
+		public static BelbeTia.Services.ServiceManager ServiceManager
+		{
+			get { return ApplicationState.Instance.ServiceManager; }
+		}
 		#endregion
 	}
 }

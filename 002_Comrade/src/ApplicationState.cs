@@ -76,6 +76,23 @@ namespace Comrade
 		#endregion
 
 		#region Games
+		private readonly BelbeTia.Services.ServiceManager _serviceManager = new BelbeTia.Services.ServiceManager();
+
+		/// <summary>
+		/// The services catalogue, with the installed games and their patches.
+		/// </summary>
+		public BelbeTia.Services.ServiceManager ServiceManager
+		{
+			get { return _serviceManager; }
+		}
+
+		/// <summary>
+		/// The games are the services the program supports (the catalogue's game entries).
+		/// </summary>
+		public static bool IsServiceSupported(BelbeTia.Services.Service service)
+		{
+			return service is BelbeTia.Services.GameService;
+		}
 		#endregion
 	}
 }

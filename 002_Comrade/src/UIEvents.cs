@@ -9,6 +9,16 @@ namespace Comrade
 		#endregion
 
 		#region Games
+		/// <summary>
+		/// A game's options or the games lists changed (raised with null arguments for the lists).
+		/// </summary>
+		public static event System.ComponentModel.PropertyChangedEventHandler ProfileServiceOptionChanged;
+
+		public static void OnProfileServiceOptionChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+		{
+			if (ProfileServiceOptionChanged != null)
+				ProfileServiceOptionChanged(sender, e);
+		}
 		#endregion
 	}
 }

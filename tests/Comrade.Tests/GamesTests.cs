@@ -1,11 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using BelbeTia.DWL;
 using BelbeTia.Services;
 using Microsoft.Win32;
-using UACComrade;
 using Xunit;
 
 namespace Comrade.Tests
@@ -46,56 +46,63 @@ namespace Comrade.Tests
         }
 
         [Fact]
-        public void DetectsTheGamesWhoseExecutableIsWhereTheCatalogueSays()
+        public void ListsAsInstalledTheGamesWhoseExecutableIsWhereTheCatalogueSays()
         {
             InstallGame(Path.Combine(folder, "quake3.exe"), 0);
             string programFiles = Environment.GetEnvironmentVariable("ProgramFiles");
             Environment.SetEnvironmentVariable("ProgramFiles", folder);
+            ServiceCollections collections = new ServiceCollections();
             try
             {
                 InstallGame(Path.Combine(folder, "Wolfenstein - Enemy Territory", "ET.exe"), 0);
-                ServiceManager manager = new ServiceManager();
+                new ApplicationState();
+                collections.Initialize();
 
-                Assert.True(manager.GetFromScope("quake3").Installed);
-                Assert.Equal(Path.Combine(folder, "quake3.exe"), manager.GetFromScope("quake3").RunPath);
-                Assert.True(manager.GetFromScope("et").Installed);
-                Assert.False(manager.GetFromScope("cod4").Installed);
-                Assert.Null(manager.GetFromScope("cod4").RunPath);
-                Assert.IsType<GameService>(manager.GetFromID(1));
-                Assert.IsNotType<GameService>(manager.GetFromScope("_comrade"));
+                Service quake3 = App.ServiceManager.GetFromScope("quake3");
+                Assert.Equal(new[] { quake3, App.ServiceManager.GetFromScope("et") }, collections.InstalledGames.Select(i => i.Service));
+                Assert.Equal(Path.Combine(folder, "quake3.exe"), quake3.RunPath);
+                Assert.Null(App.ServiceManager.GetFromScope("cod4").RunPath);
+                // All supported games: the catalogue's games, not the program's own entry.
+                Assert.Equal(6, collections.AllGames.Count);
+                Assert.DoesNotContain(App.ServiceManager.GetFromScope("_comrade"), collections.AllGames);
 
-                // A scan after the game went away finds it gone and says so.
+                // A scan after the game went away finds it gone.
                 File.Delete(Path.Combine(folder, "quake3.exe"));
-                Service changed = null;
-                bool refreshed = false;
-                manager.ServiceChanged += (s, e) => changed = e.Service;
-                manager.ServicesRefreshed += (s, e) => refreshed = true;
-                manager.Refresh();
-                Assert.Same(manager.GetFromScope("quake3"), changed);
-                Assert.False(changed.Installed);
-                Assert.True(refreshed);
+                App.ServiceManager.Refresh();
+                Assert.False(quake3.Installed);
+                Assert.Equal(new[] { App.ServiceManager.GetFromScope("et") }, collections.InstalledGames.Select(i => i.Service));
             }
             finally
             {
+                collections.Close();
                 Environment.SetEnvironmentVariable("ProgramFiles", programFiles);
             }
         }
 
         [Fact]
-        public void LaunchesTheGameWithItsArgumentsAndSaysWhileItRuns()
+        public void LaunchesTheGameWithItsArgumentsAndKnowsWhileItRuns()
         {
             InstallGame(Path.Combine(folder, "quake3.exe"), 2);
-            Service quake3 = new ServiceManager().GetFromScope("quake3");
-            IUACActions launcher = new UACActions();
+            ServiceManager manager = new ServiceManager();
+            Service quake3 = manager.GetFromScope("quake3");
+            ProcessMonitor monitor = new ProcessMonitor();
+            ManualResetEvent ended = new ManualResetEvent(false);
+            monitor.ActiveProcessChanged += (s, e) => { if (monitor.ActiveProcess == null) ended.Set(); };
 
-            launcher.LaunchGame(quake3.RunPath, quake3.GetRunArguments("10.0.0.1:27960"));
-            Assert.Equal(LaunchResult.AlreadyRunning, launcher.GetLaunchResult());
-            Assert.Equal(LaunchResult.Exited, launcher.WaitForLaunchResult());
-            Assert.Equal(0, launcher.GetExitCode());
+            Assert.True(monitor.Launch(quake3, "10.0.0.1:27960"));
+            Assert.Same(quake3, monitor.ActiveProcess.Service);
+            Assert.Same(monitor.ActiveProcess, monitor.Find(quake3));
+            // Already running: not started again.
+            Assert.False(monitor.Launch(quake3, null));
+            Assert.Single(monitor.RunningProcesses);
+
+            Assert.True(ended.WaitOne(10000));
+            Assert.Null(monitor.Find(quake3));
             Assert.Equal("+set r_fullscreen 1 +connect 10.0.0.1:27960", File.ReadAllText(Path.Combine(folder, "args.txt")).Trim());
 
-            launcher.LaunchGame(Path.Combine(folder, "missing.exe"), "");
-            Assert.Equal(LaunchResult.Failed, launcher.GetLaunchResult());
+            // A game that is not installed does not start.
+            Assert.False(monitor.Launch(manager.GetFromScope("cod4"), null));
+            Assert.Empty(monitor.RunningProcesses);
         }
 
         [Fact]
