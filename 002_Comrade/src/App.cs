@@ -11,6 +11,10 @@ namespace Comrade
 		}
 
 		#region Presence
+		public static BelbeTia.Presence.Connection Connection
+		{
+			get { return ApplicationState.Instance.Connection; }
+		}
 		#endregion
 
 		#region Games
@@ -18,6 +22,21 @@ namespace Comrade
 		{
 			get { return ApplicationState.Instance.ServiceManager; }
 		}
+		#endregion
+
+		#region SmartMatch
+		#endregion
+
+		#region Library
+		#endregion
+
+		#region Start-up
+
+		public static Reactions.Notices Notices
+		{
+			get { return ApplicationState.Instance.Notices; }
+		}
+
 		#endregion
 	}
 }

@@ -1,5 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.Windows.Forms;
+
+using Comrade.Reactions;
 
 namespace Comrade
 {
@@ -12,10 +15,14 @@ namespace Comrade
 		private static ApplicationState _instance;
 		private ReadyState _readyState = ReadyState.Login;
 
-		// It takes the ApplicationSetup as soon as that is in the build (start-up issue).
-		public ApplicationState()
+		/// <summary>
+		/// The state of the program that <paramref name="setup"/> has set up.
+		/// </summary>
+		public ApplicationState(ApplicationSetup setup)
 		{
 			_instance = this;
+			SynchronizingObject = setup.SynchronizingObject;
+			CommandLine = setup.CommandLine;
 		}
 
 		/// <summary>
@@ -73,6 +80,236 @@ namespace Comrade
 		}
 
 		#region Presence
+		private readonly BelbeTia.Presence.Connection _connection = new BelbeTia.Presence.Connection();
+		private readonly ChatSessionManager _chatSessionManager = new ChatSessionManager();
+		private readonly Timer _thinkTimer = new Timer();
+		private PeopleManager _peopleManager;
+		private BigBuddyManager _bigBuddyManager;
+		private GroupManager _groupManager;
+		private GroupManagement.BuddyList _buddyList;
+		private BelbeTia.Presence.BuddySyncManager _buddySyncManager;
+		private MetaData.ProfileDataManager _profileDataManager;
+
+		/// <summary>
+		/// The connection to the presence server, for sign-in, buddies and chat.
+		/// </summary>
+		public BelbeTia.Presence.Connection Connection
+		{
+			get { return _connection; }
+		}
+
+		/// <summary>
+		/// The people of the signed-in player's world; null while nobody is signed in.
+		/// </summary>
+		public PeopleManager PeopleManager
+		{
+			get { return _peopleManager; }
+		}
+
+		public ChatSessionManager ChatSessionManager
+		{
+			get { return _chatSessionManager; }
+		}
+
+		public BigBuddyManager BigBuddyManager
+		{
+			get { return _bigBuddyManager; }
+		}
+
+		/// <summary>
+		/// The root of the signed-in player's buddy list tree.
+		/// </summary>
+		public GroupManager GroupManager
+		{
+			get { return _groupManager; }
+		}
+
+		/// <summary>
+		/// The buddy list tree, flattened for the buddy list window.
+		/// </summary>
+		public GroupManagement.BuddyList BuddyList
+		{
+			get { return _buddyList; }
+		}
+
+		/// <summary>
+		/// Which contacts on other messengers are players here.
+		/// </summary>
+		public BelbeTia.Presence.BuddySyncManager BuddySyncManager
+		{
+			get { return _buddySyncManager; }
+		}
+
+		public MetaData.ProfileDataManager ProfileDataManager
+		{
+			get { return _profileDataManager; }
+		}
+
+		/// <summary>
+		/// The person with this profile ID.
+		/// </summary>
+		public static Person GetPerson(int id)
+		{
+			return Instance.PeopleManager.GetPerson(id);
+		}
+
+		/// <summary>
+		/// Opens, or brings up, the chat with a player.
+		/// </summary>
+		public IChatSession CreateGpSession(int id)
+		{
+			IChatSession session = _chatSessionManager.GetGpSession(_connection.ConnectedProfile.ID, id);
+			UIEvents.OnShowBuddyChat(session, true);
+			return session;
+		}
+
+		/// <summary>
+		/// The signed-in player's own mode.
+		/// </summary>
+		public BelbeTia.Presence.OnlineMode GetOnlineMode()
+		{
+			if (!_connection.IsConnected)
+				return BelbeTia.Presence.OnlineMode.Offline;
+			return GetOnlineMode(_connection.Status);
+		}
+
+		/// <summary>
+		/// Sets the signed-in player's mode; his status text and location stay.
+		/// </summary>
+		public void SetOnlineMode(BelbeTia.Presence.OnlineMode mode)
+		{
+			BelbeTia.GOA.GPStatus status = BelbeTia.GOA.GPStatus.Online;
+			if (mode == BelbeTia.Presence.OnlineMode.Offline)
+				status = BelbeTia.GOA.GPStatus.Offline;
+			else if (mode == BelbeTia.Presence.OnlineMode.Away)
+				status = BelbeTia.GOA.GPStatus.Away;
+			else if (mode == BelbeTia.Presence.OnlineMode.Playing)
+				status = BelbeTia.GOA.GPStatus.Playing;
+			if (status != _connection.Status)
+				_connection.SetStatus(status, _connection.StatusString, _connection.LocationString);
+		}
+
+		/// <summary>
+		/// Signs in, reads the ambassadors and the player's groups, and starts taking in what the
+		/// server sends; the ready state becomes Connected. False when the sign-in failed (the
+		/// connection's Error and LastError tell why).
+		/// </summary>
+		public bool LogOn(string login, string password)
+		{
+			if (!_connection.Connect(login, password))
+				return false;
+			_connection.MessageReceived += Connection_MessageReceived;
+			_connection.BuddyRequestReceived += Connection_BuddyRequestReceived;
+			_peopleManager = new PeopleManager(_connection);
+			_bigBuddyManager = new BigBuddyManager(_connection);
+			_groupManager = new GroupManager(_connection, _bigBuddyManager);
+			_groupManager.Load(GroupsFile);
+			_buddySyncManager = new BelbeTia.Presence.BuddySyncManager(_connection);
+			_profileDataManager = new MetaData.ProfileDataManager(_connection);
+			if (_buddyList == null)
+				_buddyList = new GroupManagement.BuddyList();
+			_thinkTimer.Interval = 1000;
+			_thinkTimer.Tick -= ThinkTimer_Tick;
+			_thinkTimer.Tick += ThinkTimer_Tick;
+			_thinkTimer.Start();
+			SetReadyState(ReadyState.Connected);
+			return true;
+		}
+
+		/// <summary>
+		/// Closes the chats, keeps the changed groups and signs out; the ready state goes through
+		/// LoggingOff back to Login.
+		/// </summary>
+		public bool LogOff()
+		{
+			if (_peopleManager == null)
+				return false;
+			SetReadyState(ReadyState.LoggingOff);
+			_thinkTimer.Stop();
+			_connection.MessageReceived -= Connection_MessageReceived;
+			_connection.BuddyRequestReceived -= Connection_BuddyRequestReceived;
+			_chatSessionManager.Close();
+			if (_buddyList.IsDirty)
+			{
+				_groupManager.Save(GroupsFile);
+				_buddyList.IsDirty = false;
+			}
+			_groupManager.Destroy();
+			_peopleManager.Close();
+			_peopleManager = null;
+			_connection.Disconnect();
+			SetReadyState(ReadyState.Login);
+			return true;
+		}
+
+		/// <summary>
+		/// Takes in what the presence server sent and tidies the people; the program calls it every
+		/// second while signed in.
+		/// </summary>
+		public void Think()
+		{
+			_connection.Think();
+			if (_peopleManager != null)
+				_peopleManager.Think();
+		}
+
+		/// <summary>
+		/// The mode a buddy is seen in, from his status.
+		/// </summary>
+		public static BelbeTia.Presence.OnlineMode GetOnlineMode(BelbeTia.Presence.Buddy buddy)
+		{
+			return GetOnlineMode(buddy.Status);
+		}
+
+		private static BelbeTia.Presence.OnlineMode GetOnlineMode(BelbeTia.GOA.GPStatus status)
+		{
+			switch (status)
+			{
+				case BelbeTia.GOA.GPStatus.Offline:
+					return BelbeTia.Presence.OnlineMode.Offline;
+				case BelbeTia.GOA.GPStatus.Away:
+					return BelbeTia.Presence.OnlineMode.Away;
+				case BelbeTia.GOA.GPStatus.Playing:
+				case BelbeTia.GOA.GPStatus.Staging:
+					return BelbeTia.Presence.OnlineMode.Playing;
+				default:
+					return BelbeTia.Presence.OnlineMode.Online;
+			}
+		}
+
+		/// <summary>
+		/// A location can be followed when it names a server to join.
+		/// </summary>
+		public bool CanGoToLocation(BelbeTia.Presence.Location location)
+		{
+			return location != null && location.Link != BelbeTia.GOA.LocationLink.None && location.Address.Length > 0;
+		}
+
+		private string GroupsFile
+		{
+			get { return System.IO.Path.Combine(_connection.ConnectedProfile.DataRoot, "groups.txt"); }
+		}
+
+		private void ThinkTimer_Tick(object sender, EventArgs e)
+		{
+			Think();
+		}
+
+		/// <summary>
+		/// A message goes to the chat session with its sender, which is opened if need be.
+		/// </summary>
+		private void Connection_MessageReceived(object sender, BelbeTia.Presence.MessageEventArgs e)
+		{
+			IChatSession session = _chatSessionManager.GetGpSession(e.Message);
+			session.Messages.Add(e.Message);
+			UIEvents.OnShowBuddyChat(session, false);
+			UIEvents.OnSoundNewMessage(session, false);
+		}
+
+		private void Connection_BuddyRequestReceived(object sender, BelbeTia.Presence.MessageEventArgs e)
+		{
+			UIEvents.OnShowBuddyAuthorization(e.Message, false);
+		}
 		#endregion
 
 		#region Games
@@ -93,6 +330,36 @@ namespace Comrade
 		{
 			return service is BelbeTia.Services.GameService;
 		}
+		#endregion
+
+		#region SmartMatch
+		#endregion
+
+		#region Library
+		#endregion
+
+		#region Start-up
+
+		private readonly Notices _notices = new Notices();
+
+		/// <summary>
+		/// The UI thread, which timers and process events are handed to.
+		/// </summary>
+		public ISynchronizeInvoke SynchronizingObject { get; private set; }
+
+		/// <summary>
+		/// The command line to act on: the program's own, or a later copy's that asks for another login.
+		/// </summary>
+		public CommandLine CommandLine { get; set; }
+
+		/// <summary>
+		/// The alerts, newest first.
+		/// </summary>
+		public Notices Notices
+		{
+			get { return _notices; }
+		}
+
 		#endregion
 	}
 }

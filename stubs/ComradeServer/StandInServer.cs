@@ -39,6 +39,10 @@ namespace ComradeServer
 
         public void Start()
         {
+            FileService.Register(this);
+            PresenceService.Register(this);
+            UpdateService.Register(this);
+            MetricsService.Register(this);
             PatchService.Register(this);
             listener.Prefixes.Add(BaseUrl);
             listener.Start();

@@ -55,7 +55,7 @@ namespace Comrade.Tests
             try
             {
                 InstallGame(Path.Combine(folder, "Wolfenstein - Enemy Territory", "ET.exe"), 0);
-                new ApplicationState();
+                new ApplicationState(new ApplicationSetup());
                 collections.Initialize();
 
                 Service quake3 = App.ServiceManager.GetFromScope("quake3");
