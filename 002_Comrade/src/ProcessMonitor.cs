@@ -8,8 +8,8 @@ using UACComrade;
 namespace Comrade
 {
 	/// <summary>
-	/// Knows the games (launched here) and patches (run by a ProcessWatcher) that are running; the
-	/// newest of them is the active process.
+	/// Knows the games (launched here) and the patches (run through a ProcessWatcher) that are
+	/// running; the newest of them is the active process.
 	/// </summary>
 	public class ProcessMonitor : IProcessMonitor
 	{
@@ -30,13 +30,7 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// Where the end of a game is told (the program's UI thread); with none it is told on the
-		/// thread that waited for it.
-		/// </summary>
-		public ISynchronizeInvoke SynchronizingObject { get; set; }
-
-		/// <summary>
-		/// The running game of this service, or null.
+		/// The running game (or patch) of this service, or null.
 		/// </summary>
 		public RunningProcess Find(Service service)
 		{
@@ -66,7 +60,8 @@ namespace Comrade
 			Thread wait = new Thread(delegate()
 			{
 				launcher.WaitForLaunchResult();
-				ISynchronizeInvoke sync = SynchronizingObject;
+				// The end is told on the UI thread, as the ProcessWatcher's is.
+				ISynchronizeInvoke sync = ApplicationState.Instance.SynchronizingObject;
 				if (sync != null && sync.InvokeRequired)
 					sync.Invoke(new Action<RunningProcess>(Remove), new object[] { process });
 				else
@@ -75,6 +70,23 @@ namespace Comrade
 			wait.IsBackground = true;
 			wait.Start();
 			return true;
+		}
+
+		/// <summary>
+		/// Opens a file (a patch of <paramref name="service"/>'s game) through a ProcessWatcher and
+		/// follows it until it ends; null when it could not start (<paramref name="processEnded"/> is
+		/// called either way).
+		/// </summary>
+		public ProcessWatcher Watch(string path, Service service, ProcessWatcher.ProcessEndedDelegate processEnded)
+		{
+			RunningProcess process = new RunningProcess(path, service);
+			Add(process);
+			return ProcessWatcher.CreateProcessWatcher(path, delegate()
+			{
+				Remove(process);
+				if (processEnded != null)
+					processEnded();
+			});
 		}
 
 		private void Add(RunningProcess process)

@@ -3,8 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using BelbeTia.Core.Reactions;
 using BelbeTia.DWL;
 using BelbeTia.Services;
+using Comrade.Reactions;
 using Microsoft.Win32;
 using Xunit;
 
@@ -83,8 +85,8 @@ namespace Comrade.Tests
         public void LaunchesTheGameWithItsArgumentsAndKnowsWhileItRuns()
         {
             InstallGame(Path.Combine(folder, "quake3.exe"), 2);
-            ServiceManager manager = new ServiceManager();
-            Service quake3 = manager.GetFromScope("quake3");
+            new ApplicationState(new ApplicationSetup());
+            Service quake3 = App.ServiceManager.GetFromScope("quake3");
             ProcessMonitor monitor = new ProcessMonitor();
             ManualResetEvent ended = new ManualResetEvent(false);
             monitor.ActiveProcessChanged += (s, e) => { if (monitor.ActiveProcess == null) ended.Set(); };
@@ -101,7 +103,17 @@ namespace Comrade.Tests
             Assert.Equal("+set r_fullscreen 1 +connect 10.0.0.1:27960", File.ReadAllText(Path.Combine(folder, "args.txt")).Trim());
 
             // A game that is not installed does not start.
-            Assert.False(monitor.Launch(manager.GetFromScope("cod4"), null));
+            Assert.False(monitor.Launch(App.ServiceManager.GetFromScope("cod4"), null));
+            Assert.Empty(monitor.RunningProcesses);
+
+            // A patch run through a ProcessWatcher is a running process of its game until it ends.
+            string patch = Path.Combine(folder, "patch", "q3-132.exe");
+            InstallGame(patch, 1);
+            ended.Reset();
+            Assert.NotNull(monitor.Watch(patch, quake3, () => ended.Set()));
+            Assert.Equal(patch, monitor.Find(quake3).Path);
+            Assert.False(monitor.Launch(quake3, null));
+            Assert.True(ended.WaitOne(10000));
             Assert.Empty(monitor.RunningProcesses);
         }
 
@@ -109,7 +121,8 @@ namespace Comrade.Tests
         public void TheInstalledGamesGetTheirNewestListedPatch()
         {
             InstallGame(Path.Combine(folder, "quake3.exe"), 0);
-            ServiceManager manager = new ServiceManager();
+            new ApplicationState(new ApplicationSetup());
+            ServiceManager manager = App.ServiceManager;
             for (int i = 0; i < 100 && !manager.IsPatchInfoLoaded; i++)
                 Thread.Sleep(100);
 
@@ -120,6 +133,14 @@ namespace Comrade.Tests
             Assert.Equal(0, patch.FilePlanetID);
             Assert.False(patch.IsMandatory);
             Assert.Equal("http://127.0.0.1:18080/patch/files/q3-132.patch", patch.DownloadURL);
+
+            // It makes the patch notice, which goes to the patch when acted on.
+            PatchInfo activated = null;
+            App.Notices.Add(PatchNotice.CreateNotice(patch, p => activated = p));
+            INotice notice = App.Notices.Find(typeof(PatchNotice), patch);
+            Assert.Equal("Patch Available: Quake III", ((PatchNotice)notice).Description);
+            notice.Notice();
+            Assert.Same(patch, activated);
 
             // A game with no patch listed gets the null patch.
             ManualResetEvent checkedCod4 = new ManualResetEvent(false);
