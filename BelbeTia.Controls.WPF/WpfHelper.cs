@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Windows;
+using BelbeTia.Core.Win32;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
@@ -81,13 +82,13 @@ namespace BelbeTia.Controls.WPF
 
 			Point topLeft = toDevice.Transform(bounds.TopLeft);
 			Point bottomRight = toDevice.Transform(bounds.BottomRight);
-			NativeMethods.RECT rect = new NativeMethods.RECT();
+			RECT rect = new RECT();
 			rect.left = (int)topLeft.X;
 			rect.top = (int)topLeft.Y;
 			rect.right = (int)bottomRight.X;
 			rect.bottom = (int)bottomRight.Y;
 
-			NativeMethods.MONITORINFO info;
+			MONITORINFO info;
 			if (!NativeMethods.ReadMonitorInfo(NativeMethods.MonitorFromRect(ref rect, NativeMethods.MONITOR_DEFAULTTONEAREST), out info))
 				return SystemParameters.WorkArea;
 
@@ -154,8 +155,8 @@ namespace BelbeTia.Controls.WPF
 			if (processId == (uint)Process.GetCurrentProcess().Id)
 				return IntPtr.Zero;
 
-			NativeMethods.RECT rect;
-			NativeMethods.MONITORINFO info;
+			RECT rect;
+			MONITORINFO info;
 			if (!NativeMethods.GetWindowRect(hwnd, out rect) ||
 				!NativeMethods.ReadMonitorInfo(NativeMethods.MonitorFromWindow(hwnd, NativeMethods.MONITOR_DEFAULTTONEAREST), out info))
 				return IntPtr.Zero;

@@ -43,7 +43,6 @@ namespace ComradeServer
             PresenceService.Register(this);
             UpdateService.Register(this);
             MetricsService.Register(this);
-            PatchService.Register(this);
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             thread = new Thread(Serve) { IsBackground = true, Name = "StandInServer" };

@@ -1,5 +1,6 @@
-// Stand-in for the application update service, not the real one: answers the newest version of a
-// distribution from data/updates.txt and serves its patch files from data/patches.
+// Stand-in for the application update service and the games' patch list, not the real ones: answers the
+// newest version of a distribution (data/updates.txt, files in data/patches) or the newest patch of a game
+// (data/gamepatches.txt, files in data/gamepatches).
 using System.IO;
 using System.Net;
 
@@ -9,19 +10,21 @@ namespace ComradeServer
     {
         public static void Register(StandInServer server)
         {
-            server.Map("update", ctx => Answer(server, ctx));
+            server.Map("update", ctx => Answer(server, ctx, "distid", "updates.txt", "patches"));
+            server.Map("patch", ctx => Answer(server, ctx, "service", "gamepatches.txt", "gamepatches"));
         }
 
         /// <summary>
-        /// update?distid=N answers "version TAB name TAB patch url TAB mandatory" of the newest version
-        /// of distribution N (nothing when there is none); update/patches/FILE sends the patch file.
+        /// update?distid=N answers "version TAB name TAB patch url TAB mandatory" of the newest version of
+        /// distribution N, patch?service=NAME "version TAB file id TAB download url TAB mandatory" of the newest
+        /// patch of game NAME (nothing when there is none); ROUTE/FOLDER/FILE sends the patch file.
         /// </summary>
-        private static void Answer(StandInServer server, HttpListenerContext ctx)
+        private static void Answer(StandInServer server, HttpListenerContext ctx, string key, string table, string folder)
         {
             string[] segments = ctx.Request.Url.AbsolutePath.Trim('/').Split('/');
-            if (segments.Length == 3 && segments[1] == "patches")
+            if (segments.Length == 3 && segments[1] == folder)
             {
-                string file = Path.Combine(server.DataDir, "patches", Path.GetFileName(segments[2]));
+                string file = Path.Combine(server.DataDir, folder, Path.GetFileName(segments[2]));
                 if (File.Exists(file))
                     StandInServer.Reply(ctx, 200, "application/octet-stream", File.ReadAllBytes(file));
                 else
@@ -30,13 +33,13 @@ namespace ComradeServer
             }
 
             string[] newest = null;
-            foreach (string[] row in server.ReadTable("updates.txt"))
+            foreach (string[] row in server.ReadTable(table))
             {
-                if (row[0] == ctx.Request.QueryString["distid"] && (newest == null || int.Parse(row[1]) > int.Parse(newest[1])))
+                if (row[0] == ctx.Request.QueryString[key] && (newest == null || int.Parse(row[1]) > int.Parse(newest[1])))
                     newest = row;
             }
             string body = newest == null ? string.Empty
-                : string.Join("\t", newest[1], newest[2], server.BaseUrl + "update/patches/" + newest[3], newest[4]);
+                : string.Join("\t", newest[1], newest[2], server.BaseUrl + segments[0] + "/" + folder + "/" + newest[3], newest[4]);
             StandInServer.Reply(ctx, 200, "text/plain", body);
         }
     }

@@ -132,7 +132,7 @@ namespace Comrade.Tests
             Assert.Equal("132", patch.NewVerID);
             Assert.Equal(0, patch.FilePlanetID);
             Assert.False(patch.IsMandatory);
-            Assert.Equal("http://127.0.0.1:18080/patch/files/q3-132.patch", patch.DownloadURL);
+            Assert.Equal("http://127.0.0.1:18080/patch/gamepatches/q3-132.patch", patch.DownloadURL);
 
             // It makes the patch notice, which goes to the patch when acted on.
             PatchInfo activated = null;
