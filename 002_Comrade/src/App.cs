@@ -18,6 +18,10 @@ namespace Comrade
 		#endregion
 
 		#region Games
+		public static BelbeTia.Services.ServiceManager ServiceManager
+		{
+			get { return ApplicationState.Instance.ServiceManager; }
+		}
 		#endregion
 
 		#region SmartMatch
