@@ -36,7 +36,7 @@ namespace Comrade.UI.WPF
 
         internal static void ShowSplash()
         {
-            splash = new SplashScreen("Images\\comradeLogo800x400.png");
+            splash = new SplashScreen("Images/comradeLogo800x400.png");
             splash.Show(false);
         }
         internal static void CloseSplash()
