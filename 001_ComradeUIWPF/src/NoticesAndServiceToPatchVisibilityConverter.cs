@@ -4,6 +4,7 @@ using System.Windows.Data;
 using Comrade.Reactions;
 using BelbeTia.Core.Reactions;
 using BelbeTia.Services;
+using Notices = Comrade.Reactions.Notices;
 
 namespace Comrade.UI.WPF
 {
