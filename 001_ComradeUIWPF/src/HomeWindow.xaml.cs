@@ -344,7 +344,7 @@ namespace Comrade.UI.WPF
 
             // The tab is set before ShowSmartMatch so the page opens on the server view; the
             // server is queried after the page is shown.
-            App.State.ProfileOptions.LastSmartMatchTab = Comrade.SmartMatch.SmartMatchTab.Recents;
+            App.State.ProfileOptions.LastSmartMatchTab = Comrade.SmartMatch.SmartMatchTab.Buddies;
             
             ShowSmartMatch(service);
             SmartMatch.SmartMatchControl.ShowServer(serverAndPort);

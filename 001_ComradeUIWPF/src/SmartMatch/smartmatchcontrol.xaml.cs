@@ -178,12 +178,12 @@ namespace Comrade.UI.WPF.SmartMatch
 		}
 
 		/// <summary>
-		/// Static entry point: it switches the profile to the Historic tab, and if no control
+		/// Static entry point: it switches the profile to the Buddies tab, and if no control
 		/// exists yet the address is kept for Loaded.
 		/// </summary>
 		public static void ShowServer(string joinIPAndPort)
 		{
-			App.State.ProfileOptions.LastSmartMatchTab = SmartMatchTab.Recents;
+			App.State.ProfileOptions.LastSmartMatchTab = SmartMatchTab.Buddies;
 			if (_instance != null)
 				_instance.showServer(joinIPAndPort);
 			else
