@@ -292,6 +292,15 @@ namespace Comrade.UI.WPF.SmartMatch
 			if (serverInfo != null) updatePlayersOnServer(serverInfo.JoinIPAndPort);
 		}
 
+		/// <summary>
+		/// Opens SmartMatch on the game a page is given, when it is a game the program knows.
+		/// </summary>
+		public void Initialize(Comrade.UI.WPF.Pages.SmartMatchPageOptions option, object game)
+		{
+			if (game is BelbeTia.Services.Service)
+				Service = (BelbeTia.Services.Service)game;
+		}
+
 		public void SaveSettings()
 		{
 			smartMatchInfo.SaveUserSettings();
