@@ -150,10 +150,10 @@ namespace Comrade.UI.WPF
             // An empty name or a built-in group name, compared without case, files the person into
             // the first search group rather than a group by that name.
             if (String.IsNullOrEmpty(nickname)
-                || String.Compare(nickname, Properties.Resources.AllGroupName, true) == 0
-                || String.Compare(nickname, Properties.Resources.OfflineGroupName, true) == 0
-                || String.Compare(nickname, Properties.Resources.OnlineGroupName, true) == 0
-                || String.Compare(nickname, Properties.Resources.BigBuddies, true) == 0)
+                || String.Compare(nickname, Comrade.Properties.Resources.AllGroupName, true) == 0
+                || String.Compare(nickname, Comrade.Properties.Resources.OfflineGroupName, true) == 0
+                || String.Compare(nickname, Comrade.Properties.Resources.OnlineGroupName, true) == 0
+                || String.Compare(nickname, Comrade.Properties.Resources.BigBuddies, true) == 0)
             {
                 foreach (Item item in manager.Items)
                 {
