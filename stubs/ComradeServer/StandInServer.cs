@@ -40,6 +40,7 @@ namespace ComradeServer
         public void Start()
         {
             FileService.Register(this);
+            ProductService.Register(this);
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             thread = new Thread(Serve) { IsBackground = true, Name = "StandInServer" };
