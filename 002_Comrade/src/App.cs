@@ -11,9 +11,17 @@ namespace Comrade
 		}
 
 		#region Presence
+		public static BelbeTia.Presence.Connection Connection
+		{
+			get { return ApplicationState.Instance.Connection; }
+		}
 		#endregion
 
 		#region Games
+		public static BelbeTia.Services.ServiceManager ServiceManager
+		{
+			get { return ApplicationState.Instance.ServiceManager; }
+		}
 		#endregion
 
 		#region SmartMatch
@@ -23,6 +31,12 @@ namespace Comrade
 		#endregion
 
 		#region Start-up
+
+		public static Reactions.Notices Notices
+		{
+			get { return ApplicationState.Instance.Notices; }
+		}
+
 		#endregion
 	}
 }

@@ -40,6 +40,9 @@ namespace ComradeServer
         public void Start()
         {
             FileService.Register(this);
+            PresenceService.Register(this);
+            UpdateService.Register(this);
+            MetricsService.Register(this);
             ProductService.Register(this);
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
