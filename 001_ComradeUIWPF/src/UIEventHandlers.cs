@@ -231,6 +231,7 @@ namespace Comrade.UI.WPF
                 case UIEvents.UIScreen.Toaster:
                     TaskTrayToolTip.Display();
                     break;
+                case UIEvents.UIScreen.ShowGameEULA:
                 case UIEvents.UIScreen.EULAWindow:
                     // Deferred through the dispatcher so the modal window opens after the event
                     // handler returns rather than blocking the raiser.

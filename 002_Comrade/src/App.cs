@@ -28,6 +28,10 @@ namespace Comrade
 		#endregion
 
 		#region Library
+		public static ProfileOptions ProfileOptions
+		{
+			get { return ApplicationState.Instance.ProfileOptions; }
+		}
 		#endregion
 
 		#region Start-up

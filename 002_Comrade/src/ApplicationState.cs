@@ -336,6 +336,76 @@ namespace Comrade
 		#endregion
 
 		#region Library
+		private readonly ServiceCollections _serviceCollections = new ServiceCollections();
+		private readonly DigitalLibrary.DigitalLibraryManager _digitalLibraryManager = new DigitalLibrary.DigitalLibraryManager();
+		private readonly ProcessMonitor _processMonitor = new ProcessMonitor();
+		private readonly ProfileOptions _profileOptions = new ProfileOptions();
+
+		/// <summary>
+		/// The installed games and all supported games.
+		/// </summary>
+		public ServiceCollections ServiceCollections
+		{
+			get { return _serviceCollections; }
+		}
+
+		/// <summary>
+		/// Everything the player has: installed games, owned products and downloads.
+		/// </summary>
+		public DigitalLibrary.DigitalLibraryManager DigitalLibraryManager
+		{
+			get { return _digitalLibraryManager; }
+		}
+
+		/// <summary>
+		/// The games and patches that run.
+		/// </summary>
+		public ProcessMonitor ProcessMonitor
+		{
+			get { return _processMonitor; }
+		}
+
+		/// <summary>
+		/// The signed-in player's options.
+		/// </summary>
+		public ProfileOptions ProfileOptions
+		{
+			get { return _profileOptions; }
+		}
+
+		/// <summary>
+		/// Queues the download of a file for the signed-in user.
+		/// </summary>
+		public void StartDownload(int fileId)
+		{
+			BelbeTia.Downloader.Queue.DownloadProtocol protocol = new BelbeTia.Downloader.Queue.DownloadProtocol();
+			protocol.FileId = fileId.ToString();
+			BelbeTia.Downloader.Queue.Add(protocol, _connection.ConnectedUserID);
+		}
+
+		/// <summary>
+		/// Removes the download of a file, with its files.
+		/// </summary>
+		public static void RemoveDownload(int fileId)
+		{
+			BelbeTia.Downloader.Queue.Instance.Remove(fileId, true);
+		}
+
+		/// <summary>
+		/// Counts how far a download or its install came.
+		/// </summary>
+		public void UpdateMetrics(BelbeTia.Downloader.Record record, DownloadProgress progress)
+		{
+			BelbeTia.Core.Diagnostics.Metrics.TrackAction(GetType().ToString(), progress.ToString(), "fileid", record.FileID.ToString());
+		}
+
+		/// <summary>
+		/// Acting on a patch notice goes to the patch of its game.
+		/// </summary>
+		public static void PatchNoticeAction(BelbeTia.Services.PatchInfo patchInfo)
+		{
+			UIEvents.OnPatchNoticeAction(patchInfo.Service);
+		}
 		#endregion
 
 		#region Start-up

@@ -49,4 +49,25 @@ namespace Comrade
             List = 0, Tile
         }
     }
+
+    /// <summary>
+    /// The signed-in player's options.
+    /// </summary>
+    public class ProfileOptions
+    {
+        private readonly ProfileServiceOptionsList _serviceOptions = new ProfileServiceOptionsList();
+
+        /// <summary>
+        /// The folder games install to (each in a folder of its name); empty for the installers' own.
+        /// </summary>
+        public string GameInstallFolder { get; set; }
+
+        /// <summary>
+        /// The options of each game.
+        /// </summary>
+        public ProfileServiceOptionsList ServiceOptions
+        {
+            get { return _serviceOptions; }
+        }
+    }
 }

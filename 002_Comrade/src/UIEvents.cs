@@ -112,6 +112,89 @@ namespace Comrade
 		#endregion
 
 		#region Library
+		public delegate void ShowUIEventHandler(object sender, ShowUIEventArgs e);
+
+		public delegate void InstallFailedEvent(object sender, InstallFailedEventArgs e);
+
+		public delegate void PatchNoticeActionEventHandler(object sender, PatchNoticeActionEventArgs e);
+
+		/// <summary>
+		/// The screens that ShowUI opens.
+		/// </summary>
+		public enum UIScreen
+		{
+			EULAWindow,
+			ShowGameEULA,
+		}
+
+		public class ShowUIEventArgs : EventArgs
+		{
+			public ShowUIEventArgs(UIScreen screen, object dataContext)
+			{
+				UIScreen = screen;
+				DataContext = dataContext;
+			}
+
+			public UIScreen UIScreen { get; private set; }
+
+			public object DataContext { get; private set; }
+		}
+
+		public class InstallFailedEventArgs : EventArgs
+		{
+			public InstallFailedEventArgs(string title)
+			{
+				Title = title;
+			}
+
+			/// <summary>
+			/// The game that was not installed.
+			/// </summary>
+			public string Title { get; private set; }
+		}
+
+		public class PatchNoticeActionEventArgs : EventArgs
+		{
+			public PatchNoticeActionEventArgs(BelbeTia.Services.Service service)
+			{
+				Service = service;
+			}
+
+			public BelbeTia.Services.Service Service { get; private set; }
+		}
+
+		/// <summary>
+		/// Show one of the screens of UIScreen, with its data.
+		/// </summary>
+		public static event ShowUIEventHandler ShowUI;
+
+		/// <summary>
+		/// A game's installer ended and the game is not installed.
+		/// </summary>
+		public static event InstallFailedEvent InstallFailed;
+
+		/// <summary>
+		/// The user acted on the patch notice of a game.
+		/// </summary>
+		public static event PatchNoticeActionEventHandler PatchNoticeAction;
+
+		public static void OnShowUI(UIScreen screen, object dataContext)
+		{
+			if (ShowUI != null)
+				ShowUI(null, new ShowUIEventArgs(screen, dataContext));
+		}
+
+		public static void OnInstallFailed(string title)
+		{
+			if (InstallFailed != null)
+				InstallFailed(null, new InstallFailedEventArgs(title));
+		}
+
+		public static void OnPatchNoticeAction(BelbeTia.Services.Service service)
+		{
+			if (PatchNoticeAction != null)
+				PatchNoticeAction(null, new PatchNoticeActionEventArgs(service));
+		}
 		#endregion
 
 		#region Start-up

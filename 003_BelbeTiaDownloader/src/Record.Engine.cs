@@ -25,6 +25,9 @@ namespace BelbeTia.Downloader
 
         public string InstallEULA { get { return GetString("InstallEULA"); } }
 
+        // the arguments of the installer, with the {parameters} the library fills in
+        public string InstallCommandLine { get { return GetString("InstallCommandLine"); } }
+
         public bool IsAutoRun { get { return GetDWord("AutoRun", 0) == 1; } }
 
         public bool IsSilentInstall { get { return GetDWord("SilentInstall", 0) == 1; } }

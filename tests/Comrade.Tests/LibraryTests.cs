@@ -1,23 +1,59 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using BelbeTia.Core;
+using BelbeTia.Downloader;
+using BelbeTia.Services;
+using Comrade.DigitalLibrary;
+using Comrade.Reactions;
 using Comrade.RetailProducts;
 using ComradeServer;
+using Microsoft.Win32;
 using Xunit;
+using Record = BelbeTia.Downloader.Record;
 
 namespace Comrade.Tests
 {
     /// <summary>
-    /// The owned games, their keys and product information (002 RetailProducts) against the stand-in's product service.
+    /// The owned games with their keys (002 RetailProducts) and the digital library (002 DigitalLibrary): listing,
+    /// downloading, the licence, installing and patches, against the stand-in's store, file service and patch list.
+    /// The games' installers and patch are shell scripts that the file service serves.
     /// </summary>
     [Collection("StandIn")]
-    public class LibraryTests
+    public class LibraryTests : IDisposable
     {
+        private const string Quake3Key = @"HKEY_LOCAL_MACHINE\SOFTWARE\id\Quake III Arena";
+        private const string Bf2Key = @"HKEY_LOCAL_MACHINE\SOFTWARE\Electronic Arts\EA Games\Battlefield 2";
         private readonly StandInFixture standIn;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "comrade-library-" + Guid.NewGuid().ToString("N"));
+        private ApplicationState state;
 
         public LibraryTests(StandInFixture standIn)
         {
             this.standIn = standIn;
+            Directory.CreateDirectory(folder);
+            Information.DataRoot = folder;
+            Record.DefaultDirectory = Path.Combine(folder, "downloads");
+            Registry.SetValue(Quake3Key, "INSTALLPATH", Path.Combine(folder, "Quake III"));
+            Registry.SetValue(Bf2Key, "InstallDir", Path.Combine(folder, "Battlefield 2"));
+        }
+
+        public void Dispose()
+        {
+            if (state != null)
+            {
+                state.DigitalLibraryManager.Close();
+                state.ServiceCollections.Close();
+                Queue.Instance.RemoveAll();
+                state.LogOff();
+            }
+            Registry.CurrentUser.DeleteSubKeyTree(Queue.KeySoftware + @"\Subscription", false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\id\Quake III Arena", false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Electronic Arts\EA Games\Battlefield 2", false);
+            Directory.Delete(folder, true);
         }
 
         private static ProductManager.OwnedProductsEventArgs Owned(string ticket)
@@ -29,6 +65,46 @@ namespace Comrade.Tests
             manager.GetOwnedProductsAsync(ticket);
             Assert.True(done.WaitOne(10000));
             return result;
+        }
+
+        /// <summary>
+        /// Alice signs in; her downloads are the queue's, and the program is ready (as the sign-in makes it once her
+        /// options are loaded).
+        /// </summary>
+        private void SignIn()
+        {
+            state = new ApplicationState(new ApplicationSetup());
+            Assert.True(state.LogOn("alice", "alice-pass"));
+            Queue.UserId = state.Connection.ConnectedUserID;
+            Queue.Instance.RemoveAll();
+            typeof(ApplicationState).GetMethod("SetReadyState", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(state, new object[] { ReadyState.Ready });
+            for (int i = 0; i < 100 && !state.ServiceManager.IsPatchInfoLoaded; i++)
+                Thread.Sleep(100);
+            state.ServiceCollections.Initialize();
+        }
+
+        private static T Wait<T>(Func<T> found) where T : class
+        {
+            for (int i = 0; i < 1000 && found() == null; i++)
+            {
+                Queue.Think(DateTime.Now);
+                Thread.Sleep(10);
+            }
+            Assert.NotNull(found());
+            return found();
+        }
+
+        private static void Pump(Func<bool> done)
+        {
+            Wait(() => done() ? string.Empty : null);
+        }
+
+        /// <summary>
+        /// The downloaded installer runs as Windows runs an .exe.
+        /// </summary>
+        private static void MakeRunnable(Record record)
+        {
+            Process.Start(new ProcessStartInfo("chmod", "+x \"" + record.GetRunFilePath() + "\"") { UseShellExecute = false }).WaitForExit();
         }
 
         [Fact]
@@ -57,6 +133,136 @@ namespace Comrade.Tests
             Assert.Equal("The strategy game, from the second source.", owned.OwnedProducts[1].Description);
             Assert.Null(owned.OwnedProducts[1].ProductKeys);
             Assert.Empty(Owned(Guid.NewGuid().ToString("N")).OwnedProducts);
+        }
+
+        /// <summary>
+        /// The game Alice owns is in her library with its key; installing it downloads it, asks for its licence, then
+        /// runs its installer with the item's command line: the install folder and the key.
+        /// </summary>
+        [Fact]
+        public void OwnedGameIsListedWithItsKeyDownloadedLicensedAndInstalled()
+        {
+            SignIn();
+            ProductService.Own(standIn.Server, state.Connection.GetLoginTicket(), 201, "CD Key", "AB12-CD34 EF56");
+            state.ProfileOptions.GameInstallFolder = folder;
+            DigitalLibraryManager library = state.DigitalLibraryManager;
+            library.Initialize();
+
+            DigitalItem game = Wait(() => library.Items.FirstOrDefault(i => i.Product != null));
+            Service quake3 = state.ServiceManager.GetFromScope("quake3");
+            Assert.Same(quake3, game.ServiceItem.Service);
+            Assert.Equal("Quake III", game.Name);
+            Assert.Equal("The arena shooter, to download.", game.Product.Description);
+            Assert.Equal("AB12-CD34 EF56", Assert.Single(game.Product.ProductKeys).Key);
+            Assert.True(game.CanInstall());
+
+            game.Install();
+            Assert.Equal(1001, game.Record.FileID);
+            Pump(() => game.Record.State == Record.DownloadState.dsPendingEULA);
+            UIEvents.ShowUIEventArgs shown = null;
+            string failed = null;
+            UIEvents.ShowUIEventHandler show = (s, e) => shown = e;
+            UIEvents.InstallFailedEvent fail = (s, e) => failed = e.Title;
+            UIEvents.ShowUI += show;
+            UIEvents.InstallFailed += fail;
+            try
+            {
+                game.Install();
+                Assert.Equal(UIEvents.UIScreen.ShowGameEULA, shown.UIScreen);
+                Assert.Same(game, shown.DataContext);
+                game.Record.AcceptEULA();
+                Pump(() => game.Record.State == Record.DownloadState.dsFinished);
+
+                MakeRunnable(game.Record);
+                game.Install();
+                Pump(() => game.InstallState == DigitalItem.InstallStateEnum.Idle);
+            }
+            finally
+            {
+                UIEvents.ShowUI -= show;
+                UIEvents.InstallFailed -= fail;
+            }
+            Assert.Null(failed);
+            string installed = Path.Combine(folder, "Quake III");
+            Assert.Equal(installed + " AB12CD34EF56", File.ReadAllText(Path.Combine(installed, "setup-args.txt")).Trim());
+            Assert.True(quake3.Installed);
+            Assert.Null(library.InstallingItem);
+            Assert.False(game.CanInstall());
+        }
+
+        /// <summary>
+        /// A licensed download that finished before the library started asks for its licence; an installer after
+        /// which the game is not found raises InstallFailed.
+        /// </summary>
+        [Fact]
+        public void FinishedDownloadAsksForItsLicenceAndAFailedInstallIsReported()
+        {
+            SignIn();
+            state.StartDownload(1004);
+            Record download = Queue.Instance.Records.Single();
+            Pump(() => download.State == Record.DownloadState.dsPendingEULA);
+            UIEvents.ShowUIEventArgs shown = null;
+            string failed = null;
+            UIEvents.ShowUIEventHandler show = (s, e) => shown = e;
+            UIEvents.InstallFailedEvent fail = (s, e) => failed = e.Title;
+            UIEvents.ShowUI += show;
+            UIEvents.InstallFailed += fail;
+            try
+            {
+                state.DigitalLibraryManager.Initialize();
+                DigitalItem game = state.DigitalLibraryManager.Find(download);
+                Assert.Equal(UIEvents.UIScreen.ShowGameEULA, shown.UIScreen);
+                Assert.Same(game, shown.DataContext);
+                Assert.Equal("Battlefield 2", game.Name);
+
+                download.AcceptEULA();
+                Pump(() => download.State == Record.DownloadState.dsFinished);
+                MakeRunnable(download);
+                game.Install();
+                Wait(() => failed);
+                Assert.Equal(DigitalItem.InstallStateEnum.Idle, game.InstallState);
+            }
+            finally
+            {
+                UIEvents.ShowUI -= show;
+                UIEvents.InstallFailed -= fail;
+            }
+            Assert.Equal("Battlefield 2", failed);
+            Assert.False(state.ServiceManager.GetFromScope("bf2").Installed);
+        }
+
+        /// <summary>
+        /// An installed game's patch with a download downloads by itself, and its Patch Ready notice comes at the
+        /// next start of the library; a patch offered on the web only gets the Patch Available notice.
+        /// </summary>
+        [Fact]
+        public void PatchesOfInstalledGamesDownloadAndRaiseTheirNotices()
+        {
+            foreach (string game in new[] { Path.Combine(folder, "Quake III", "quake3.exe"), Path.Combine(folder, "Battlefield 2", "BF2.exe") })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(game));
+                File.WriteAllText(game, string.Empty);
+            }
+            SignIn();
+            DigitalLibraryManager library = state.DigitalLibraryManager;
+            library.Initialize();
+
+            Service bf2 = state.ServiceManager.GetFromScope("bf2");
+            DigitalItem item = library.Find(bf2);
+            Assert.Equal(1101, item.Record.FileID);
+            Assert.Equal(DigitalItem.StateEnum.CancelUpdate, item.State);
+            PatchInfo webPatch = state.ServiceManager.Patches.Single(p => p.FilePlanetID == 0);
+            Assert.NotNull(App.Notices.Find(typeof(PatchNotice), webPatch));
+            Assert.Equal(DigitalItem.StateEnum.Update, library.Find(webPatch.Service).State);
+            Pump(() => item.State == DigitalItem.StateEnum.PatchReady);
+            Assert.Null(App.Notices.Find(typeof(PatchReadyNotice), item.PatchInfo));
+
+            library.Close();
+            library.Initialize();
+            item = library.Find(bf2);
+            PatchReadyNotice ready = (PatchReadyNotice)App.Notices.Find(typeof(PatchReadyNotice), item.PatchInfo);
+            Assert.Same(item, ready.DigitalItem);
+            Assert.Equal("Patch Ready: Battlefield 2", ready.Description);
         }
     }
 }

@@ -127,19 +127,20 @@ namespace Comrade.DigitalLibrary
 				return;
 			_productManager = new ProductManager();
 			_queue = Queue.Instance;
-			// Does nothing here, since AddOwnedItems needs _isInitialized, which is set only at
-			// the end. Owned products first load on a later Refresh or a new download record.
-			AddOwnedItems();
 			if(App.ServiceManager == null)
 				return;
 			// Without patch info no events are wired and IsInitialized stays false, so Initialize
 			// can be called again once patches load.
 			if(!App.ServiceManager.IsPatchInfoLoaded)
 				return;
-			AddInstalledServiceItems(ApplicationState.Instance.ServiceCollections.InstalledGames);
-			AddDownloadRecords(_queue.Records);
+			// The events are wired first, so that a patch download started while the games are added comes in.
+			// The downloads come before the games, so that a finished patch download is found on its own item
+			// when its game is added, and the game's patch notice is raised.
 			WireEvents(true);
+			AddDownloadRecords(_queue.Records);
+			AddInstalledServiceItems(ApplicationState.Instance.ServiceCollections.InstalledGames);
 			IsInitialized = true;
+			AddOwnedItems();
 		}
 
 		public void Close()
@@ -150,6 +151,8 @@ namespace Comrade.DigitalLibrary
 			if(_productManager != null)
 				_productManager.GetOwnedProductsCompleted -= new ProductManager.OwnedProductsEventHandler(productManager_GetOwnedProductsCompleted);
 			_productManager = null;
+			// A request still running when closing never completes here, so it no longer holds back the next one.
+			_refreshing = false;
 			_queue = null;
 			_items.Clear();
 			_installingItem = null;
@@ -266,7 +269,7 @@ namespace Comrade.DigitalLibrary
 						ApplicationState.Instance.StartDownload(pi.FilePlanetID);
 						return;
 					}
-					else if (item.Record.State == Record.DownloadState.Ready)
+					else if (item.Record.State == Record.DownloadState.dsFinished)
 					{
 						ApplicationState.Instance.Notices.Add(
 							PatchReadyNotice.CreateNotice(item, new ActivatePatchNoticeDelegate(ApplicationState.PatchNoticeAction)));
@@ -539,7 +542,7 @@ namespace Comrade.DigitalLibrary
 		private void handleEULA(DigitalItem item)
 		{
 			if (item.Record != null
-				&& item.Record.State == Record.DownloadState.Verified)
+				&& item.Record.State == Record.DownloadState.dsPendingEULA)
 			{
 				UIEvents.OnShowUI(UIEvents.UIScreen.ShowGameEULA, item);
 			}
@@ -626,7 +629,7 @@ namespace Comrade.DigitalLibrary
 		/// </summary>
 		private void startNextInstall()
 		{
-			if(IsInstalling || App.ReadyState != ReadyState.LoggedOn)
+			if(IsInstalling || App.ReadyState != ReadyState.Ready)
 				return;
 			DigitalItem item = null;
 			foreach(DigitalItem nextInstallItem in _items)

@@ -13,5 +13,7 @@ namespace Comrade.Properties
 		internal const string DeleteGroup = "Delete the group {0} and the comrades in it?";
 		internal const string DeleteGroupCaption = "Delete Group";
 		internal const string RemoveBuddyCaption = "Remove Comrade";
+		/// <summary>{0}: the patch's title.</summary>
+		internal const string MessagePatch = "Patch Ready: {0}";
 	}
 }

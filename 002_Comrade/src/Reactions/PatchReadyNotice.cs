@@ -1,5 +1,4 @@
 using System;
-using BelbeTia.DataManager;
 using Comrade.DigitalLibrary;
 using Comrade.Properties;
 
