@@ -1,0 +1,11 @@
+namespace Comrade
+{
+	/// <summary>
+	/// How the games list shows the games: as icons or as lines of text.
+	/// </summary>
+	public enum GameListViewOption
+	{
+		Icon,
+		Line
+	}
+}

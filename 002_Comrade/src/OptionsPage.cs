@@ -1,0 +1,10 @@
+namespace Comrade
+{
+	/// <summary>
+	/// The page the options dialog opens on.
+	/// </summary>
+	public enum OptionsPage
+	{
+		General
+	}
+}
