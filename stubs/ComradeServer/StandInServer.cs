@@ -43,6 +43,9 @@ namespace ComradeServer
             PresenceService.Register(this);
             UpdateService.Register(this);
             MetricsService.Register(this);
+            WhatsNewService.Register(this);
+            LinkService.Register(this);
+            RedirectService.Register(this);
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             thread = new Thread(Serve) { IsBackground = true, Name = "StandInServer" };
