@@ -107,7 +107,7 @@ namespace Comrade.UI.WPF
         private void FillComboBox()
         {
             // fill the combo box
-            if (App.State.ReadyState != ReadyState.Connected) { return; }
+            if (App.State.ReadyState != ReadyState.Ready) { return; }
 
             AddGroupComboBox.Items.Clear();
             foreach (Item item in ApplicationState.Instance.GroupManager.Items)
@@ -146,7 +146,7 @@ namespace Comrade.UI.WPF
             // When not connected nothing is sent and the window stays open.
             if (App.State.Connection == null) return;
 
-            if (App.State.ReadyState != ReadyState.Connected) return;
+            if (App.State.ReadyState != ReadyState.Ready) return;
 
             Group manager = ApplicationState.Instance.GroupManager;
             String nickname = AddGroupComboBox.Text.Trim();

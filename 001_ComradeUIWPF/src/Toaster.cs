@@ -92,9 +92,9 @@ namespace Comrade.UI.WPF
         // from previous sessions.
         private void Instance_ReadyStateChanged(object sender, EventArgs e)
         {
-            // AddNoticeMessage drops everything until the state is Connected, so notices gathered
+            // AddNoticeMessage drops everything until the state is Ready, so notices gathered
             // before then are replayed here.
-            if (App.State.ReadyState == ReadyState.Connected)
+            if (App.State.ReadyState == ReadyState.Ready)
             {
                 AddAllNotices();
             }
@@ -145,7 +145,7 @@ namespace Comrade.UI.WPF
         public void AddNoticeMessage(INotice notice)
         {
             // if we are cleaning up then don't bother
-            if (App.State.ReadyState != ReadyState.Connected)
+            if (App.State.ReadyState != ReadyState.Ready)
                 return;
 
             // if we don't have a main window don't display anything
@@ -217,7 +217,7 @@ namespace Comrade.UI.WPF
                 {
                     if (n is MessageNotice)
                     {
-                        if (((MessageNotice)notice).Profile.ProfileID == ((MessageNotice)n).Profile.ProfileID)
+                        if (((MessageNotice)notice).Profile.ID == ((MessageNotice)n).Profile.ID)
                         {
                             // The loop returns right after changing the list, so the enumerator is
                             // never advanced past the change.

@@ -34,5 +34,17 @@ namespace Comrade
 		}
 
 		#endregion
+
+		#region Application
+
+		/// <summary>
+		/// The signed-in player's options; null while nobody is signed in.
+		/// </summary>
+		public static ProfileOptions ProfileOptions
+		{
+			get { return ApplicationState.Instance.ProfileOptions; }
+		}
+
+		#endregion
 	}
 }

@@ -1,7 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
 using System.Windows.Forms;
 
+using BelbeTia.Core.Diagnostics;
+using BelbeTia.Downloader;
 using Comrade.Reactions;
 
 namespace Comrade
@@ -21,6 +28,7 @@ namespace Comrade
 		public ApplicationState(ApplicationSetup setup)
 		{
 			_instance = this;
+			_setup = setup;
 			SynchronizingObject = setup.SynchronizingObject;
 			CommandLine = setup.CommandLine;
 		}
@@ -68,15 +76,22 @@ namespace Comrade
 		/// </summary>
 		public void Start()
 		{
+			StartApplication();
 			Initailized = true;
 			_readyState = ReadyState.Login;
 			if (ReadyStateChanged != null)
 				ReadyStateChanged(this, EventArgs.Empty);
 		}
 
+		/// <summary>
+		/// Signs out and stops the downloads; the program is ending.
+		/// </summary>
 		public void Shutdown()
 		{
 			ShuttingDown = true;
+			if (_peopleManager != null)
+				SignOut();
+			StopApplication();
 		}
 
 		#region Presence
@@ -191,8 +206,9 @@ namespace Comrade
 
 		/// <summary>
 		/// Signs in, reads the ambassadors and the player's groups, and starts taking in what the
-		/// server sends; the ready state becomes Connected. False when the sign-in failed (the
-		/// connection's Error and LastError tell why).
+		/// server sends; the ready state becomes Connected, and Ready once the player's options and
+		/// downloads are loaded. False when the sign-in failed (the connection's Error and LastError
+		/// tell why).
 		/// </summary>
 		public bool LogOn(string login, string password)
 		{
@@ -213,17 +229,24 @@ namespace Comrade
 			_thinkTimer.Tick += ThinkTimer_Tick;
 			_thinkTimer.Start();
 			SetReadyState(ReadyState.Connected);
+			SignedIn();
 			return true;
 		}
 
 		/// <summary>
 		/// Closes the chats, keeps the changed groups and signs out; the ready state goes through
-		/// LoggingOff back to Login.
+		/// LoggingOff back to Login. False when nobody is signed in or the user chose to stay
+		/// (CanLogOff).
 		/// </summary>
 		public bool LogOff()
 		{
-			if (_peopleManager == null)
+			if (_peopleManager == null || !CanLogOff(true))
 				return false;
+			return SignOut();
+		}
+
+		private bool SignOut()
+		{
 			SetReadyState(ReadyState.LoggingOff);
 			_thinkTimer.Stop();
 			_connection.MessageReceived -= Connection_MessageReceived;
@@ -237,6 +260,7 @@ namespace Comrade
 			_groupManager.Destroy();
 			_peopleManager.Close();
 			_peopleManager = null;
+			SigningOut();
 			_connection.Disconnect();
 			SetReadyState(ReadyState.Login);
 			return true;
@@ -304,11 +328,21 @@ namespace Comrade
 			session.Messages.Add(e.Message);
 			UIEvents.OnShowBuddyChat(session, false);
 			UIEvents.OnSoundNewMessage(session, false);
+			_notices.Add(new GpMessageNotice(e.Message, _connection.GetProfile(e.Message.From)));
 		}
 
 		private void Connection_BuddyRequestReceived(object sender, BelbeTia.Presence.MessageEventArgs e)
 		{
 			UIEvents.OnShowBuddyAuthorization(e.Message, false);
+			_notices.Add(new BuddyRequestNotice(e.Message, _connection.GetProfile(e.Message.From)));
+		}
+
+		/// <summary>
+		/// Lets the user ask a player to become his buddy.
+		/// </summary>
+		public void ShowRequestComrade(int id)
+		{
+			UIEvents.OnShowRequestComrade(id);
 		}
 		#endregion
 
@@ -341,6 +375,309 @@ namespace Comrade
 		public Notices Notices
 		{
 			get { return _notices; }
+		}
+
+		#endregion
+
+		#region Application
+
+		private readonly ApplicationSetup _setup;
+		private readonly List<KeyValuePair<string, string>> _savedProtocols = new List<KeyValuePair<string, string>>();
+		private readonly WhatsNew.Feed _whatsNewFeed = new WhatsNew.Feed();
+		private readonly AccountLinkManager _accountLinkManager = new AccountLinkManager();
+		private System.Timers.Timer _queueTimer;
+		private Queue _queue;
+		private ProfileOptions _profileOptions;
+
+		/// <summary>
+		/// The signed-in player's options; null while nobody is signed in.
+		/// </summary>
+		public ProfileOptions ProfileOptions
+		{
+			get { return _profileOptions; }
+		}
+
+		/// <summary>
+		/// The news the program shows in the What's New window.
+		/// </summary>
+		public WhatsNew.Feed WhatsNewFeed
+		{
+			get { return _whatsNewFeed; }
+		}
+
+		/// <summary>
+		/// The links of the players' accounts with the games' own accounts.
+		/// </summary>
+		public AccountLinkManager AccountLinkManager
+		{
+			get { return _accountLinkManager; }
+		}
+
+		/// <summary>
+		/// Alerts pop up unless the user is playing.
+		/// </summary>
+		public bool AllowAlerts
+		{
+			get { return GetOnlineMode() != BelbeTia.Presence.OnlineMode.Playing; }
+		}
+
+		/// <summary>
+		/// The user may sign out now: with <paramref name="prompt"/>, while a download runs and his
+		/// options ask for it, the windows are asked first (UIEvents.LogOffPrompt) and may refuse.
+		/// </summary>
+		public bool CanLogOff(bool prompt)
+		{
+			if (prompt && _profileOptions != null && _profileOptions.PromptBeforeLogOff && Queue.IsDownloading(true))
+				return UIEvents.OnLogOffPrompt();
+			return true;
+		}
+
+		/// <summary>
+		/// The program may close, unless it is signing the user out.
+		/// </summary>
+		public bool CanExitApplication()
+		{
+			return _readyState != ReadyState.LoggingOff;
+		}
+
+		/// <summary>
+		/// Closes the windows, which ends the program.
+		/// </summary>
+		public void ExitApplication()
+		{
+			UIEvents.OnExitApplication();
+		}
+
+		public void ShowMainWindow(bool notice)
+		{
+			UIEvents.OnShowMainWindow(notice);
+		}
+
+		/// <summary>
+		/// Keeps a comrade: link until <paramref name="login"/> (any user when empty) signs in; it is
+		/// then queued for him.
+		/// </summary>
+		public void SaveProtocol(string login, string protocol)
+		{
+			if (protocol != null)
+				_savedProtocols.Add(new KeyValuePair<string, string>(login, protocol));
+		}
+
+		/// <summary>
+		/// Shows the downloads with the queued file selected.
+		/// </summary>
+		public void DownloadQueueCheck(string fileId)
+		{
+			foreach (Record record in Queue.Instance.Records)
+			{
+				if (record.FileID.ToString() == fileId)
+				{
+					UIEvents.OnShowDownloads(record.FileID);
+					return;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Queues the download of a file for the signed-in user.
+		/// </summary>
+		public void StartDownload(int fileId)
+		{
+			Queue.DownloadProtocol protocol = new Queue.DownloadProtocol();
+			protocol.FileId = fileId.ToString();
+			Queue.Add(protocol, _connection.ConnectedUserID);
+		}
+
+		/// <summary>
+		/// Removes the download of a file, with its files.
+		/// </summary>
+		public static void RemoveDownload(int fileId)
+		{
+			Queue.Instance.Remove(fileId, true);
+		}
+
+		/// <summary>
+		/// Counts how far a download or its install came.
+		/// </summary>
+		public void UpdateMetrics(Record record, DownloadProgress progress)
+		{
+			Metrics.TrackAction(GetType().ToString(), progress.ToString(), "fileid", record.FileID.ToString());
+		}
+
+		/// <summary>
+		/// Checks for an update of the program and shows the update window.
+		/// </summary>
+		public void ShowUpdateCheck(bool force)
+		{
+			_setup.CheckForUpdates();
+			UIEvents.OnShowUpdateCheck(force);
+		}
+
+		/// <summary>
+		/// Reads the news and shows them: all of them, or with <paramref name="alwaysShow"/> false
+		/// only those the user has not seen, and nothing when there are none.
+		/// </summary>
+		public void ShowWhatsNew(bool alwaysShow)
+		{
+			_whatsNewFeed.Load();
+			_whatsNewFeed.ShowNewOnly = !alwaysShow;
+			if (alwaysShow || _whatsNewFeed.Items.Count > 0)
+				UIEvents.OnShowUI(UIEvents.UIScreen.WhatsNew, null);
+		}
+
+		/// <summary>
+		/// Plays one of the program's sounds (Sounds\NAME.wav in its folder), when it is there.
+		/// </summary>
+		public void PlaySound(string name)
+		{
+			string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Sounds", name + ".wav"));
+			if (File.Exists(file))
+				new System.Media.SoundPlayer(file).Play();
+		}
+
+		/// <summary>
+		/// Opens a web page in the user's browser.
+		/// </summary>
+		public static void GotoURL(string url)
+		{
+			Process.Start(url);
+		}
+
+		/// <summary>
+		/// Opens a web page in the user's browser; with <paramref name="redirect"/> the site signs the
+		/// user in (RedirectUrl).
+		/// </summary>
+		public void GotoURL(string url, bool redirect)
+		{
+			GotoURL(redirect ? RedirectUrl(url) : url);
+		}
+
+		/// <summary>
+		/// The address that opens <paramref name="url"/> with the signed-in user's login ticket, through
+		/// the redirect page the settings name (ApplicationState.RedirectUrl); the url itself while
+		/// nobody is signed in.
+		/// </summary>
+		public static string RedirectUrl(string url)
+		{
+			string redirect = ConfigurationSettings.AppSettings["ApplicationState.RedirectUrl"];
+			if (string.IsNullOrEmpty(redirect) || Instance == null || !Instance.Connection.IsConnected)
+				return url;
+			return redirect + "?ticket=" + Uri.EscapeDataString(Instance.Connection.GetLoginTicket()) + "&url=" + Uri.EscapeDataString(url);
+		}
+
+		/// <summary>
+		/// The download queue runs, pumped on the UI thread; an application update found by the
+		/// update check becomes an alert.
+		/// </summary>
+		private void StartApplication()
+		{
+			_queue = Queue.Instance;
+			_queue.Records.CollectionChanged += Records_CollectionChanged;
+			foreach (Record record in _queue.Records)
+				record.PropertyChanged += Record_PropertyChanged;
+			_queueTimer = new System.Timers.Timer(500);
+			_queueTimer.SynchronizingObject = SynchronizingObject;
+			_queueTimer.Elapsed += QueueTimer_Elapsed;
+			_queueTimer.Start();
+			_setup.Versioning.PatchAvailableChanged += Versioning_PatchAvailableChanged;
+			Versioning_PatchAvailableChanged(_setup.Versioning, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// Stops the downloads; the queue gets a few seconds to finish its shutdown.
+		/// </summary>
+		private void StopApplication()
+		{
+			_queueTimer.Stop();
+			_setup.Versioning.PatchAvailableChanged -= Versioning_PatchAvailableChanged;
+			Queue.Shutdown();
+			for (int i = 0; i < 100 && !Queue.IsShutdown; i++)
+			{
+				Queue.Think(DateTime.Now);
+				System.Threading.Thread.Sleep(50);
+			}
+		}
+
+		/// <summary>
+		/// The player's options and downloads are loaded, and the links kept for him queued; the
+		/// program is Ready, and shows the news he has not seen.
+		/// </summary>
+		private void SignedIn()
+		{
+			_profileOptions = ProfileOptions.Load(ProfileOptionsFile);
+			Record.DefaultDirectory = _profileOptions.DownloadFolder;
+			Queue.UserId = _connection.ConnectedUserID;
+			Queue.Ticket = _connection.GetLoginTicket();
+			if (_queue != null)
+				_queue.IsSuspended = false;
+			BelbeTia.Presence.Profile me = _connection.ConnectedProfile;
+			foreach (KeyValuePair<string, string> saved in _savedProtocols.ToArray())
+			{
+				if (!string.IsNullOrEmpty(saved.Key) && string.Compare(saved.Key, me.Email, true) != 0 && string.Compare(saved.Key, me.UniqueNick, true) != 0)
+					continue;
+				_savedProtocols.Remove(saved);
+				Queue.DownloadProtocol protocol = Queue.Parse(saved.Value);
+				if (protocol != null && Queue.Add(protocol, _connection.ConnectedUserID))
+					DownloadQueueCheck(protocol.FileId);
+			}
+			SetReadyState(ReadyState.Ready);
+			ShowWhatsNew(false);
+		}
+
+		/// <summary>
+		/// Keeps the player's options; his downloads stop until he signs in again.
+		/// </summary>
+		private void SigningOut()
+		{
+			_profileOptions.Save(ProfileOptionsFile);
+			_profileOptions = null;
+			if (_queue != null)
+				_queue.IsSuspended = true;
+		}
+
+		private string ProfileOptionsFile
+		{
+			get { return Path.Combine(_connection.ConnectedProfile.DataRoot, "options.xml"); }
+		}
+
+		private void QueueTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+		{
+			Queue.Think(DateTime.Now);
+		}
+
+		/// <summary>
+		/// A new download is held paused when the user paused them all.
+		/// </summary>
+		private void Records_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			if (e.OldItems != null)
+			{
+				foreach (Record record in e.OldItems)
+					record.PropertyChanged -= Record_PropertyChanged;
+			}
+			if (e.NewItems != null)
+			{
+				foreach (Record record in e.NewItems)
+				{
+					record.PropertyChanged += Record_PropertyChanged;
+					if (_profileOptions != null && _profileOptions.PauseAll)
+						record.IsPaused = true;
+				}
+			}
+		}
+
+		private void Record_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName == "State" || e.PropertyName == "DetailedState")
+				UIEvents.OnDownloadStateChanged((Record)sender);
+		}
+
+		private void Versioning_PatchAvailableChanged(object sender, EventArgs e)
+		{
+			if (_setup.Versioning.PatchAvailable)
+				_notices.Add(new ApplicationUpdateNotice(_setup.Versioning.PatchName));
+			else
+				_notices.Remove(typeof(ApplicationUpdateNotice), null);
 		}
 
 		#endregion

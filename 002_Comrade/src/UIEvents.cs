@@ -93,15 +93,169 @@ namespace Comrade
 			if (ShowBuddyAuthorization != null)
 				ShowBuddyAuthorization(null, new ShowBuddyAuthorizationEventArgs(message, activate));
 		}
+
+		public delegate void ShowRequestComradeEventHandler(object sender, ShowRequestComradeEventArgs e);
+
+		public delegate void ShowPlayerInfoEventHandler(object sender, ShowPlayerInfoEventArgs e);
+
+		public class ShowRequestComradeEventArgs : System.EventArgs
+		{
+			public ShowRequestComradeEventArgs(int id)
+			{
+				ID = id;
+			}
+
+			/// <summary>
+			/// The profile to ask to become a buddy.
+			/// </summary>
+			public int ID { get; private set; }
+		}
+
+		public class ShowPlayerInfoEventArgs : System.EventArgs
+		{
+			public ShowPlayerInfoEventArgs(int profileId)
+			{
+				ProfileId = profileId;
+			}
+
+			public int ProfileId { get; private set; }
+		}
+
+		/// <summary>
+		/// Let the user send a buddy request to a player.
+		/// </summary>
+		public static event ShowRequestComradeEventHandler ShowRequestComrade;
+
+		/// <summary>
+		/// Show a player's profile.
+		/// </summary>
+		public static event ShowPlayerInfoEventHandler ShowPlayerInfo;
+
+		public static void OnShowRequestComrade(int id)
+		{
+			if (ShowRequestComrade != null)
+				ShowRequestComrade(null, new ShowRequestComradeEventArgs(id));
+		}
+
+		public static void OnShowPlayerInfo(int profileId)
+		{
+			if (ShowPlayerInfo != null)
+				ShowPlayerInfo(null, new ShowPlayerInfoEventArgs(profileId));
+		}
 		#endregion
 
 		#region Games
+		public delegate void ShowGamesEventHandler(object sender, ShowGamesEventArgs e);
+
+		public class ShowGamesEventArgs : EventArgs
+		{
+			public ShowGamesEventArgs(string name)
+			{
+				Name = name;
+			}
+
+			/// <summary>
+			/// Which games list to show.
+			/// </summary>
+			public string Name { get; private set; }
+		}
+
+		/// <summary>
+		/// Show a list of the games.
+		/// </summary>
+		public static event ShowGamesEventHandler ShowGames;
+
+		public static void OnShowGames(string name)
+		{
+			if (ShowGames != null)
+				ShowGames(null, new ShowGamesEventArgs(name));
+		}
 		#endregion
 
 		#region SmartMatch
 		#endregion
 
 		#region Library
+		public delegate void ShowDownloadsEventHandler(object sender, EventArgs e);
+
+		public delegate void ShowFilesEventHandler(object sender, EventArgs e);
+
+		public delegate void DownloadStateChangedEvent(object sender, DownloadStateEventArgs e);
+
+		public delegate void InstallFailedEvent(object sender, InstallFailedEventArgs e);
+
+		public class DownloadStateEventArgs : EventArgs
+		{
+			public DownloadStateEventArgs(BelbeTia.Downloader.Record record)
+			{
+				Record = record;
+			}
+
+			public BelbeTia.Downloader.Record Record { get; private set; }
+		}
+
+		public class InstallFailedEventArgs : EventArgs
+		{
+			public InstallFailedEventArgs(string title)
+			{
+				Title = title;
+			}
+
+			/// <summary>
+			/// The game that was not installed.
+			/// </summary>
+			public string Title { get; private set; }
+		}
+
+		/// <summary>
+		/// The download the downloads list is to select; 0 for none.
+		/// </summary>
+		public static int SelectedFileID { get; set; }
+
+		/// <summary>
+		/// Show the downloads, with SelectedFileID selected.
+		/// </summary>
+		public static event ShowDownloadsEventHandler ShowDownloads;
+
+		/// <summary>
+		/// Show the user's files.
+		/// </summary>
+		public static event ShowFilesEventHandler ShowFiles;
+
+		/// <summary>
+		/// A download changed its state.
+		/// </summary>
+		public static event DownloadStateChangedEvent DownloadStateChanged;
+
+		/// <summary>
+		/// An installer ended without the game being installed.
+		/// </summary>
+		public static event InstallFailedEvent InstallFailed;
+
+		public static void OnShowDownloads(int fileId)
+		{
+			SelectedFileID = fileId;
+			if (ShowDownloads != null)
+				ShowDownloads(null, EventArgs.Empty);
+		}
+
+		public static void OnShowFiles()
+		{
+			if (ShowFiles != null)
+				ShowFiles(null, EventArgs.Empty);
+		}
+
+		public static void OnDownloadStateChanged(BelbeTia.Downloader.Record record)
+		{
+			if (DownloadStateChanged != null)
+				DownloadStateChanged(null, new DownloadStateEventArgs(record));
+		}
+
+		public static void OnInstallFailed(string title)
+		{
+			if (InstallFailed != null)
+				InstallFailed(null, new InstallFailedEventArgs(title));
+		}
 		#endregion
 
 		#region Start-up
@@ -127,6 +281,171 @@ namespace Comrade
 		{
 			if (ShowNotice != null)
 				ShowNotice(null, new ShowNoticeEventArgs(notice));
+		}
+
+		#endregion
+
+		#region Application
+
+		public delegate void ShowMainWindowEventHandler(object sender, ShowMainWindowEventArgs e);
+
+		public delegate void LogOffPromptEventHandler(object sender, LogOffPromptEventArgs e);
+
+		public delegate void SwitchLoginEventHandler(object sender, SwitchLoginEventArgs e);
+
+		public delegate void ShowUpdateCheckEventHandler(object sender, ShowUpdateCheckEventArgs e);
+
+		public delegate void ShowUIEventHandler(object sender, ShowUIEventArgs e);
+
+		/// <summary>
+		/// The screens that ShowUI opens.
+		/// </summary>
+		public enum UIScreen
+		{
+			WhatsNew,
+			Search,
+			BuddySync,
+			Toaster,
+			EULAWindow,
+			Home,
+			FindGames,
+			RecordDeleteFailed,
+			CannotRunGameWhilePatching
+		}
+
+		public class ShowMainWindowEventArgs : EventArgs
+		{
+			public ShowMainWindowEventArgs(bool notice)
+			{
+				Notice = notice;
+			}
+
+			/// <summary>
+			/// Also act on the newest notice not yet seen.
+			/// </summary>
+			public bool Notice { get; private set; }
+		}
+
+		public class LogOffPromptEventArgs : EventArgs
+		{
+			/// <summary>
+			/// Set by a handler to keep the user signed in.
+			/// </summary>
+			public bool Cancel { get; set; }
+		}
+
+		public class SwitchLoginEventArgs : EventArgs
+		{
+			public SwitchLoginEventArgs(bool connected)
+			{
+				Connected = connected;
+			}
+
+			/// <summary>
+			/// Someone was signed in before the switch.
+			/// </summary>
+			public bool Connected { get; private set; }
+		}
+
+		public class ShowUpdateCheckEventArgs : EventArgs
+		{
+			public ShowUpdateCheckEventArgs(bool force)
+			{
+				Force = force;
+			}
+
+			/// <summary>
+			/// The user asked for it: bring the window to the front.
+			/// </summary>
+			public bool Force { get; private set; }
+		}
+
+		public class ShowUIEventArgs : EventArgs
+		{
+			public ShowUIEventArgs(UIScreen screen, object dataContext)
+			{
+				UIScreen = screen;
+				DataContext = dataContext;
+			}
+
+			public UIScreen UIScreen { get; private set; }
+
+			/// <summary>
+			/// What the screen shows, e.g. the Record of RecordDeleteFailed.
+			/// </summary>
+			public object DataContext { get; private set; }
+		}
+
+		/// <summary>
+		/// Show, restore and activate the main window.
+		/// </summary>
+		public static event ShowMainWindowEventHandler ShowMainWindow;
+
+		/// <summary>
+		/// Close the windows: the program ends.
+		/// </summary>
+		public static event EventHandler ExitApplication;
+
+		/// <summary>
+		/// The user is about to be signed out: a handler may ask him and cancel.
+		/// </summary>
+		public static event LogOffPromptEventHandler LogOffPrompt;
+
+		/// <summary>
+		/// The user was signed out so that the account the command line names signs in
+		/// (ApplicationState.CommandLine).
+		/// </summary>
+		public static event SwitchLoginEventHandler SwitchLogin;
+
+		/// <summary>
+		/// Show the application update window.
+		/// </summary>
+		public static event ShowUpdateCheckEventHandler ShowUpdateCheck;
+
+		/// <summary>
+		/// Show one of the screens of UIScreen.
+		/// </summary>
+		public static event ShowUIEventHandler ShowUI;
+
+		public static void OnShowMainWindow(bool notice)
+		{
+			if (ShowMainWindow != null)
+				ShowMainWindow(null, new ShowMainWindowEventArgs(notice));
+		}
+
+		public static void OnExitApplication()
+		{
+			if (ExitApplication != null)
+				ExitApplication(null, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// False when a handler cancelled.
+		/// </summary>
+		public static bool OnLogOffPrompt()
+		{
+			LogOffPromptEventArgs e = new LogOffPromptEventArgs();
+			if (LogOffPrompt != null)
+				LogOffPrompt(null, e);
+			return !e.Cancel;
+		}
+
+		public static void OnSwitchLogin(bool connected)
+		{
+			if (SwitchLogin != null)
+				SwitchLogin(null, new SwitchLoginEventArgs(connected));
+		}
+
+		public static void OnShowUpdateCheck(bool force)
+		{
+			if (ShowUpdateCheck != null)
+				ShowUpdateCheck(null, new ShowUpdateCheckEventArgs(force));
+		}
+
+		public static void OnShowUI(UIScreen screen, object dataContext)
+		{
+			if (ShowUI != null)
+				ShowUI(null, new ShowUIEventArgs(screen, dataContext));
 		}
 
 		#endregion

@@ -252,7 +252,7 @@ namespace Comrade.Tests
             Connection bob = SignIn("bob", "bob-pass");
             state = new ApplicationState(new ApplicationSetup());
             Assert.True(state.LogOn("alice", "alice-pass"));
-            Assert.Equal(ReadyState.Connected, state.ReadyState);
+            Assert.Equal(ReadyState.Ready, state.ReadyState);
             Assert.Same(state.GroupManager, state.BuddyList.Root);
             Message request = null;
             UIEvents.ShowBuddyAuthorizationEventHandler show = (s, e) => request = e.Message;

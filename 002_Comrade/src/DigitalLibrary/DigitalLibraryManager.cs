@@ -626,7 +626,7 @@ namespace Comrade.DigitalLibrary
 		/// </summary>
 		private void startNextInstall()
 		{
-			if(IsInstalling || App.ReadyState != ReadyState.LoggedOn)
+			if(IsInstalling || App.ReadyState != ReadyState.Ready)
 				return;
 			DigitalItem item = null;
 			foreach(DigitalItem nextInstallItem in _items)

@@ -13,6 +13,11 @@ namespace Comrade.Reactions
 		{
 		}
 
+		/// <summary>
+		/// The sender's profile.
+		/// </summary>
+		public BelbeTia.Presence.Profile Profile { get; protected set; }
+
 		public int Count
 		{
 			get { return _count; }
