@@ -170,6 +170,17 @@ namespace Comrade
 			if (ShowGames != null)
 				ShowGames(null, new ShowGamesEventArgs(name));
 		}
+
+		/// <summary>
+		/// A game's options or the games lists changed (raised with null arguments for the lists).
+		/// </summary>
+		public static event System.ComponentModel.PropertyChangedEventHandler ProfileServiceOptionChanged;
+
+		public static void OnProfileServiceOptionChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+		{
+			if (ProfileServiceOptionChanged != null)
+				ProfileServiceOptionChanged(sender, e);
+		}
 		#endregion
 
 		#region SmartMatch
