@@ -302,11 +302,21 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// A location can be followed when it names a server to join.
+		/// A location can be followed when it names a server to join, or a web page.
 		/// </summary>
 		public bool CanGoToLocation(BelbeTia.Presence.Location location)
 		{
-			return location != null && location.Link != BelbeTia.GOA.LocationLink.None && location.Address.Length > 0;
+			return location != null && (IsWebPage(location) || location.Link != BelbeTia.GOA.LocationLink.None && location.Address.Length > 0);
+		}
+
+		public bool CanGoToLocation(string location)
+		{
+			return CanGoToLocation(BelbeTia.Presence.Location.Create(location));
+		}
+
+		private static bool IsWebPage(BelbeTia.Presence.Location location)
+		{
+			return string.Compare(location.Protocol, Uri.UriSchemeHttp, true) == 0 || string.Compare(location.Protocol, Uri.UriSchemeHttps, true) == 0;
 		}
 
 		private string GroupsFile
@@ -363,6 +373,115 @@ namespace Comrade
 		public static bool IsServiceSupported(BelbeTia.Services.Service service)
 		{
 			return service is BelbeTia.Services.GameService;
+		}
+
+		private readonly ProcessMonitor _processMonitor = new ProcessMonitor();
+
+		/// <summary>
+		/// The games and patches the program started.
+		/// </summary>
+		public ProcessMonitor ProcessMonitor
+		{
+			get { return _processMonitor; }
+		}
+
+		/// <summary>
+		/// The game a location's protocol names (its scope), or null.
+		/// </summary>
+		public BelbeTia.Services.Service GetCompatibleService(string protocol)
+		{
+			return _serviceManager.GetFromScope(protocol);
+		}
+
+		/// <summary>
+		/// SmartMatch can browse the game's servers.
+		/// </summary>
+		public bool CanQueryGame(BelbeTia.Services.Service service)
+		{
+			return service.IsSmartMatchCapable;
+		}
+
+		/// <summary>
+		/// A game the program supports can be launched: with <paramref name="installed"/> only when it
+		/// is installed, with <paramref name="notRunning"/> only when it does not run already, and never
+		/// while its patch runs. With <paramref name="tellWhy"/> the user is told why not.
+		/// </summary>
+		public bool CanLaunchGame(BelbeTia.Services.Service service, bool installed, bool notRunning, bool tellWhy)
+		{
+			if (!IsServiceSupported(service))
+				return false;
+			if (installed && !service.Installed)
+			{
+				if (tellWhy)
+					UIEvents.OnShowServiceNotInstalled(service);
+				return false;
+			}
+			RunningProcess running = _processMonitor.Find(service);
+			if (running != null && running.Path != service.RunPath)
+			{
+				if (tellWhy)
+					UIEvents.OnShowUI(UIEvents.UIScreen.CannotRunGameWhilePatching, service);
+				return false;
+			}
+			return !notRunning || running == null;
+		}
+
+		public void LaunchGame(BelbeTia.Services.Service service)
+		{
+			if (CanLaunchGame(service, true, true, true))
+				_processMonitor.Launch(service, null);
+		}
+
+		/// <summary>
+		/// Follows a location: a web page opens in the browser, signed in; a server is joined with its
+		/// game. <paramref name="moreInfo"/> names where the user clicked; it is not needed.
+		/// </summary>
+		public void GoToLocation(BelbeTia.Presence.Location location, string moreInfo)
+		{
+			if (IsWebPage(location))
+			{
+				GotoURL(location.LocationString, true);
+				return;
+			}
+			BelbeTia.Services.Service service = GetCompatibleService(location.Protocol);
+			if (service != null && CanLaunchGame(service, true, true, true))
+				_processMonitor.Launch(service, location.Address);
+		}
+
+		/// <summary>
+		/// Opens the game's information page.
+		/// </summary>
+		public static void GetGameInfo(BelbeTia.Services.Service service)
+		{
+			GotoURL(service.InfoURL);
+		}
+
+		/// <summary>
+		/// The arena page where players of the game compete.
+		/// </summary>
+		public static string CompeteURL(BelbeTia.Services.Service service)
+		{
+			return "http://arena.gamenet.example/compete/default.aspx?game=" + Uri.EscapeDataString(service.Scope);
+		}
+
+		/// <summary>
+		/// The user acted on a game's patch alert: the windows get the patch.
+		/// </summary>
+		public static void PatchNoticeAction(BelbeTia.Services.PatchInfo patchInfo)
+		{
+			UIEvents.OnPatchNoticeAction(patchInfo.Service);
+		}
+
+		/// <summary>
+		/// While a game the program started runs (not a patch), the player is Playing.
+		/// </summary>
+		private void ProcessMonitor_ActiveProcessChanged(object sender, EventArgs e)
+		{
+			bool playing = false;
+			foreach (RunningProcess process in _processMonitor.RunningProcesses)
+				playing |= process.Service != null && process.Path == process.Service.RunPath;
+			if (_peopleManager != null)
+				SetOnlineMode(playing ? BelbeTia.Presence.OnlineMode.Playing : BelbeTia.Presence.OnlineMode.Online);
 		}
 		#endregion
 
@@ -598,6 +717,7 @@ namespace Comrade
 			_queueTimer.Start();
 			_setup.Versioning.PatchAvailableChanged += Versioning_PatchAvailableChanged;
 			Versioning_PatchAvailableChanged(_setup.Versioning, EventArgs.Empty);
+			_processMonitor.ActiveProcessChanged += ProcessMonitor_ActiveProcessChanged;
 		}
 
 		/// <summary>

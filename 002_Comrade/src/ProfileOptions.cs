@@ -6,6 +6,7 @@ using System.Windows.Forms;
 
 using BelbeTia.Core.Configuration;
 using BelbeTia.Core.Diagnostics;
+using BelbeTia.Services;
 using Comrade.ProfileOptionsEnums;
 using Comrade.Reactions;
 
@@ -65,12 +66,14 @@ namespace Comrade
     public class ProfileOptions : OptionsBase
     {
         private bool _promptBeforeLogOff = true;
+        private GameSortOption _gameSort = GameSortOption.Alphabetical;
         private GameListViewOption _gameListView = GameListViewOption.Icon;
         private bool _buddyListSplitterSwap;
         private bool _buddyListSplitterLocked;
         private double _buddyListSplitterPos = -1;
         private bool _collectOfflineBuddies;
         private HomeWindowTab _homeWindowTab = HomeWindowTab.MyGames;
+        private readonly ServiceOptionsCollection _serviceOptions = new ServiceOptionsCollection();
         private bool _smartMatchShowCriteria;
         private string _downloadFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Comrade Downloads");
         private string _gameInstallFolder = string.Empty;
@@ -131,6 +134,15 @@ namespace Comrade
             set { Set(ref _promptBeforeLogOff, value, "PromptBeforeLogOff"); }
         }
 
+        /// <summary>
+        /// The order of the games list.
+        /// </summary>
+        public GameSortOption GameSort
+        {
+            get { return _gameSort; }
+            set { Set(ref _gameSort, value, "GameSort"); }
+        }
+
         public GameListViewOption GameListView
         {
             get { return _gameListView; }
@@ -174,6 +186,14 @@ namespace Comrade
         {
             get { return _homeWindowTab; }
             set { Set(ref _homeWindowTab, value, "HomeWindowTab"); }
+        }
+
+        /// <summary>
+        /// The options of each game.
+        /// </summary>
+        public ServiceOptionsCollection ServiceOptions
+        {
+            get { return _serviceOptions; }
         }
 
         /// <summary>

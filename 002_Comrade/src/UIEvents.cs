@@ -147,6 +147,55 @@ namespace Comrade
 		#region Games
 		public delegate void ShowGamesEventHandler(object sender, ShowGamesEventArgs e);
 
+		public delegate void PatchNoticeActionEventHandler(object sender, PatchNoticeActionEventArgs e);
+
+		public delegate void ShowServiceNotInstalledEventHandler(object sender, ShowServiceNotInstalledEventArgs e);
+
+		public class PatchNoticeActionEventArgs : EventArgs
+		{
+			public PatchNoticeActionEventArgs(BelbeTia.Services.Service service)
+			{
+				Service = service;
+			}
+
+			/// <summary>
+			/// The game whose patch the user wants.
+			/// </summary>
+			public BelbeTia.Services.Service Service { get; private set; }
+		}
+
+		public class ShowServiceNotInstalledEventArgs : EventArgs
+		{
+			public ShowServiceNotInstalledEventArgs(BelbeTia.Services.Service service)
+			{
+				Service = service;
+			}
+
+			public BelbeTia.Services.Service Service { get; private set; }
+		}
+
+		/// <summary>
+		/// The user acted on a game's patch alert: get or apply the patch.
+		/// </summary>
+		public static event PatchNoticeActionEventHandler PatchNoticeAction;
+
+		/// <summary>
+		/// The user asked for a game that is not installed.
+		/// </summary>
+		public static event ShowServiceNotInstalledEventHandler ShowServiceNotInstalled;
+
+		public static void OnPatchNoticeAction(BelbeTia.Services.Service service)
+		{
+			if (PatchNoticeAction != null)
+				PatchNoticeAction(null, new PatchNoticeActionEventArgs(service));
+		}
+
+		public static void OnShowServiceNotInstalled(BelbeTia.Services.Service service)
+		{
+			if (ShowServiceNotInstalled != null)
+				ShowServiceNotInstalled(null, new ShowServiceNotInstalledEventArgs(service));
+		}
+
 		public class ShowGamesEventArgs : EventArgs
 		{
 			public ShowGamesEventArgs(string name)
