@@ -75,6 +75,9 @@ namespace Comrade
         private HomeWindowTab _homeWindowTab = HomeWindowTab.MyGames;
         private readonly ServiceOptionsCollection _serviceOptions = new ServiceOptionsCollection();
         private bool _smartMatchShowCriteria;
+        private int _lastSmartMatchServiceID;
+        private int _redialNotify = 1;
+        private int _redialOpenSlotJoin = 1;
         private string _downloadFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Comrade Downloads");
         private string _gameInstallFolder = string.Empty;
         private bool _pauseAll;
@@ -203,6 +206,33 @@ namespace Comrade
         {
             get { return _smartMatchShowCriteria; }
             set { Set(ref _smartMatchShowCriteria, value, "SmartMatchShowCriteria"); }
+        }
+
+        /// <summary>
+        /// The game SmartMatch showed last; 0 for none.
+        /// </summary>
+        public int LastSmartMatchServiceID
+        {
+            get { return _lastSmartMatchServiceID; }
+            set { Set(ref _lastSmartMatchServiceID, value, "LastSmartMatchServiceID"); }
+        }
+
+        /// <summary>
+        /// 1: the user is asked before a redialled server is joined.
+        /// </summary>
+        public int RedialNotify
+        {
+            get { return _redialNotify; }
+            set { Set(ref _redialNotify, value, "RedialNotify"); }
+        }
+
+        /// <summary>
+        /// How many slots a redialled server must have open to be joined.
+        /// </summary>
+        public int RedialOpenSlotJoin
+        {
+            get { return _redialOpenSlotJoin; }
+            set { Set(ref _redialOpenSlotJoin, value, "RedialOpenSlotJoin"); }
         }
 
         /// <summary>
