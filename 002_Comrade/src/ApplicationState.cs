@@ -818,5 +818,94 @@ namespace Comrade
 		}
 
 		#endregion
+
+		#region Dialogs
+
+		/// <summary>
+		/// The options dialog, open on <paramref name="page"/>; OK keeps the signed-in player's options.
+		/// </summary>
+		public void ShowOptionsForm(OptionsPage page)
+		{
+			if (ShowDialog(new OptionsForm(page)) == DialogResult.OK)
+				SaveProfileOptions();
+		}
+
+		/// <summary>
+		/// Edits the signed-in player's profile.
+		/// </summary>
+		public void ShowEditProfileForm()
+		{
+			ShowDialog(new EditProfileForm(_connection.ConnectedProfile));
+		}
+
+		/// <summary>
+		/// Asks, then removes the comrade <paramref name="id"/>; with <paramref name="block"/> blocking
+		/// him is offered checked.
+		/// </summary>
+		public void ShowRemoveIgnoreForm(int id, bool block)
+		{
+			ShowDialog(new RemoveIgnoreForm(_connection, id, block));
+		}
+
+		/// <summary>
+		/// The players who have the signed-in player as a comrade.
+		/// </summary>
+		public void ShowReverseBuddiesForm()
+		{
+			ShowDialog(new ReverseBuddiesForm(_connection));
+		}
+
+		public void ShowAbout()
+		{
+			ShowDialog(new AboutForm());
+		}
+
+		/// <summary>
+		/// Scans for installed games and lists them.
+		/// </summary>
+		public void ShowDetectForm()
+		{
+			ShowDialog(new DetectForm(_serviceManager));
+		}
+
+		/// <summary>
+		/// The initial set-up; <paramref name="force"/> is the menu's call, the only one there is.
+		/// </summary>
+		public void ShowFirstRunWizard(bool force)
+		{
+			if (ShowDialog(new FirstRunWizard(_serviceManager)) == DialogResult.OK)
+				SaveProfileOptions();
+		}
+
+		/// <summary>
+		/// The options of a game (the first when <paramref name="service"/> is null) and its account link.
+		/// </summary>
+		public void GameOptions(BelbeTia.Services.Service service)
+		{
+			if (ShowDialog(new GameOptionsForm(this, service)) == DialogResult.OK)
+				SaveProfileOptions();
+		}
+
+		public void ShowAccountLinkForm(BelbeTia.Services.Service service)
+		{
+			GameOptions(service);
+		}
+
+		private void SaveProfileOptions()
+		{
+			if (_profileOptions != null)
+				_profileOptions.Save(ProfileOptionsFile);
+		}
+
+		/// <summary>
+		/// Shows a dialog over the main window, when there is one, and disposes of it.
+		/// </summary>
+		private DialogResult ShowDialog(Form form)
+		{
+			using (form)
+				return form.ShowDialog(Handle == IntPtr.Zero ? null : this);
+		}
+
+		#endregion
 	}
 }

@@ -5,6 +5,7 @@ namespace Comrade
 	/// </summary>
 	public enum OptionsPage
 	{
-		General
+		General,
+		Downloads
 	}
 }
