@@ -43,6 +43,7 @@ namespace ComradeServer
             PresenceService.Register(this);
             UpdateService.Register(this);
             MetricsService.Register(this);
+            MasterService.Register(this);
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             thread = new Thread(Serve) { IsBackground = true, Name = "StandInServer" };
