@@ -25,6 +25,10 @@ namespace Comrade
 		#endregion
 
 		#region SmartMatch
+		public static BelbeTia.Servers.ServerManager ServerManager
+		{
+			get { return ApplicationState.Instance.ServerManager; }
+		}
 		#endregion
 
 		#region Library

@@ -333,6 +333,15 @@ namespace Comrade
 		#endregion
 
 		#region SmartMatch
+		private readonly BelbeTia.Servers.ServerManager _serverManager = new BelbeTia.Servers.ServerManager();
+
+		/// <summary>
+		/// Queries the games' servers, and keeps the redial list.
+		/// </summary>
+		public BelbeTia.Servers.ServerManager ServerManager
+		{
+			get { return _serverManager; }
+		}
 		#endregion
 
 		#region Library

@@ -1,0 +1,83 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using BelbeTia.Core;
+using BelbeTia.GOA;
+using BelbeTia.Presence;
+using BelbeTia.Servers;
+using BelbeTia.Services;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Comrade.Tests
+{
+    /// <summary>
+    /// SmartMatch against the master list stand-in (the quake3 servers of its servers.txt): searches with the rule
+    /// filters, single servers, favourites, comrades' servers, joining and redial.
+    /// </summary>
+    [Collection("StandIn")]
+    public class SmartMatchTests : IDisposable
+    {
+        private readonly StandInFixture standIn;
+        private readonly ApplicationState state;
+        private readonly Service quake3;
+        private const string Quake3Key = @"HKEY_LOCAL_MACHINE\SOFTWARE\id\Quake III Arena";
+
+        public SmartMatchTests(StandInFixture standIn)
+        {
+            this.standIn = standIn;
+            Information.DataRoot = Path.Combine(Path.GetTempPath(), "comrade-smartmatch-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Information.DataRoot);
+            // The game: a script that writes its arguments beside it and runs for a second.
+            File.WriteAllText(Path.Combine(Information.DataRoot, "quake3.exe"), "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/args.txt\"\nsleep 1\n");
+            Process.Start(new ProcessStartInfo("chmod", "+x \"" + Path.Combine(Information.DataRoot, "quake3.exe") + "\"") { UseShellExecute = false }).WaitForExit();
+            Registry.SetValue(Quake3Key, "INSTALLPATH", Information.DataRoot);
+            state = new ApplicationState(new ApplicationSetup());
+            quake3 = App.ServiceManager.GetFromScope("quake3");
+        }
+
+        public void Dispose()
+        {
+            if (state.Connection.IsConnected)
+            {
+                foreach (Buddy b in state.Connection.Buddies.ToList())
+                    state.Connection.DeleteBuddy(b.ID);
+                state.LogOff();
+            }
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\id\Quake III Arena", false);
+            Directory.Delete(Information.DataRoot, true);
+        }
+
+        private static void WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 500 && !done(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert.True(done());
+        }
+
+        private static QueryResult Complete(QueryResult query)
+        {
+            WaitFor(() => query.State == QueryState.Complete);
+            return query;
+        }
+
+        [Fact]
+        public void ListOnlyQueryGivesTheRuleValuesAndCounts()
+        {
+            ArrayList rules = new ArrayList { new RuleDescription("gametype", typeof(string)), new RuleDescription("numplayers", typeof(int)) };
+            QueryResult query = Complete(state.ServerManager.ServerQuery(quake3, rules, null, null, null, true));
+            Assert.Equal(6, query.ServerCount);
+            Assert.Equal(8, query.ServerPlayerCount);
+            Assert.Equal(new ArrayList { "ctf", "ffa" }, query.GetRuleValues("gametype"));
+            Assert.Equal(ServerDataState.Listed, query.GetServer(0, false).State);
+        }
+
+    }
+}
