@@ -10,6 +10,7 @@ using BelbeTia.GOA;
 using BelbeTia.Presence;
 using BelbeTia.Servers;
 using BelbeTia.Services;
+using Comrade.SmartMatch;
 using Microsoft.Win32;
 using Xunit;
 
@@ -66,6 +67,26 @@ namespace Comrade.Tests
         {
             WaitFor(() => query.State == QueryState.Complete);
             return query;
+        }
+
+        [Fact]
+        public void SearchWithRuleFiltersListsTheMatchingServersWithPingAndPlayers()
+        {
+            GameRule rule = new GameRule { Name = "gametype", Control = GameRule.ControlType.ComboBox, Query = "gametype = '{0}'" };
+            ComboBoxHost gametype = new ComboBoxHost(rule, quake3.RuleTranslator);
+            gametype.UserValue = "ctf";
+            QueryResult query = Complete(state.ServerManager.ServerQuery(quake3, new ArrayList(), null, gametype.QueryString + " and password = 0", null, false));
+
+            Assert.Equal(2, query.ServerCount);
+            ServerData server = query.GetServer(0, false);
+            Assert.Equal(ServerDataState.Complete, server.State);
+            Assert.Equal("Capture Zone", server.ServerName);
+            Assert.Equal("192.0.2.10:27960", server.JoinIPAndPort);
+            Assert.True(server.Ping < ServerData.NoPing);
+            Assert.Equal(new[] { "Sarge", "Doom", "Major" }, server.Players.Select(p => p.player));
+            Assert.Equal("12", server.Players[0].PlayerInfo["score"]);
+            Assert.Equal(13, server.OpenSlots());
+            Assert.Equal(ServerDataState.Dead, query.GetServer(1, false).State);
         }
 
         [Fact]
