@@ -331,7 +331,7 @@ namespace Comrade.UI.WPF
         /// <param name="service"></param>
         public static void ShowSmartMatchRecents(Service service)
         {
-            App.State.ProfileOptions.LastSmartMatchTab = Comrade.SmartMatch.SmartMatchTab.RecentServers;
+            App.State.ProfileOptions.LastSmartMatchTab = Comrade.SmartMatch.SmartMatchTab.Recents;
             App.State.ProfileOptions.LastSmartMatchServiceID = service.ID;
             ShowSmartMatch();
         }
@@ -349,7 +349,7 @@ namespace Comrade.UI.WPF
 
             // The tab is set before ShowSmartMatch so the page opens on the server view; the
             // server is queried after the page is shown.
-            App.State.ProfileOptions.LastSmartMatchTab = Comrade.SmartMatch.SmartMatchTab.SmartMatchServer;
+            App.State.ProfileOptions.LastSmartMatchTab = Comrade.SmartMatch.SmartMatchTab.Buddies;
             
             ShowSmartMatch(service);
             SmartMatch.SmartMatchControl.ShowServer(serverAndPort);

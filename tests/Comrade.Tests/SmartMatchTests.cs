@@ -100,5 +100,54 @@ namespace Comrade.Tests
             Assert.Equal(ServerDataState.Listed, query.GetServer(0, false).State);
         }
 
+        [Fact]
+        public void ServerQueriedAndMadeFavouriteIsKeptForTheUser()
+        {
+            Assert.True(state.LogOn("alice", "alice-pass"));
+            ServerInfo info = new ServerInfo(quake3, "", "192.0.2.11:27960");
+            Assert.False(info.IsFavorite);
+            info.Query(false);
+            WaitFor(() => info.Name == "Frag Hall");
+            Assert.Equal(2, info.ServerData.Players.Count);
+
+            ProfileServers servers = ProfileServers.Get(quake3);
+            servers.AddFavorite(info.Name, info.JoinIPAndPort);
+            servers.Save();
+            Assert.True(new ServerInfo(quake3, "", "192.0.2.11:27960").IsFavorite);
+
+            ProfileServers saved = (ProfileServers)Serializer.XmlDeserialize(Path.Combine(state.Connection.ConnectedProfile.DataRoot, "quake3.servers.xml"), typeof(ProfileServers));
+            Assert.Equal("Frag Hall", saved.Favorites["192.0.2.11:27960"].Name);
+        }
+
+        [Fact]
+        public void ComradesOnServersOfTheGameAreListed()
+        {
+            Connection bob = new Connection();
+            Assert.True(bob.Connect("bob", "bob-pass"));
+            try
+            {
+                Assert.True(state.LogOn("alice", "alice-pass"));
+                bob.SendBuddyRequest(1001, "play?");
+                state.Think();
+                state.Connection.AuthorizeBuddyRequest(1002);
+                BuddiesPlayingList playing = new BuddiesPlayingList();
+                playing.WireEvents(true);
+                playing.Service = quake3;
+                Assert.Empty(playing);
+
+                bob.SetStatus(GPStatus.Playing, "", "quake3://192.0.2.10:27960/join");
+                state.Think();
+                Assert.Equal(1002, Assert.Single(playing).ID);
+                bob.SetStatus(GPStatus.Playing, "", "cod4://192.0.2.20:28960/join");
+                state.Think();
+                Assert.Empty(playing);
+                playing.WireEvents(false);
+            }
+            finally
+            {
+                bob.DeleteBuddy(1001);
+                bob.Disconnect();
+            }
+        }
     }
 }

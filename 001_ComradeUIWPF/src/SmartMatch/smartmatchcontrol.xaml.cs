@@ -114,7 +114,7 @@ namespace Comrade.UI.WPF.SmartMatch
 				case SmartMatchTab.Recents:
 					SmartMatchInfo.ProfileServers.Recents.Remove(serverInfo.JoinIPAndPort);
 					break;
-				case SmartMatchTab.ServerList:
+				case SmartMatchTab.Redial:
 					App.State.ServerManager.Redial.Remove(serverInfo.ServerData);
 					break;
 			}
@@ -178,12 +178,12 @@ namespace Comrade.UI.WPF.SmartMatch
 		}
 
 		/// <summary>
-		/// Static entry point: it switches the profile to the Historic tab, and if no control
+		/// Static entry point: it switches the profile to the Buddies tab, and if no control
 		/// exists yet the address is kept for Loaded.
 		/// </summary>
 		public static void ShowServer(string joinIPAndPort)
 		{
-			App.State.ProfileOptions.LastSmartMatchTab = SmartMatchTab.Historic;
+			App.State.ProfileOptions.LastSmartMatchTab = SmartMatchTab.Buddies;
 			if (_instance != null)
 				_instance.showServer(joinIPAndPort);
 			else

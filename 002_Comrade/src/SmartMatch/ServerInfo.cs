@@ -8,8 +8,6 @@ using System.Runtime.CompilerServices;
 using BelbeTia.Servers;
 using BelbeTia.Services;
 
-using Comrade.Servers;
-
 namespace Comrade.SmartMatch
 {
     public class ServerInfo : INotifyPropertyChanged, IWeakEventListener
@@ -104,9 +102,9 @@ namespace Comrade.SmartMatch
                 if (serverData == value)
                     return;
                 // Stop listening to the old ServerData first, so a replaced object can no longer
-                // push its changes into this item. The weak listener also lets it be collected.
+                // push its changes into this item.
                 if (serverData != null)
-                    PropertyChangedEventManager.RemoveListener(serverData, this, String.Empty);
+                    serverData.PropertyChanged -= serverData_PropertyChanged;
                 serverData = value;
                 // Setting null only stops listening; Name, address and IsFavorite keep their last
                 // values.
@@ -120,9 +118,9 @@ namespace Comrade.SmartMatch
                 ProfileServers Favorites = ProfileServers.Get(Service);
                 IsFavorite = Favorites.Favorites.Contains(JoinIPAndPort);
 
-                // String.Empty subscribes to every property of the new ServerData, not one named
-                // property.
-                PropertyChangedEventManager.AddListener(serverData, this, String.Empty);
+                // Every property of the new ServerData is followed (the handler runs under Mono,
+                // which has no weak event managers).
+                serverData.PropertyChanged += serverData_PropertyChanged;
             }
         }
 

@@ -1,11 +1,3 @@
-using System.Windows.Forms;
-
-using BelbeTia.Query;
-using BelbeTia.Structures;
-using BelbeTia.Match;
-
-using UpdateLib;
-
 namespace Comrade.SmartMatch
 {
     public enum ServerInfoTab : int
