@@ -342,6 +342,41 @@ namespace Comrade
 		{
 			get { return _serverManager; }
 		}
+
+		private readonly ProcessMonitor _processMonitor = new ProcessMonitor();
+
+		/// <summary>
+		/// The games (and patches) started here that are running.
+		/// </summary>
+		public ProcessMonitor ProcessMonitor
+		{
+			get { return _processMonitor; }
+		}
+
+		/// <summary>
+		/// Joins the server: its game starts with the server's address, and the server goes to the top
+		/// of the user's recent servers, with the time the game ran once it ends.
+		/// </summary>
+		public void GoToLocation(BelbeTia.Servers.ServerData server)
+		{
+			if (!_processMonitor.Launch(server.Service, server.JoinIPAndPort))
+				return;
+			SmartMatch.ProfileServers servers = SmartMatch.ProfileServers.Get(server.Service);
+			SmartMatch.ServerRecord recent = servers.AddRecent(server.ServerName, server.JoinIPAndPort);
+			servers.Save();
+			RunningProcess game = _processMonitor.Find(server.Service);
+			DateTime started = DateTime.UtcNow;
+			System.Collections.Specialized.NotifyCollectionChangedEventHandler ended = null;
+			ended = delegate(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+			{
+				if (e.OldItems == null || !e.OldItems.Contains(game))
+					return;
+				_processMonitor.RunningProcesses.CollectionChanged -= ended;
+				recent.TotalPlayTime += DateTime.UtcNow - started;
+				servers.Save();
+			};
+			_processMonitor.RunningProcesses.CollectionChanged += ended;
+		}
 		#endregion
 
 		#region Library

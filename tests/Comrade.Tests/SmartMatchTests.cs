@@ -63,6 +63,31 @@ namespace Comrade.Tests
             Assert.True(done());
         }
 
+        /// <summary>
+        /// Shows the dialog, calling tick every 50 ms while it is open; it is closed after 20 seconds. It keeps the
+        /// test's synchronization context: Mono's WinForms one posts through a control of the first thread that used
+        /// WinForms, which may be another test's.
+        /// </summary>
+        private static DialogResult ShowDialog(Func<Form> create, Action<Form> tick)
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            try
+            {
+                Form form = create();
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+                DateTime end = DateTime.Now.AddSeconds(20);
+                timer.Tick += delegate { if (DateTime.Now > end) form.Close(); else tick(form); };
+                timer.Start();
+                DialogResult result = form.ShowDialog();
+                timer.Dispose();
+                return result;
+            }
+            finally
+            {
+                WindowsFormsSynchronizationContext.AutoInstall = true;
+            }
+        }
+
         private static QueryResult Complete(QueryResult query)
         {
             WaitFor(() => query.State == QueryState.Complete);
@@ -98,6 +123,51 @@ namespace Comrade.Tests
             Assert.Equal(8, query.ServerPlayerCount);
             Assert.Equal(new ArrayList { "ctf", "ffa" }, query.GetRuleValues("gametype"));
             Assert.Equal(ServerDataState.Listed, query.GetServer(0, false).State);
+        }
+
+        [Fact]
+        public void JoiningAServerWithAPlaceStartsItsGameThereAndCountsItAsRecent()
+        {
+            Assert.True(state.LogOn("alice", "alice-pass"));
+            Assert.Equal(DialogResult.OK, ShowDialog(() => new ServerFullForm(quake3, "192.0.2.11:27960"), delegate { }));
+            ServerRecord recent = ProfileServers.Get(quake3).FindRecent("192.0.2.11:27960");
+            Assert.Equal("Frag Hall", recent.Name);
+            Assert.Equal(1, recent.PlayCount);
+
+            // The play time counts once the game has ended.
+            WaitFor(() => recent.TotalPlayTime > TimeSpan.Zero);
+            Assert.Equal("+set r_fullscreen 1 +connect 192.0.2.11:27960", File.ReadAllText(Path.Combine(Information.DataRoot, "args.txt")).Trim());
+        }
+
+        [Fact]
+        public void FullServerIsRedialedUntilAPlaceOpens()
+        {
+            Assert.Equal(DialogResult.Retry, ShowDialog(() => new ServerFullForm(quake3, "192.0.2.12:27960"), form =>
+            {
+                Button redial = (Button)form.Controls.Find("redial", false)[0];
+                if (redial.Enabled)
+                    redial.PerformClick();
+            }));
+            ServerData full = Assert.Single(state.ServerManager.Redial);
+            Assert.True(full.ServerRedial);
+            Assert.Equal(0, full.OpenSlots());
+
+            ServerData changed = null;
+            state.ServerManager.Redial.ServerDataChanged += (s, data) => { if (data.OpenSlots() > 0) changed = data; };
+            string servers = Path.Combine(standIn.DataDir, "servers.txt");
+            string before = File.ReadAllText(servers);
+            try
+            {
+                File.WriteAllText(servers, before.Replace("Full House\tgametype=ffa\tmapname=q3dm6\tmaxplayers=2", "Full House\tgametype=ffa\tmapname=q3dm6\tmaxplayers=3"));
+                WaitFor(() => changed != null);
+                Assert.Same(full, changed);
+            }
+            finally
+            {
+                File.WriteAllText(servers, before);
+                state.ServerManager.Redial.Clear();
+            }
+            Assert.False(full.ServerRedial);
         }
 
         [Fact]
