@@ -343,7 +343,9 @@ namespace Comrade.SmartMatch
 
 		void buddy_LocationChanged(object sender, EventArgs e)
 		{
-			createBuddiesList();
+			if (CurrentDataSource == SmartMatchTab.Buddies)
+				this.ServerInfoList = createBuddiesList();
+			OnUpdated("BuddiesPlayingList");
 		}
 
 		private void wireEvents(bool attach)
@@ -356,9 +358,11 @@ namespace Comrade.SmartMatch
 				service.FileChanged += Service_FileChanged;
 				_profileServers = ProfileServers.Get(service);
 				OnUpdated("ProfileServers");
-				CollectionChangedEventManager.AddListener(_profileServers.Favorites, this);
-				CollectionChangedEventManager.AddListener(_profileServers.Recents, this);
-				CollectionChangedEventManager.AddListener(App.ServerManager.Redial, this);
+				// Plain handlers: Mono, where the program's logic also runs, has no weak event managers.
+				_profileServers.Favorites.CollectionChanged += favorites_CollectionChanged;
+				_profileServers.Recents.CollectionChanged += recents_CollectionChanged;
+				App.ServerManager.Redial.CollectionChanged += redials_CollectionChanged;
+				this.BuddiesPlayingList.CollectionChanged += buddy_LocationChanged;
 				this.BuddiesPlayingList.WireEvents(true);
 			}
 			else
@@ -366,11 +370,12 @@ namespace Comrade.SmartMatch
 				service.FileChanged -= Service_FileChanged;
 				if (_profileServers != null)
 				{
-					CollectionChangedEventManager.RemoveListener(_profileServers.Favorites, this);
-					CollectionChangedEventManager.RemoveListener(_profileServers.Recents, this);
+					_profileServers.Favorites.CollectionChanged -= favorites_CollectionChanged;
+					_profileServers.Recents.CollectionChanged -= recents_CollectionChanged;
 					_profileServers.Save();
 				}
-				CollectionChangedEventManager.RemoveListener(App.ServerManager.Redial, this);
+				App.ServerManager.Redial.CollectionChanged -= redials_CollectionChanged;
+				this.BuddiesPlayingList.CollectionChanged -= buddy_LocationChanged;
 				this.BuddiesPlayingList.WireEvents(false);
 			}
 		}
@@ -814,7 +819,7 @@ namespace Comrade.SmartMatch
 				{
 					// Oversized filters are rejected before querying. The earlier cancel has
 					// already reset the status and progress.
-					MessageBox.Show(@"You have selected too many items to filter on.  Please select fewer search items and press ""Search.""", "Filter too complex");
+					System.Windows.Forms.MessageBox.Show(@"You have selected too many items to filter on.  Please select fewer search items and press ""Search.""", "Filter too complex");
 					return;
 				}
 
@@ -1150,8 +1155,8 @@ namespace Comrade.SmartMatch
 		#region IWeakEventListener Members
 
 		/// <summary>
-		/// Weak listener for favorites, recents and redial changes, registered in wireEvents. It
-		/// returns false for any other manager or sender.
+		/// Weak listener for favorites, recents and redial changes (wireEvents attaches the handlers
+		/// directly instead). It returns false for any other manager or sender.
 		/// </summary>
 		bool IWeakEventListener.ReceiveWeakEvent(Type managerType, object sender, EventArgs e)
 		{
