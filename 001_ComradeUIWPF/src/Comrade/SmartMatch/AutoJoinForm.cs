@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using BelbeTia.Core;
 using BelbeTia.Services;
-using BelbeTia.Services.Compiler;
 using BelbeTia.Servers;
 using Comrade;
 using Comrade.UI.WPF;
