@@ -49,8 +49,10 @@ namespace Comrade.SmartMatch
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			serverData = ApplicationState.Instance.ServerManager.SingleServerQuery(service, joinIPAndPort, true);
+			// The server is asked once the handler is there (a query already under way is not sent again).
+			serverData = ApplicationState.Instance.ServerManager.SingleServerQuery(service, joinIPAndPort, false);
 			serverData.PropertyChanged += serverData_PropertyChanged;
+			ApplicationState.Instance.ServerManager.SingleServerQuery(serverData, true);
 		}
 
 		protected override void OnClosed(EventArgs e)
