@@ -28,8 +28,29 @@ namespace BelbeTia.Servers
 		private QueryState state = QueryState.Sending;
 		private int answered;
 		private bool cancelled;
+		private ServerQueryEventHandler update;
 
-		public event ServerQueryEventHandler Update;
+		/// <summary>
+		/// Raised at each step; a handler added once the query is complete is called at once.
+		/// </summary>
+		public event ServerQueryEventHandler Update
+		{
+			add
+			{
+				lock (this)
+				{
+					update += value;
+					if (state != QueryState.Complete || cancelled)
+						return;
+				}
+				value(this, QueryState.Sending, 100);
+			}
+			remove
+			{
+				lock (this)
+					update -= value;
+			}
+		}
 
 		/// <param name="rules">the RuleDescriptions whose values the list gives for each server</param>
 		/// <param name="hostOrIP">an address: that server alone is asked, without the list</param>
@@ -174,14 +195,22 @@ namespace BelbeTia.Servers
 
 		private void complete()
 		{
-			state = QueryState.Complete;
+			ServerQueryEventHandler handler;
+			lock (this)
+			{
+				state = QueryState.Complete;
+				handler = update;
+			}
 			manager.Ended(this);
-			raiseUpdate(QueryState.Sending, 100);
+			if (handler != null && !cancelled)
+				handler(this, QueryState.Sending, 100);
 		}
 
 		private void raiseUpdate(QueryState oldState, int percentDone)
 		{
-			ServerQueryEventHandler handler = Update;
+			ServerQueryEventHandler handler;
+			lock (this)
+				handler = update;
 			if (handler != null && !cancelled)
 				handler(this, oldState, percentDone);
 		}
