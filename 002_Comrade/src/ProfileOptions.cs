@@ -69,5 +69,15 @@ namespace Comrade
         {
             get { return _serviceOptions; }
         }
+
+        /// <summary>
+        /// The SmartMatch list shown last.
+        /// </summary>
+        public SmartMatch.SmartMatchTab LastSmartMatchTab { get; set; }
+
+        /// <summary>
+        /// SmartMatch shows its search criteria.
+        /// </summary>
+        public bool SmartMatchShowCriteria { get; set; }
     }
 }

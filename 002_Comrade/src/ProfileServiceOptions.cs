@@ -25,6 +25,11 @@ namespace Comrade
 		public bool AutoPatch { get; set; }
 
 		/// <summary>
+		/// The game's last SmartMatch filter that found servers; auto-join searches with it.
+		/// </summary>
+		public string LastQueryString { get; set; }
+
+		/// <summary>
 		/// What the player did with the game's patch notice (Data: the patch's version).
 		/// </summary>
 		public NoticeRecord PatchNotice

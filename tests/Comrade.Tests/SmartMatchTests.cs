@@ -95,23 +95,41 @@ namespace Comrade.Tests
         }
 
         [Fact]
-        public void SearchWithRuleFiltersListsTheMatchingServersWithPingAndPlayers()
+        public void SearchWithTheGamesRulesListsTheMatchingServersAndKeepsTheUsersRules()
         {
-            GameRule rule = new GameRule { Name = "gametype", Control = GameRule.ControlType.ComboBox, Query = "gametype = '{0}'" };
-            ComboBoxHost gametype = new ComboBoxHost(rule, quake3.RuleTranslator);
-            gametype.UserValue = "ctf";
-            QueryResult query = Complete(state.ServerManager.ServerQuery(quake3, new ArrayList(), null, gametype.QueryString + " and password = 0", null, false));
+            Assert.True(state.LogOn("alice", "alice-pass"));
+            SmartMatchInfo info = new SmartMatchInfo();
+            info.Service = quake3;
+            Assert.Equal(new[] { "playercount", "password", "country", "gametype" }, info.RuleHosts.Select(h => h.GameRule.Name));
+            Assert.True(info.IsDefaultSearch);
+            WaitFor(() => info.ServerInfoList.Count == 3 && !info.IsSearching);
+            Assert.Equal(new[] { "192.0.2.10:27960", "192.0.2.11:27960", "192.0.2.14:27960" }, info.ServerInfoList.Select(i => i.JoinIPAndPort).OrderBy(a => a));
+            ComboBoxHost gametype = (ComboBoxHost)info.FindHost("gametype");
+            Assert.Equal(new[] { "ctf", "ffa" }, gametype.Values.Select(v => v.Key).OrderBy(k => k));
 
-            Assert.Equal(2, query.ServerCount);
-            ServerData server = query.GetServer(0, false);
-            Assert.Equal(ServerDataState.Complete, server.State);
-            Assert.Equal("Capture Zone", server.ServerName);
-            Assert.Equal("192.0.2.10:27960", server.JoinIPAndPort);
+            gametype.UserValue = "ctf";
+            Assert.False(info.IsDefaultSearch);
+            info.Search();
+            WaitFor(() => !info.IsSearching && info.ServerInfoList.Count == 1);
+            // The other ctf server with no password does not answer, so it is not listed.
+            Assert.Equal("Capture Zone", info.ServerInfoList[0].Name);
+            ServerData server = info.ServerInfoList[0].ServerData;
             Assert.True(server.Ping < ServerData.NoPing);
             Assert.Equal(new[] { "Sarge", "Doom", "Major" }, server.Players.Select(p => p.player));
             Assert.Equal("12", server.Players[0].PlayerInfo["score"]);
             Assert.Equal(13, server.OpenSlots());
-            Assert.Equal(ServerDataState.Dead, query.GetServer(1, false).State);
+            Assert.Equal("numplayers <= 64 and maxplayers - numplayers >= 1 and password = 0 and gametype = 'ctf'", App.ProfileOptions.ServiceOptions[quake3].LastQueryString);
+            info.SaveUserSettings();
+            info.CleanUp();
+
+            SmartMatchInfo again = new SmartMatchInfo();
+            again.Service = quake3;
+            Assert.Equal("ctf", again.FindHost("gametype").UserValue);
+            Assert.False(again.IsDefaultSearch);
+            again.RestoreDefaultSearch();
+            Assert.True(again.IsDefaultSearch);
+            Assert.Equal("numplayers <= 64 and maxplayers - numplayers >= 1 and password = 0", App.ProfileOptions.ServiceOptions[quake3].LastQueryString);
+            again.CleanUp();
         }
 
         [Fact]
@@ -123,51 +141,6 @@ namespace Comrade.Tests
             Assert.Equal(8, query.ServerPlayerCount);
             Assert.Equal(new ArrayList { "ctf", "ffa" }, query.GetRuleValues("gametype"));
             Assert.Equal(ServerDataState.Listed, query.GetServer(0, false).State);
-        }
-
-        [Fact]
-        public void JoiningAServerWithAPlaceStartsItsGameThereAndCountsItAsRecent()
-        {
-            Assert.True(state.LogOn("alice", "alice-pass"));
-            Assert.Equal(DialogResult.OK, ShowDialog(() => new ServerFullForm(quake3, "192.0.2.11:27960"), delegate { }));
-            ServerRecord recent = ProfileServers.Get(quake3).FindRecent("192.0.2.11:27960");
-            Assert.Equal("Frag Hall", recent.Name);
-            Assert.Equal(1, recent.PlayCount);
-
-            // The play time counts once the game has ended.
-            WaitFor(() => recent.TotalPlayTime > TimeSpan.Zero);
-            Assert.Equal("+set r_fullscreen 1 +connect 192.0.2.11:27960", File.ReadAllText(Path.Combine(Information.DataRoot, "args.txt")).Trim());
-        }
-
-        [Fact]
-        public void FullServerIsRedialedUntilAPlaceOpens()
-        {
-            Assert.Equal(DialogResult.Retry, ShowDialog(() => new ServerFullForm(quake3, "192.0.2.12:27960"), form =>
-            {
-                Button redial = (Button)form.Controls.Find("redial", false)[0];
-                if (redial.Enabled)
-                    redial.PerformClick();
-            }));
-            ServerData full = Assert.Single(state.ServerManager.Redial);
-            Assert.True(full.ServerRedial);
-            Assert.Equal(0, full.OpenSlots());
-
-            ServerData changed = null;
-            state.ServerManager.Redial.ServerDataChanged += (s, data) => { if (data.OpenSlots() > 0) changed = data; };
-            string servers = Path.Combine(standIn.DataDir, "servers.txt");
-            string before = File.ReadAllText(servers);
-            try
-            {
-                File.WriteAllText(servers, before.Replace("Full House\tgametype=ffa\tmapname=q3dm6\tmaxplayers=2", "Full House\tgametype=ffa\tmapname=q3dm6\tmaxplayers=3"));
-                WaitFor(() => changed != null);
-                Assert.Same(full, changed);
-            }
-            finally
-            {
-                File.WriteAllText(servers, before);
-                state.ServerManager.Redial.Clear();
-            }
-            Assert.False(full.ServerRedial);
         }
 
         [Fact]
@@ -218,6 +191,51 @@ namespace Comrade.Tests
                 bob.DeleteBuddy(1001);
                 bob.Disconnect();
             }
+        }
+
+        [Fact]
+        public void JoiningAServerWithAPlaceStartsItsGameThereAndCountsItAsRecent()
+        {
+            Assert.True(state.LogOn("alice", "alice-pass"));
+            Assert.Equal(DialogResult.OK, ShowDialog(() => new ServerFullForm(quake3, "192.0.2.11:27960"), delegate { }));
+            ServerRecord recent = ProfileServers.Get(quake3).FindRecent("192.0.2.11:27960");
+            Assert.Equal("Frag Hall", recent.Name);
+            Assert.Equal(1, recent.PlayCount);
+
+            // The play time counts once the game has ended.
+            WaitFor(() => recent.TotalPlayTime > TimeSpan.Zero);
+            Assert.Equal("+set r_fullscreen 1 +connect 192.0.2.11:27960", File.ReadAllText(Path.Combine(Information.DataRoot, "args.txt")).Trim());
+        }
+
+        [Fact]
+        public void FullServerIsRedialedUntilAPlaceOpens()
+        {
+            Assert.Equal(DialogResult.Retry, ShowDialog(() => new ServerFullForm(quake3, "192.0.2.12:27960"), form =>
+            {
+                Button redial = (Button)form.Controls.Find("redial", false)[0];
+                if (redial.Enabled)
+                    redial.PerformClick();
+            }));
+            ServerData full = Assert.Single(state.ServerManager.Redial);
+            Assert.True(full.ServerRedial);
+            Assert.Equal(0, full.OpenSlots());
+
+            ServerData changed = null;
+            state.ServerManager.Redial.ServerDataChanged += (s, data) => { if (data.OpenSlots() > 0) changed = data; };
+            string servers = Path.Combine(standIn.DataDir, "servers.txt");
+            string before = File.ReadAllText(servers);
+            try
+            {
+                File.WriteAllText(servers, before.Replace("Full House\tgametype=ffa\tmapname=q3dm6\tmaxplayers=2", "Full House\tgametype=ffa\tmapname=q3dm6\tmaxplayers=3"));
+                WaitFor(() => changed != null);
+                Assert.Same(full, changed);
+            }
+            finally
+            {
+                File.WriteAllText(servers, before);
+                state.ServerManager.Redial.Clear();
+            }
+            Assert.False(full.ServerRedial);
         }
     }
 }
