@@ -737,7 +737,7 @@ namespace Comrade
 
 		/// <summary>
 		/// The player's options and downloads are loaded, and the links kept for him queued; the
-		/// program is Ready, and shows the news he has not seen.
+		/// program is Ready, and shows the news he has not seen and the display driver alert.
 		/// </summary>
 		private void SignedIn()
 		{
@@ -759,6 +759,7 @@ namespace Comrade
 			}
 			SetReadyState(ReadyState.Ready);
 			ShowWhatsNew(false);
+			DisplayDriverCheck.CheckDriver();
 		}
 
 		/// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using Comrade.Common;
-
 namespace Comrade.Reactions
 {
     public class DriverNotice : NoticeBase
