@@ -28,6 +28,10 @@ namespace Comrade
 		#endregion
 
 		#region Library
+		public static ProfileOptions ProfileOptions
+		{
+			get { return ApplicationState.Instance.ProfileOptions; }
+		}
 		#endregion
 
 		#region Start-up
@@ -35,18 +39,6 @@ namespace Comrade
 		public static Reactions.Notices Notices
 		{
 			get { return ApplicationState.Instance.Notices; }
-		}
-
-		#endregion
-
-		#region Application
-
-		/// <summary>
-		/// The signed-in player's options; null while nobody is signed in.
-		/// </summary>
-		public static ProfileOptions ProfileOptions
-		{
-			get { return ApplicationState.Instance.ProfileOptions; }
 		}
 
 		#endregion

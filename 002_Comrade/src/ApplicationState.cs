@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 
-using BelbeTia.Core.Diagnostics;
 using BelbeTia.Downloader;
 using Comrade.Reactions;
 
@@ -465,14 +464,6 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// The user acted on a game's patch alert: the windows get the patch.
-		/// </summary>
-		public static void PatchNoticeAction(BelbeTia.Services.PatchInfo patchInfo)
-		{
-			UIEvents.OnPatchNoticeAction(patchInfo.Service);
-		}
-
-		/// <summary>
 		/// While a game the program started runs (not a patch), the player is Playing.
 		/// </summary>
 		private void ProcessMonitor_ActiveProcessChanged(object sender, EventArgs e)
@@ -489,6 +480,58 @@ namespace Comrade
 		#endregion
 
 		#region Library
+		private readonly ServiceCollections _serviceCollections = new ServiceCollections();
+		private readonly DigitalLibrary.DigitalLibraryManager _digitalLibraryManager = new DigitalLibrary.DigitalLibraryManager();
+
+		/// <summary>
+		/// The installed games and all supported games.
+		/// </summary>
+		public ServiceCollections ServiceCollections
+		{
+			get { return _serviceCollections; }
+		}
+
+		/// <summary>
+		/// Everything the player has: installed games, owned products and downloads.
+		/// </summary>
+		public DigitalLibrary.DigitalLibraryManager DigitalLibraryManager
+		{
+			get { return _digitalLibraryManager; }
+		}
+
+		/// <summary>
+		/// Queues the download of a file for the signed-in user.
+		/// </summary>
+		public void StartDownload(int fileId)
+		{
+			BelbeTia.Downloader.Queue.DownloadProtocol protocol = new BelbeTia.Downloader.Queue.DownloadProtocol();
+			protocol.FileId = fileId.ToString();
+			BelbeTia.Downloader.Queue.Add(protocol, _connection.ConnectedUserID);
+		}
+
+		/// <summary>
+		/// Removes the download of a file, with its files.
+		/// </summary>
+		public static void RemoveDownload(int fileId)
+		{
+			BelbeTia.Downloader.Queue.Instance.Remove(fileId, true);
+		}
+
+		/// <summary>
+		/// Counts how far a download or its install came.
+		/// </summary>
+		public void UpdateMetrics(BelbeTia.Downloader.Record record, DownloadProgress progress)
+		{
+			BelbeTia.Core.Diagnostics.Metrics.TrackAction(GetType().ToString(), progress.ToString(), "fileid", record.FileID.ToString());
+		}
+
+		/// <summary>
+		/// Acting on a patch notice goes to the patch of its game.
+		/// </summary>
+		public static void PatchNoticeAction(BelbeTia.Services.PatchInfo patchInfo)
+		{
+			UIEvents.OnPatchNoticeAction(patchInfo.Service);
+		}
 		#endregion
 
 		#region Start-up
@@ -612,32 +655,6 @@ namespace Comrade
 					return;
 				}
 			}
-		}
-
-		/// <summary>
-		/// Queues the download of a file for the signed-in user.
-		/// </summary>
-		public void StartDownload(int fileId)
-		{
-			Queue.DownloadProtocol protocol = new Queue.DownloadProtocol();
-			protocol.FileId = fileId.ToString();
-			Queue.Add(protocol, _connection.ConnectedUserID);
-		}
-
-		/// <summary>
-		/// Removes the download of a file, with its files.
-		/// </summary>
-		public static void RemoveDownload(int fileId)
-		{
-			Queue.Instance.Remove(fileId, true);
-		}
-
-		/// <summary>
-		/// Counts how far a download or its install came.
-		/// </summary>
-		public void UpdateMetrics(Record record, DownloadProgress progress)
-		{
-			Metrics.TrackAction(GetType().ToString(), progress.ToString(), "fileid", record.FileID.ToString());
 		}
 
 		/// <summary>

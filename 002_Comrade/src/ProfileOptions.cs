@@ -73,7 +73,7 @@ namespace Comrade
         private double _buddyListSplitterPos = -1;
         private bool _collectOfflineBuddies;
         private HomeWindowTab _homeWindowTab = HomeWindowTab.MyGames;
-        private readonly ServiceOptionsCollection _serviceOptions = new ServiceOptionsCollection();
+        private readonly ProfileServiceOptionsList _serviceOptions = new ProfileServiceOptionsList();
         private bool _smartMatchShowCriteria;
         private int _lastSmartMatchServiceID;
         private int _redialNotify = 1;
@@ -194,7 +194,7 @@ namespace Comrade
         /// <summary>
         /// The options of each game.
         /// </summary>
-        public ServiceOptionsCollection ServiceOptions
+        public ProfileServiceOptionsList ServiceOptions
         {
             get { return _serviceOptions; }
         }

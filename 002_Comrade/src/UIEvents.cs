@@ -370,7 +370,9 @@ namespace Comrade
 			Home,
 			FindGames,
 			RecordDeleteFailed,
-			CannotRunGameWhilePatching
+			CannotRunGameWhilePatching,
+			/// <summary>The game's licence to accept before it installs (the same window as EULAWindow).</summary>
+			ShowGameEULA
 		}
 
 		public class ShowMainWindowEventArgs : EventArgs

@@ -46,6 +46,7 @@ namespace ComradeServer
             WhatsNewService.Register(this);
             LinkService.Register(this);
             RedirectService.Register(this);
+            ProductService.Register(this);
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             thread = new Thread(Serve) { IsBackground = true, Name = "StandInServer" };
