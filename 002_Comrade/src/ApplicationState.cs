@@ -719,8 +719,8 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// The download queue runs, pumped on the UI thread; an application update found by the
-		/// update check becomes an alert.
+		/// The download queue runs, pumped on the UI thread, and the installed games are followed; an
+		/// application update found by the update check becomes an alert.
 		/// </summary>
 		private void StartApplication()
 		{
@@ -735,6 +735,8 @@ namespace Comrade
 			_setup.Versioning.PatchAvailableChanged += Versioning_PatchAvailableChanged;
 			Versioning_PatchAvailableChanged(_setup.Versioning, EventArgs.Empty);
 			_processMonitor.ActiveProcessChanged += ProcessMonitor_ActiveProcessChanged;
+			_serviceCollections.Initialize();
+			_serviceManager.PropertyChanged += ServiceManager_PropertyChanged;
 		}
 
 		/// <summary>
@@ -744,6 +746,8 @@ namespace Comrade
 		{
 			_queueTimer.Stop();
 			_setup.Versioning.PatchAvailableChanged -= Versioning_PatchAvailableChanged;
+			_serviceManager.PropertyChanged -= ServiceManager_PropertyChanged;
+			_serviceCollections.Close();
 			Queue.Shutdown();
 			for (int i = 0; i < 100 && !Queue.IsShutdown; i++)
 			{
@@ -753,8 +757,8 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// The player's options and downloads are loaded, and the links kept for him queued; the
-		/// program is Ready, and shows the news he has not seen and the display driver alert.
+		/// The player's options, downloads and library are loaded, and the links kept for him queued;
+		/// the program is Ready, and shows the news he has not seen and the display driver alert.
 		/// </summary>
 		private void SignedIn()
 		{
@@ -774,16 +778,21 @@ namespace Comrade
 				if (protocol != null && Queue.Add(protocol, _connection.ConnectedUserID))
 					DownloadQueueCheck(protocol.FileId);
 			}
+			if (_queue != null)
+				_digitalLibraryManager.Initialize();
 			SetReadyState(ReadyState.Ready);
 			ShowWhatsNew(false);
 			DisplayDriverCheck.CheckDriver();
 		}
 
 		/// <summary>
-		/// Keeps the player's options; his downloads stop until he signs in again.
+		/// Keeps the player's options; his library closes and his downloads stop until he signs in
+		/// again.
 		/// </summary>
 		private void SigningOut()
 		{
+			if (_digitalLibraryManager.IsInitialized)
+				_digitalLibraryManager.Close();
 			_profileOptions.Save(ProfileOptionsFile);
 			_profileOptions = null;
 			if (_queue != null)
@@ -825,6 +834,15 @@ namespace Comrade
 		{
 			if (e.PropertyName == "State" || e.PropertyName == "DetailedState")
 				UIEvents.OnDownloadStateChanged((Record)sender);
+		}
+
+		/// <summary>
+		/// The library of the signed-in player starts once the games' patches are known.
+		/// </summary>
+		private void ServiceManager_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName == "IsPatchInfoLoaded" && _profileOptions != null)
+				SynchronizingObject.BeginInvoke(new MethodInvoker(_digitalLibraryManager.Initialize), null);
 		}
 
 		private void Versioning_PatchAvailableChanged(object sender, EventArgs e)
