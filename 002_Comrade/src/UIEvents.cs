@@ -93,9 +93,133 @@ namespace Comrade
 			if (ShowBuddyAuthorization != null)
 				ShowBuddyAuthorization(null, new ShowBuddyAuthorizationEventArgs(message, activate));
 		}
+
+		public delegate void ShowRequestComradeEventHandler(object sender, ShowRequestComradeEventArgs e);
+
+		public delegate void ShowPlayerInfoEventHandler(object sender, ShowPlayerInfoEventArgs e);
+
+		public class ShowRequestComradeEventArgs : System.EventArgs
+		{
+			public ShowRequestComradeEventArgs(int id)
+			{
+				ID = id;
+			}
+
+			/// <summary>
+			/// The profile to ask to become a buddy.
+			/// </summary>
+			public int ID { get; private set; }
+		}
+
+		public class ShowPlayerInfoEventArgs : System.EventArgs
+		{
+			public ShowPlayerInfoEventArgs(int profileId)
+			{
+				ProfileId = profileId;
+			}
+
+			public int ProfileId { get; private set; }
+		}
+
+		/// <summary>
+		/// Let the user send a buddy request to a player.
+		/// </summary>
+		public static event ShowRequestComradeEventHandler ShowRequestComrade;
+
+		/// <summary>
+		/// Show a player's profile.
+		/// </summary>
+		public static event ShowPlayerInfoEventHandler ShowPlayerInfo;
+
+		public static void OnShowRequestComrade(int id)
+		{
+			if (ShowRequestComrade != null)
+				ShowRequestComrade(null, new ShowRequestComradeEventArgs(id));
+		}
+
+		public static void OnShowPlayerInfo(int profileId)
+		{
+			if (ShowPlayerInfo != null)
+				ShowPlayerInfo(null, new ShowPlayerInfoEventArgs(profileId));
+		}
 		#endregion
 
 		#region Games
+		public delegate void ShowGamesEventHandler(object sender, ShowGamesEventArgs e);
+
+		public delegate void PatchNoticeActionEventHandler(object sender, PatchNoticeActionEventArgs e);
+
+		public delegate void ShowServiceNotInstalledEventHandler(object sender, ShowServiceNotInstalledEventArgs e);
+
+		public class PatchNoticeActionEventArgs : EventArgs
+		{
+			public PatchNoticeActionEventArgs(BelbeTia.Services.Service service)
+			{
+				Service = service;
+			}
+
+			/// <summary>
+			/// The game whose patch the user wants.
+			/// </summary>
+			public BelbeTia.Services.Service Service { get; private set; }
+		}
+
+		public class ShowServiceNotInstalledEventArgs : EventArgs
+		{
+			public ShowServiceNotInstalledEventArgs(BelbeTia.Services.Service service)
+			{
+				Service = service;
+			}
+
+			public BelbeTia.Services.Service Service { get; private set; }
+		}
+
+		/// <summary>
+		/// The user acted on a game's patch alert: get or apply the patch.
+		/// </summary>
+		public static event PatchNoticeActionEventHandler PatchNoticeAction;
+
+		/// <summary>
+		/// The user asked for a game that is not installed.
+		/// </summary>
+		public static event ShowServiceNotInstalledEventHandler ShowServiceNotInstalled;
+
+		public static void OnPatchNoticeAction(BelbeTia.Services.Service service)
+		{
+			if (PatchNoticeAction != null)
+				PatchNoticeAction(null, new PatchNoticeActionEventArgs(service));
+		}
+
+		public static void OnShowServiceNotInstalled(BelbeTia.Services.Service service)
+		{
+			if (ShowServiceNotInstalled != null)
+				ShowServiceNotInstalled(null, new ShowServiceNotInstalledEventArgs(service));
+		}
+
+		public class ShowGamesEventArgs : EventArgs
+		{
+			public ShowGamesEventArgs(string name)
+			{
+				Name = name;
+			}
+
+			/// <summary>
+			/// Which games list to show.
+			/// </summary>
+			public string Name { get; private set; }
+		}
+
+		/// <summary>
+		/// Show a list of the games.
+		/// </summary>
+		public static event ShowGamesEventHandler ShowGames;
+
+		public static void OnShowGames(string name)
+		{
+			if (ShowGames != null)
+				ShowGames(null, new ShowGamesEventArgs(name));
+		}
+
 		/// <summary>
 		/// A game's options or the games lists changed (raised with null arguments for the lists).
 		/// </summary>
@@ -112,32 +236,22 @@ namespace Comrade
 		#endregion
 
 		#region Library
-		public delegate void ShowUIEventHandler(object sender, ShowUIEventArgs e);
+		public delegate void ShowDownloadsEventHandler(object sender, EventArgs e);
+
+		public delegate void ShowFilesEventHandler(object sender, EventArgs e);
+
+		public delegate void DownloadStateChangedEvent(object sender, DownloadStateEventArgs e);
 
 		public delegate void InstallFailedEvent(object sender, InstallFailedEventArgs e);
 
-		public delegate void PatchNoticeActionEventHandler(object sender, PatchNoticeActionEventArgs e);
-
-		/// <summary>
-		/// The screens that ShowUI opens.
-		/// </summary>
-		public enum UIScreen
+		public class DownloadStateEventArgs : EventArgs
 		{
-			EULAWindow,
-			ShowGameEULA,
-		}
-
-		public class ShowUIEventArgs : EventArgs
-		{
-			public ShowUIEventArgs(UIScreen screen, object dataContext)
+			public DownloadStateEventArgs(BelbeTia.Downloader.Record record)
 			{
-				UIScreen = screen;
-				DataContext = dataContext;
+				Record = record;
 			}
 
-			public UIScreen UIScreen { get; private set; }
-
-			public object DataContext { get; private set; }
+			public BelbeTia.Downloader.Record Record { get; private set; }
 		}
 
 		public class InstallFailedEventArgs : EventArgs
@@ -153,47 +267,54 @@ namespace Comrade
 			public string Title { get; private set; }
 		}
 
-		public class PatchNoticeActionEventArgs : EventArgs
-		{
-			public PatchNoticeActionEventArgs(BelbeTia.Services.Service service)
-			{
-				Service = service;
-			}
-
-			public BelbeTia.Services.Service Service { get; private set; }
-		}
-
 		/// <summary>
-		/// Show one of the screens of UIScreen, with its data.
+		/// The download the downloads list is to select; 0 for none.
 		/// </summary>
-		public static event ShowUIEventHandler ShowUI;
+		public static int SelectedFileID { get; set; }
 
 		/// <summary>
-		/// A game's installer ended and the game is not installed.
+		/// Show the downloads, with SelectedFileID selected.
+		/// </summary>
+		public static event ShowDownloadsEventHandler ShowDownloads;
+
+		/// <summary>
+		/// Show the user's files.
+		/// </summary>
+		public static event ShowFilesEventHandler ShowFiles;
+
+		/// <summary>
+		/// A download changed its state.
+		/// </summary>
+		public static event DownloadStateChangedEvent DownloadStateChanged;
+
+		/// <summary>
+		/// An installer ended without the game being installed.
 		/// </summary>
 		public static event InstallFailedEvent InstallFailed;
 
-		/// <summary>
-		/// The user acted on the patch notice of a game.
-		/// </summary>
-		public static event PatchNoticeActionEventHandler PatchNoticeAction;
-
-		public static void OnShowUI(UIScreen screen, object dataContext)
+		public static void OnShowDownloads(int fileId)
 		{
-			if (ShowUI != null)
-				ShowUI(null, new ShowUIEventArgs(screen, dataContext));
+			SelectedFileID = fileId;
+			if (ShowDownloads != null)
+				ShowDownloads(null, EventArgs.Empty);
+		}
+
+		public static void OnShowFiles()
+		{
+			if (ShowFiles != null)
+				ShowFiles(null, EventArgs.Empty);
+		}
+
+		public static void OnDownloadStateChanged(BelbeTia.Downloader.Record record)
+		{
+			if (DownloadStateChanged != null)
+				DownloadStateChanged(null, new DownloadStateEventArgs(record));
 		}
 
 		public static void OnInstallFailed(string title)
 		{
 			if (InstallFailed != null)
 				InstallFailed(null, new InstallFailedEventArgs(title));
-		}
-
-		public static void OnPatchNoticeAction(BelbeTia.Services.Service service)
-		{
-			if (PatchNoticeAction != null)
-				PatchNoticeAction(null, new PatchNoticeActionEventArgs(service));
 		}
 		#endregion
 
@@ -220,6 +341,173 @@ namespace Comrade
 		{
 			if (ShowNotice != null)
 				ShowNotice(null, new ShowNoticeEventArgs(notice));
+		}
+
+		#endregion
+
+		#region Application
+
+		public delegate void ShowMainWindowEventHandler(object sender, ShowMainWindowEventArgs e);
+
+		public delegate void LogOffPromptEventHandler(object sender, LogOffPromptEventArgs e);
+
+		public delegate void SwitchLoginEventHandler(object sender, SwitchLoginEventArgs e);
+
+		public delegate void ShowUpdateCheckEventHandler(object sender, ShowUpdateCheckEventArgs e);
+
+		public delegate void ShowUIEventHandler(object sender, ShowUIEventArgs e);
+
+		/// <summary>
+		/// The screens that ShowUI opens.
+		/// </summary>
+		public enum UIScreen
+		{
+			WhatsNew,
+			Search,
+			BuddySync,
+			Toaster,
+			EULAWindow,
+			Home,
+			FindGames,
+			RecordDeleteFailed,
+			CannotRunGameWhilePatching,
+			/// <summary>The game's licence to accept before it installs (the same window as EULAWindow).</summary>
+			ShowGameEULA
+		}
+
+		public class ShowMainWindowEventArgs : EventArgs
+		{
+			public ShowMainWindowEventArgs(bool notice)
+			{
+				Notice = notice;
+			}
+
+			/// <summary>
+			/// Also act on the newest notice not yet seen.
+			/// </summary>
+			public bool Notice { get; private set; }
+		}
+
+		public class LogOffPromptEventArgs : EventArgs
+		{
+			/// <summary>
+			/// Set by a handler to keep the user signed in.
+			/// </summary>
+			public bool Cancel { get; set; }
+		}
+
+		public class SwitchLoginEventArgs : EventArgs
+		{
+			public SwitchLoginEventArgs(bool connected)
+			{
+				Connected = connected;
+			}
+
+			/// <summary>
+			/// Someone was signed in before the switch.
+			/// </summary>
+			public bool Connected { get; private set; }
+		}
+
+		public class ShowUpdateCheckEventArgs : EventArgs
+		{
+			public ShowUpdateCheckEventArgs(bool force)
+			{
+				Force = force;
+			}
+
+			/// <summary>
+			/// The user asked for it: bring the window to the front.
+			/// </summary>
+			public bool Force { get; private set; }
+		}
+
+		public class ShowUIEventArgs : EventArgs
+		{
+			public ShowUIEventArgs(UIScreen screen, object dataContext)
+			{
+				UIScreen = screen;
+				DataContext = dataContext;
+			}
+
+			public UIScreen UIScreen { get; private set; }
+
+			/// <summary>
+			/// What the screen shows, e.g. the Record of RecordDeleteFailed.
+			/// </summary>
+			public object DataContext { get; private set; }
+		}
+
+		/// <summary>
+		/// Show, restore and activate the main window.
+		/// </summary>
+		public static event ShowMainWindowEventHandler ShowMainWindow;
+
+		/// <summary>
+		/// Close the windows: the program ends.
+		/// </summary>
+		public static event EventHandler ExitApplication;
+
+		/// <summary>
+		/// The user is about to be signed out: a handler may ask him and cancel.
+		/// </summary>
+		public static event LogOffPromptEventHandler LogOffPrompt;
+
+		/// <summary>
+		/// The user was signed out so that the account the command line names signs in
+		/// (ApplicationState.CommandLine).
+		/// </summary>
+		public static event SwitchLoginEventHandler SwitchLogin;
+
+		/// <summary>
+		/// Show the application update window.
+		/// </summary>
+		public static event ShowUpdateCheckEventHandler ShowUpdateCheck;
+
+		/// <summary>
+		/// Show one of the screens of UIScreen.
+		/// </summary>
+		public static event ShowUIEventHandler ShowUI;
+
+		public static void OnShowMainWindow(bool notice)
+		{
+			if (ShowMainWindow != null)
+				ShowMainWindow(null, new ShowMainWindowEventArgs(notice));
+		}
+
+		public static void OnExitApplication()
+		{
+			if (ExitApplication != null)
+				ExitApplication(null, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// False when a handler cancelled.
+		/// </summary>
+		public static bool OnLogOffPrompt()
+		{
+			LogOffPromptEventArgs e = new LogOffPromptEventArgs();
+			if (LogOffPrompt != null)
+				LogOffPrompt(null, e);
+			return !e.Cancel;
+		}
+
+		public static void OnSwitchLogin(bool connected)
+		{
+			if (SwitchLogin != null)
+				SwitchLogin(null, new SwitchLoginEventArgs(connected));
+		}
+
+		public static void OnShowUpdateCheck(bool force)
+		{
+			if (ShowUpdateCheck != null)
+				ShowUpdateCheck(null, new ShowUpdateCheckEventArgs(force));
+		}
+
+		public static void OnShowUI(UIScreen screen, object dataContext)
+		{
+			if (ShowUI != null)
+				ShowUI(null, new ShowUIEventArgs(screen, dataContext));
 		}
 
 		#endregion

@@ -43,6 +43,9 @@ namespace ComradeServer
             PresenceService.Register(this);
             UpdateService.Register(this);
             MetricsService.Register(this);
+            WhatsNewService.Register(this);
+            LinkService.Register(this);
+            RedirectService.Register(this);
             ProductService.Register(this);
             MasterService.Register(this);
             listener.Prefixes.Add(BaseUrl);
