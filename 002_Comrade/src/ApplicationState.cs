@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 
-using BelbeTia.Core.Diagnostics;
 using BelbeTia.Downloader;
 using Comrade.Reactions;
 
@@ -465,14 +464,6 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// The user acted on a game's patch alert: the windows get the patch.
-		/// </summary>
-		public static void PatchNoticeAction(BelbeTia.Services.PatchInfo patchInfo)
-		{
-			UIEvents.OnPatchNoticeAction(patchInfo.Service);
-		}
-
-		/// <summary>
 		/// While a game the program started runs (not a patch), the player is Playing.
 		/// </summary>
 		private void ProcessMonitor_ActiveProcessChanged(object sender, EventArgs e)
@@ -486,9 +477,95 @@ namespace Comrade
 		#endregion
 
 		#region SmartMatch
+		private readonly BelbeTia.Servers.ServerManager _serverManager = new BelbeTia.Servers.ServerManager();
+
+		/// <summary>
+		/// Queries the games' servers, and keeps the redial list.
+		/// </summary>
+		public BelbeTia.Servers.ServerManager ServerManager
+		{
+			get { return _serverManager; }
+		}
+
+		/// <summary>
+		/// Joins the server: its game starts with the server's address, and the server goes to the top
+		/// of the user's recent servers, with the time the game ran once it ends.
+		/// </summary>
+		public void GoToLocation(BelbeTia.Servers.ServerData server)
+		{
+			if (!_processMonitor.Launch(server.Service, server.JoinIPAndPort))
+				return;
+			SmartMatch.ProfileServers servers = SmartMatch.ProfileServers.Get(server.Service);
+			SmartMatch.ServerRecord recent = servers.AddRecent(server.ServerName, server.JoinIPAndPort);
+			servers.Save();
+			RunningProcess game = _processMonitor.Find(server.Service);
+			DateTime started = DateTime.UtcNow;
+			System.Collections.Specialized.NotifyCollectionChangedEventHandler ended = null;
+			ended = delegate(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+			{
+				if (e.OldItems == null || !e.OldItems.Contains(game))
+					return;
+				_processMonitor.RunningProcesses.CollectionChanged -= ended;
+				recent.TotalPlayTime += DateTime.UtcNow - started;
+				servers.Save();
+			};
+			_processMonitor.RunningProcesses.CollectionChanged += ended;
+		}
 		#endregion
 
 		#region Library
+		private readonly ServiceCollections _serviceCollections = new ServiceCollections();
+		private readonly DigitalLibrary.DigitalLibraryManager _digitalLibraryManager = new DigitalLibrary.DigitalLibraryManager();
+
+		/// <summary>
+		/// The installed games and all supported games.
+		/// </summary>
+		public ServiceCollections ServiceCollections
+		{
+			get { return _serviceCollections; }
+		}
+
+		/// <summary>
+		/// Everything the player has: installed games, owned products and downloads.
+		/// </summary>
+		public DigitalLibrary.DigitalLibraryManager DigitalLibraryManager
+		{
+			get { return _digitalLibraryManager; }
+		}
+
+		/// <summary>
+		/// Queues the download of a file for the signed-in user.
+		/// </summary>
+		public void StartDownload(int fileId)
+		{
+			BelbeTia.Downloader.Queue.DownloadProtocol protocol = new BelbeTia.Downloader.Queue.DownloadProtocol();
+			protocol.FileId = fileId.ToString();
+			BelbeTia.Downloader.Queue.Add(protocol, _connection.ConnectedUserID);
+		}
+
+		/// <summary>
+		/// Removes the download of a file, with its files.
+		/// </summary>
+		public static void RemoveDownload(int fileId)
+		{
+			BelbeTia.Downloader.Queue.Instance.Remove(fileId, true);
+		}
+
+		/// <summary>
+		/// Counts how far a download or its install came.
+		/// </summary>
+		public void UpdateMetrics(BelbeTia.Downloader.Record record, DownloadProgress progress)
+		{
+			BelbeTia.Core.Diagnostics.Metrics.TrackAction(GetType().ToString(), progress.ToString(), "fileid", record.FileID.ToString());
+		}
+
+		/// <summary>
+		/// Acting on a patch notice goes to the patch of its game.
+		/// </summary>
+		public static void PatchNoticeAction(BelbeTia.Services.PatchInfo patchInfo)
+		{
+			UIEvents.OnPatchNoticeAction(patchInfo.Service);
+		}
 		#endregion
 
 		#region Start-up
@@ -615,32 +692,6 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// Queues the download of a file for the signed-in user.
-		/// </summary>
-		public void StartDownload(int fileId)
-		{
-			Queue.DownloadProtocol protocol = new Queue.DownloadProtocol();
-			protocol.FileId = fileId.ToString();
-			Queue.Add(protocol, _connection.ConnectedUserID);
-		}
-
-		/// <summary>
-		/// Removes the download of a file, with its files.
-		/// </summary>
-		public static void RemoveDownload(int fileId)
-		{
-			Queue.Instance.Remove(fileId, true);
-		}
-
-		/// <summary>
-		/// Counts how far a download or its install came.
-		/// </summary>
-		public void UpdateMetrics(Record record, DownloadProgress progress)
-		{
-			Metrics.TrackAction(GetType().ToString(), progress.ToString(), "fileid", record.FileID.ToString());
-		}
-
-		/// <summary>
 		/// Checks for an update of the program and shows the update window.
 		/// </summary>
 		public void ShowUpdateCheck(bool force)
@@ -702,8 +753,8 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// The download queue runs, pumped on the UI thread; an application update found by the
-		/// update check becomes an alert.
+		/// The download queue runs, pumped on the UI thread, and the installed games are followed; an
+		/// application update found by the update check becomes an alert.
 		/// </summary>
 		private void StartApplication()
 		{
@@ -718,6 +769,8 @@ namespace Comrade
 			_setup.Versioning.PatchAvailableChanged += Versioning_PatchAvailableChanged;
 			Versioning_PatchAvailableChanged(_setup.Versioning, EventArgs.Empty);
 			_processMonitor.ActiveProcessChanged += ProcessMonitor_ActiveProcessChanged;
+			_serviceCollections.Initialize();
+			_serviceManager.PropertyChanged += ServiceManager_PropertyChanged;
 		}
 
 		/// <summary>
@@ -727,6 +780,8 @@ namespace Comrade
 		{
 			_queueTimer.Stop();
 			_setup.Versioning.PatchAvailableChanged -= Versioning_PatchAvailableChanged;
+			_serviceManager.PropertyChanged -= ServiceManager_PropertyChanged;
+			_serviceCollections.Close();
 			Queue.Shutdown();
 			for (int i = 0; i < 100 && !Queue.IsShutdown; i++)
 			{
@@ -736,8 +791,8 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// The player's options and downloads are loaded, and the links kept for him queued; the
-		/// program is Ready, and shows the news he has not seen.
+		/// The player's options, downloads and library are loaded, and the links kept for him queued;
+		/// the program is Ready, and shows the news he has not seen and the display driver alert.
 		/// </summary>
 		private void SignedIn()
 		{
@@ -757,15 +812,21 @@ namespace Comrade
 				if (protocol != null && Queue.Add(protocol, _connection.ConnectedUserID))
 					DownloadQueueCheck(protocol.FileId);
 			}
+			if (_queue != null)
+				_digitalLibraryManager.Initialize();
 			SetReadyState(ReadyState.Ready);
 			ShowWhatsNew(false);
+			DisplayDriverCheck.CheckDriver();
 		}
 
 		/// <summary>
-		/// Keeps the player's options; his downloads stop until he signs in again.
+		/// Keeps the player's options; his library closes and his downloads stop until he signs in
+		/// again.
 		/// </summary>
 		private void SigningOut()
 		{
+			if (_digitalLibraryManager.IsInitialized)
+				_digitalLibraryManager.Close();
 			_profileOptions.Save(ProfileOptionsFile);
 			_profileOptions = null;
 			if (_queue != null)
@@ -807,6 +868,15 @@ namespace Comrade
 		{
 			if (e.PropertyName == "State" || e.PropertyName == "DetailedState")
 				UIEvents.OnDownloadStateChanged((Record)sender);
+		}
+
+		/// <summary>
+		/// The library of the signed-in player starts once the games' patches are known.
+		/// </summary>
+		private void ServiceManager_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName == "IsPatchInfoLoaded" && _profileOptions != null)
+				SynchronizingObject.BeginInvoke(new MethodInvoker(_digitalLibraryManager.Initialize), null);
 		}
 
 		private void Versioning_PatchAvailableChanged(object sender, EventArgs e)

@@ -16,8 +16,10 @@ namespace Comrade
 
 		public event PropertyChangedEventHandler PropertyChanged;
 
-		/// <summary>The game's service ID.</summary>
-		public int ServiceID { get; set; }
+		/// <summary>
+		/// The unique name of the game's service.
+		/// </summary>
+		public string UniqueName { get; set; }
 
 		/// <summary>
 		/// The game's last SmartMatch search.
@@ -33,7 +35,7 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// The game's patches are downloaded as soon as they are listed.
+		/// The game's patches download by themselves.
 		/// </summary>
 		public bool AutoPatch
 		{
@@ -46,7 +48,7 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// Which patch the user saw or dismissed (its version in Data).
+		/// What the player did with the game's patch notice (Data: the patch's version).
 		/// </summary>
 		public NoticeRecord PatchNotice
 		{

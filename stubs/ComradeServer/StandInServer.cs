@@ -46,6 +46,8 @@ namespace ComradeServer
             WhatsNewService.Register(this);
             LinkService.Register(this);
             RedirectService.Register(this);
+            ProductService.Register(this);
+            MasterService.Register(this);
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             thread = new Thread(Serve) { IsBackground = true, Name = "StandInServer" };

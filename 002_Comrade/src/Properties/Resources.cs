@@ -23,7 +23,7 @@ namespace Comrade.Properties
 		internal const string PatchDownloading = "Downloading the update...";
 		internal const string PatchDownloadingComplete = "The update is downloaded.";
 		internal const string PatchInstalling = "Installing the update...";
-		/// <summary>{0}: the title of the game's patch.</summary>
-		internal const string MessagePatch = "A patch for {0} is ready to install.";
+		/// <summary>{0}: the patch's title.</summary>
+		internal const string MessagePatch = "Patch Ready: {0}";
 	}
 }
