@@ -103,8 +103,8 @@ namespace Comrade.Tests
             Directory.CreateDirectory(folder);
             File.WriteAllBytes(Path.Combine(folder, "notes.txt"), new byte[100]);
             record.IsPaused = false;
-            Pump(() => record.DetailedState == Record.DetailedStateEnum.stateFinalError_BadHash);
-            Assert.Equal(Record.DownloadState.dsError, record.State);
+            Pump(() => record.State == Record.DownloadState.dsError
+                && record.DetailedState == Record.DetailedStateEnum.stateFinalError_BadHash);
 
             Assert.True(record.Retry());
             Pump(() => record.State == Record.DownloadState.dsFinished);
