@@ -1,7 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
 using System.Windows.Forms;
 
+using BelbeTia.Downloader;
 using Comrade.Reactions;
 
 namespace Comrade
@@ -21,6 +27,7 @@ namespace Comrade
 		public ApplicationState(ApplicationSetup setup)
 		{
 			_instance = this;
+			_setup = setup;
 			SynchronizingObject = setup.SynchronizingObject;
 			CommandLine = setup.CommandLine;
 		}
@@ -68,15 +75,22 @@ namespace Comrade
 		/// </summary>
 		public void Start()
 		{
+			StartApplication();
 			Initailized = true;
 			_readyState = ReadyState.Login;
 			if (ReadyStateChanged != null)
 				ReadyStateChanged(this, EventArgs.Empty);
 		}
 
+		/// <summary>
+		/// Signs out and stops the downloads; the program is ending.
+		/// </summary>
 		public void Shutdown()
 		{
 			ShuttingDown = true;
+			if (_peopleManager != null)
+				SignOut();
+			StopApplication();
 		}
 
 		#region Presence
@@ -191,8 +205,9 @@ namespace Comrade
 
 		/// <summary>
 		/// Signs in, reads the ambassadors and the player's groups, and starts taking in what the
-		/// server sends; the ready state becomes Connected. False when the sign-in failed (the
-		/// connection's Error and LastError tell why).
+		/// server sends; the ready state becomes Connected, and Ready once the player's options and
+		/// downloads are loaded. False when the sign-in failed (the connection's Error and LastError
+		/// tell why).
 		/// </summary>
 		public bool LogOn(string login, string password)
 		{
@@ -213,17 +228,24 @@ namespace Comrade
 			_thinkTimer.Tick += ThinkTimer_Tick;
 			_thinkTimer.Start();
 			SetReadyState(ReadyState.Connected);
+			SignedIn();
 			return true;
 		}
 
 		/// <summary>
 		/// Closes the chats, keeps the changed groups and signs out; the ready state goes through
-		/// LoggingOff back to Login.
+		/// LoggingOff back to Login. False when nobody is signed in or the user chose to stay
+		/// (CanLogOff).
 		/// </summary>
 		public bool LogOff()
 		{
-			if (_peopleManager == null)
+			if (_peopleManager == null || !CanLogOff(true))
 				return false;
+			return SignOut();
+		}
+
+		private bool SignOut()
+		{
 			SetReadyState(ReadyState.LoggingOff);
 			_thinkTimer.Stop();
 			_connection.MessageReceived -= Connection_MessageReceived;
@@ -237,6 +259,7 @@ namespace Comrade
 			_groupManager.Destroy();
 			_peopleManager.Close();
 			_peopleManager = null;
+			SigningOut();
 			_connection.Disconnect();
 			SetReadyState(ReadyState.Login);
 			return true;
@@ -278,11 +301,21 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// A location can be followed when it names a server to join.
+		/// A location can be followed when it names a server to join, or a web page.
 		/// </summary>
 		public bool CanGoToLocation(BelbeTia.Presence.Location location)
 		{
-			return location != null && location.Link != BelbeTia.GOA.LocationLink.None && location.Address.Length > 0;
+			return location != null && (IsWebPage(location) || location.Link != BelbeTia.GOA.LocationLink.None && location.Address.Length > 0);
+		}
+
+		public bool CanGoToLocation(string location)
+		{
+			return CanGoToLocation(BelbeTia.Presence.Location.Create(location));
+		}
+
+		private static bool IsWebPage(BelbeTia.Presence.Location location)
+		{
+			return string.Compare(location.Protocol, Uri.UriSchemeHttp, true) == 0 || string.Compare(location.Protocol, Uri.UriSchemeHttps, true) == 0;
 		}
 
 		private string GroupsFile
@@ -304,11 +337,21 @@ namespace Comrade
 			session.Messages.Add(e.Message);
 			UIEvents.OnShowBuddyChat(session, false);
 			UIEvents.OnSoundNewMessage(session, false);
+			_notices.Add(new GpMessageNotice(e.Message, _connection.GetProfile(e.Message.From)));
 		}
 
 		private void Connection_BuddyRequestReceived(object sender, BelbeTia.Presence.MessageEventArgs e)
 		{
 			UIEvents.OnShowBuddyAuthorization(e.Message, false);
+			_notices.Add(new BuddyRequestNotice(e.Message, _connection.GetProfile(e.Message.From)));
+		}
+
+		/// <summary>
+		/// Lets the user ask a player to become his buddy.
+		/// </summary>
+		public void ShowRequestComrade(int id)
+		{
+			UIEvents.OnShowRequestComrade(id);
 		}
 		#endregion
 
@@ -330,16 +373,149 @@ namespace Comrade
 		{
 			return service is BelbeTia.Services.GameService;
 		}
+
+		private readonly ProcessMonitor _processMonitor = new ProcessMonitor();
+
+		/// <summary>
+		/// The games and patches the program started.
+		/// </summary>
+		public ProcessMonitor ProcessMonitor
+		{
+			get { return _processMonitor; }
+		}
+
+		/// <summary>
+		/// The game a location's protocol names (its scope), or null.
+		/// </summary>
+		public BelbeTia.Services.Service GetCompatibleService(string protocol)
+		{
+			return _serviceManager.GetFromScope(protocol);
+		}
+
+		/// <summary>
+		/// SmartMatch can browse the game's servers.
+		/// </summary>
+		public bool CanQueryGame(BelbeTia.Services.Service service)
+		{
+			return service.IsSmartMatchCapable;
+		}
+
+		/// <summary>
+		/// A game the program supports can be launched: with <paramref name="installed"/> only when it
+		/// is installed, with <paramref name="notRunning"/> only when it does not run already, and never
+		/// while its patch runs. With <paramref name="tellWhy"/> the user is told why not.
+		/// </summary>
+		public bool CanLaunchGame(BelbeTia.Services.Service service, bool installed, bool notRunning, bool tellWhy)
+		{
+			if (!IsServiceSupported(service))
+				return false;
+			if (installed && !service.Installed)
+			{
+				if (tellWhy)
+					UIEvents.OnShowServiceNotInstalled(service);
+				return false;
+			}
+			RunningProcess running = _processMonitor.Find(service);
+			if (running != null && running.Path != service.RunPath)
+			{
+				if (tellWhy)
+					UIEvents.OnShowUI(UIEvents.UIScreen.CannotRunGameWhilePatching, service);
+				return false;
+			}
+			return !notRunning || running == null;
+		}
+
+		public void LaunchGame(BelbeTia.Services.Service service)
+		{
+			if (CanLaunchGame(service, true, true, true))
+				_processMonitor.Launch(service, null);
+		}
+
+		/// <summary>
+		/// Follows a location: a web page opens in the browser, signed in; a server is joined with its
+		/// game. <paramref name="moreInfo"/> names where the user clicked; it is not needed.
+		/// </summary>
+		public void GoToLocation(BelbeTia.Presence.Location location, string moreInfo)
+		{
+			if (IsWebPage(location))
+			{
+				GotoURL(location.LocationString, true);
+				return;
+			}
+			BelbeTia.Services.Service service = GetCompatibleService(location.Protocol);
+			if (service != null && CanLaunchGame(service, true, true, true))
+				_processMonitor.Launch(service, location.Address);
+		}
+
+		/// <summary>
+		/// Opens the game's information page.
+		/// </summary>
+		public static void GetGameInfo(BelbeTia.Services.Service service)
+		{
+			GotoURL(service.InfoURL);
+		}
+
+		/// <summary>
+		/// The arena page where players of the game compete.
+		/// </summary>
+		public static string CompeteURL(BelbeTia.Services.Service service)
+		{
+			return "http://arena.gamenet.example/compete/default.aspx?game=" + Uri.EscapeDataString(service.Scope);
+		}
+
+		/// <summary>
+		/// While a game the program started runs (not a patch), the player is Playing.
+		/// </summary>
+		private void ProcessMonitor_ActiveProcessChanged(object sender, EventArgs e)
+		{
+			bool playing = false;
+			foreach (RunningProcess process in _processMonitor.RunningProcesses)
+				playing |= process.Service != null && process.Path == process.Service.RunPath;
+			if (_peopleManager != null)
+				SetOnlineMode(playing ? BelbeTia.Presence.OnlineMode.Playing : BelbeTia.Presence.OnlineMode.Online);
+		}
 		#endregion
 
 		#region SmartMatch
+		private readonly BelbeTia.Servers.ServerManager _serverManager = new BelbeTia.Servers.ServerManager();
+
+		/// <summary>
+		/// Queries the games' servers, and keeps the redial list.
+		/// </summary>
+		public BelbeTia.Servers.ServerManager ServerManager
+		{
+			get { return _serverManager; }
+		}
+
+		/// <summary>
+		/// Joins the server: its game starts with the server's address, and the server goes to the top
+		/// of the user's recent servers, with the time the game ran once it ends.
+		/// </summary>
+		public void GoToLocation(BelbeTia.Servers.ServerData server)
+		{
+			if (!_processMonitor.Launch(server.Service, server.JoinIPAndPort))
+				return;
+			SmartMatch.ProfileServers servers = SmartMatch.ProfileServers.Get(server.Service);
+			SmartMatch.ServerRecord recent = servers.AddRecent(server.ServerName, server.JoinIPAndPort);
+			servers.Save();
+			RunningProcess game = _processMonitor.Find(server.Service);
+			DateTime started = DateTime.UtcNow;
+			System.Collections.Specialized.NotifyCollectionChangedEventHandler ended = null;
+			ended = delegate(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+			{
+				if (e.OldItems == null || !e.OldItems.Contains(game))
+					return;
+				_processMonitor.RunningProcesses.CollectionChanged -= ended;
+				recent.TotalPlayTime += DateTime.UtcNow - started;
+				servers.Save();
+			};
+			_processMonitor.RunningProcesses.CollectionChanged += ended;
+		}
 		#endregion
 
 		#region Library
 		private readonly ServiceCollections _serviceCollections = new ServiceCollections();
 		private readonly DigitalLibrary.DigitalLibraryManager _digitalLibraryManager = new DigitalLibrary.DigitalLibraryManager();
-		private readonly ProcessMonitor _processMonitor = new ProcessMonitor();
-		private readonly ProfileOptions _profileOptions = new ProfileOptions();
 
 		/// <summary>
 		/// The installed games and all supported games.
@@ -355,22 +531,6 @@ namespace Comrade
 		public DigitalLibrary.DigitalLibraryManager DigitalLibraryManager
 		{
 			get { return _digitalLibraryManager; }
-		}
-
-		/// <summary>
-		/// The games and patches that run.
-		/// </summary>
-		public ProcessMonitor ProcessMonitor
-		{
-			get { return _processMonitor; }
-		}
-
-		/// <summary>
-		/// The signed-in player's options.
-		/// </summary>
-		public ProfileOptions ProfileOptions
-		{
-			get { return _profileOptions; }
 		}
 
 		/// <summary>
@@ -428,6 +588,392 @@ namespace Comrade
 		public Notices Notices
 		{
 			get { return _notices; }
+		}
+
+		#endregion
+
+		#region Application
+
+		private readonly ApplicationSetup _setup;
+		private readonly List<KeyValuePair<string, string>> _savedProtocols = new List<KeyValuePair<string, string>>();
+		private readonly WhatsNew.Feed _whatsNewFeed = new WhatsNew.Feed();
+		private readonly AccountLinkManager _accountLinkManager = new AccountLinkManager();
+		private System.Timers.Timer _queueTimer;
+		private Queue _queue;
+		private ProfileOptions _profileOptions;
+
+		/// <summary>
+		/// The signed-in player's options; null while nobody is signed in.
+		/// </summary>
+		public ProfileOptions ProfileOptions
+		{
+			get { return _profileOptions; }
+		}
+
+		/// <summary>
+		/// The news the program shows in the What's New window.
+		/// </summary>
+		public WhatsNew.Feed WhatsNewFeed
+		{
+			get { return _whatsNewFeed; }
+		}
+
+		/// <summary>
+		/// The links of the players' accounts with the games' own accounts.
+		/// </summary>
+		public AccountLinkManager AccountLinkManager
+		{
+			get { return _accountLinkManager; }
+		}
+
+		/// <summary>
+		/// Alerts pop up unless the user is playing.
+		/// </summary>
+		public bool AllowAlerts
+		{
+			get { return GetOnlineMode() != BelbeTia.Presence.OnlineMode.Playing; }
+		}
+
+		/// <summary>
+		/// The user may sign out now: with <paramref name="prompt"/>, while a download runs and his
+		/// options ask for it, the windows are asked first (UIEvents.LogOffPrompt) and may refuse.
+		/// </summary>
+		public bool CanLogOff(bool prompt)
+		{
+			if (prompt && _profileOptions != null && _profileOptions.PromptBeforeLogOff && Queue.IsDownloading(true))
+				return UIEvents.OnLogOffPrompt();
+			return true;
+		}
+
+		/// <summary>
+		/// The program may close, unless it is signing the user out.
+		/// </summary>
+		public bool CanExitApplication()
+		{
+			return _readyState != ReadyState.LoggingOff;
+		}
+
+		/// <summary>
+		/// Closes the windows, which ends the program.
+		/// </summary>
+		public void ExitApplication()
+		{
+			UIEvents.OnExitApplication();
+		}
+
+		public void ShowMainWindow(bool notice)
+		{
+			UIEvents.OnShowMainWindow(notice);
+		}
+
+		/// <summary>
+		/// Keeps a comrade: link until <paramref name="login"/> (any user when empty) signs in; it is
+		/// then queued for him.
+		/// </summary>
+		public void SaveProtocol(string login, string protocol)
+		{
+			if (protocol != null)
+				_savedProtocols.Add(new KeyValuePair<string, string>(login, protocol));
+		}
+
+		/// <summary>
+		/// Shows the downloads with the queued file selected.
+		/// </summary>
+		public void DownloadQueueCheck(string fileId)
+		{
+			foreach (Record record in Queue.Instance.Records)
+			{
+				if (record.FileID.ToString() == fileId)
+				{
+					UIEvents.OnShowDownloads(record.FileID);
+					return;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Checks for an update of the program and shows the update window.
+		/// </summary>
+		public void ShowUpdateCheck(bool force)
+		{
+			_setup.CheckForUpdates();
+			UIEvents.OnShowUpdateCheck(force);
+		}
+
+		/// <summary>
+		/// Reads the news and shows them: all of them, or with <paramref name="alwaysShow"/> false
+		/// only those the user has not seen, and nothing when there are none.
+		/// </summary>
+		public void ShowWhatsNew(bool alwaysShow)
+		{
+			_whatsNewFeed.Load();
+			_whatsNewFeed.ShowNewOnly = !alwaysShow;
+			if (alwaysShow || _whatsNewFeed.Items.Count > 0)
+				UIEvents.OnShowUI(UIEvents.UIScreen.WhatsNew, null);
+		}
+
+		/// <summary>
+		/// Plays one of the program's sounds (Sounds\NAME.wav in its folder), when it is there.
+		/// </summary>
+		public void PlaySound(string name)
+		{
+			string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Sounds", name + ".wav"));
+			if (File.Exists(file))
+				new System.Media.SoundPlayer(file).Play();
+		}
+
+		/// <summary>
+		/// Opens a web page in the user's browser.
+		/// </summary>
+		public static void GotoURL(string url)
+		{
+			Process.Start(url);
+		}
+
+		/// <summary>
+		/// Opens a web page in the user's browser; with <paramref name="redirect"/> the site signs the
+		/// user in (RedirectUrl).
+		/// </summary>
+		public void GotoURL(string url, bool redirect)
+		{
+			GotoURL(redirect ? RedirectUrl(url) : url);
+		}
+
+		/// <summary>
+		/// The address that opens <paramref name="url"/> with the signed-in user's login ticket, through
+		/// the redirect page the settings name (ApplicationState.RedirectUrl); the url itself while
+		/// nobody is signed in.
+		/// </summary>
+		public static string RedirectUrl(string url)
+		{
+			string redirect = ConfigurationSettings.AppSettings["ApplicationState.RedirectUrl"];
+			if (string.IsNullOrEmpty(redirect) || Instance == null || !Instance.Connection.IsConnected)
+				return url;
+			return redirect + "?ticket=" + Uri.EscapeDataString(Instance.Connection.GetLoginTicket()) + "&url=" + Uri.EscapeDataString(url);
+		}
+
+		/// <summary>
+		/// The download queue runs, pumped on the UI thread, and the installed games are followed; an
+		/// application update found by the update check becomes an alert.
+		/// </summary>
+		private void StartApplication()
+		{
+			_queue = Queue.Instance;
+			_queue.Records.CollectionChanged += Records_CollectionChanged;
+			foreach (Record record in _queue.Records)
+				record.PropertyChanged += Record_PropertyChanged;
+			_queueTimer = new System.Timers.Timer(500);
+			_queueTimer.SynchronizingObject = SynchronizingObject;
+			_queueTimer.Elapsed += QueueTimer_Elapsed;
+			_queueTimer.Start();
+			_setup.Versioning.PatchAvailableChanged += Versioning_PatchAvailableChanged;
+			Versioning_PatchAvailableChanged(_setup.Versioning, EventArgs.Empty);
+			_processMonitor.ActiveProcessChanged += ProcessMonitor_ActiveProcessChanged;
+			_serviceCollections.Initialize();
+			_serviceManager.PropertyChanged += ServiceManager_PropertyChanged;
+		}
+
+		/// <summary>
+		/// Stops the downloads; the queue gets a few seconds to finish its shutdown.
+		/// </summary>
+		private void StopApplication()
+		{
+			_queueTimer.Stop();
+			_setup.Versioning.PatchAvailableChanged -= Versioning_PatchAvailableChanged;
+			_serviceManager.PropertyChanged -= ServiceManager_PropertyChanged;
+			_serviceCollections.Close();
+			Queue.Shutdown();
+			for (int i = 0; i < 100 && !Queue.IsShutdown; i++)
+			{
+				Queue.Think(DateTime.Now);
+				System.Threading.Thread.Sleep(50);
+			}
+		}
+
+		/// <summary>
+		/// The player's options, downloads and library are loaded, and the links kept for him queued;
+		/// the program is Ready, and shows the news he has not seen and the display driver alert.
+		/// </summary>
+		private void SignedIn()
+		{
+			_profileOptions = ProfileOptions.Load(ProfileOptionsFile);
+			Record.DefaultDirectory = _profileOptions.DownloadFolder;
+			Queue.UserId = _connection.ConnectedUserID;
+			Queue.Ticket = _connection.GetLoginTicket();
+			if (_queue != null)
+				_queue.IsSuspended = false;
+			BelbeTia.Presence.Profile me = _connection.ConnectedProfile;
+			foreach (KeyValuePair<string, string> saved in _savedProtocols.ToArray())
+			{
+				if (!string.IsNullOrEmpty(saved.Key) && string.Compare(saved.Key, me.Email, true) != 0 && string.Compare(saved.Key, me.UniqueNick, true) != 0)
+					continue;
+				_savedProtocols.Remove(saved);
+				Queue.DownloadProtocol protocol = Queue.Parse(saved.Value);
+				if (protocol != null && Queue.Add(protocol, _connection.ConnectedUserID))
+					DownloadQueueCheck(protocol.FileId);
+			}
+			if (_queue != null)
+				_digitalLibraryManager.Initialize();
+			SetReadyState(ReadyState.Ready);
+			ShowWhatsNew(false);
+			DisplayDriverCheck.CheckDriver();
+		}
+
+		/// <summary>
+		/// Keeps the player's options; his library closes and his downloads stop until he signs in
+		/// again.
+		/// </summary>
+		private void SigningOut()
+		{
+			if (_digitalLibraryManager.IsInitialized)
+				_digitalLibraryManager.Close();
+			_profileOptions.Save(ProfileOptionsFile);
+			_profileOptions = null;
+			if (_queue != null)
+				_queue.IsSuspended = true;
+		}
+
+		private string ProfileOptionsFile
+		{
+			get { return Path.Combine(_connection.ConnectedProfile.DataRoot, "options.xml"); }
+		}
+
+		private void QueueTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+		{
+			Queue.Think(DateTime.Now);
+		}
+
+		/// <summary>
+		/// A new download is held paused when the user paused them all.
+		/// </summary>
+		private void Records_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			if (e.OldItems != null)
+			{
+				foreach (Record record in e.OldItems)
+					record.PropertyChanged -= Record_PropertyChanged;
+			}
+			if (e.NewItems != null)
+			{
+				foreach (Record record in e.NewItems)
+				{
+					record.PropertyChanged += Record_PropertyChanged;
+					if (_profileOptions != null && _profileOptions.PauseAll)
+						record.IsPaused = true;
+				}
+			}
+		}
+
+		private void Record_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName == "State" || e.PropertyName == "DetailedState")
+				UIEvents.OnDownloadStateChanged((Record)sender);
+		}
+
+		/// <summary>
+		/// The library of the signed-in player starts once the games' patches are known.
+		/// </summary>
+		private void ServiceManager_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName == "IsPatchInfoLoaded" && _profileOptions != null)
+				SynchronizingObject.BeginInvoke(new MethodInvoker(_digitalLibraryManager.Initialize), null);
+		}
+
+		private void Versioning_PatchAvailableChanged(object sender, EventArgs e)
+		{
+			if (_setup.Versioning.PatchAvailable)
+				_notices.Add(new ApplicationUpdateNotice(_setup.Versioning.PatchName));
+			else
+				_notices.Remove(typeof(ApplicationUpdateNotice), null);
+		}
+
+		#endregion
+
+		#region Dialogs
+
+		/// <summary>
+		/// The options dialog, open on <paramref name="page"/>; OK keeps the signed-in player's options.
+		/// </summary>
+		public void ShowOptionsForm(OptionsPage page)
+		{
+			if (ShowDialog(new OptionsForm(page)) == DialogResult.OK)
+				SaveProfileOptions();
+		}
+
+		/// <summary>
+		/// Edits the signed-in player's profile.
+		/// </summary>
+		public void ShowEditProfileForm()
+		{
+			ShowDialog(new EditProfileForm(_connection.ConnectedProfile));
+		}
+
+		/// <summary>
+		/// Asks, then removes the comrade <paramref name="id"/>; with <paramref name="block"/> blocking
+		/// him is offered checked.
+		/// </summary>
+		public void ShowRemoveIgnoreForm(int id, bool block)
+		{
+			ShowDialog(new RemoveIgnoreForm(_connection, id, block));
+		}
+
+		/// <summary>
+		/// The players who have the signed-in player as a comrade.
+		/// </summary>
+		public void ShowReverseBuddiesForm()
+		{
+			ShowDialog(new ReverseBuddiesForm(_connection));
+		}
+
+		public void ShowAbout()
+		{
+			ShowDialog(new AboutForm());
+		}
+
+		/// <summary>
+		/// Scans for installed games and lists them.
+		/// </summary>
+		public void ShowDetectForm()
+		{
+			ShowDialog(new DetectForm(_serviceManager));
+		}
+
+		/// <summary>
+		/// The initial set-up; <paramref name="force"/> is the menu's call, the only one there is.
+		/// </summary>
+		public void ShowFirstRunWizard(bool force)
+		{
+			if (ShowDialog(new FirstRunWizard(_serviceManager)) == DialogResult.OK)
+				SaveProfileOptions();
+		}
+
+		/// <summary>
+		/// The options of a game (the first when <paramref name="service"/> is null) and its account link.
+		/// </summary>
+		public void GameOptions(BelbeTia.Services.Service service)
+		{
+			if (ShowDialog(new GameOptionsForm(this, service)) == DialogResult.OK)
+				SaveProfileOptions();
+		}
+
+		public void ShowAccountLinkForm(BelbeTia.Services.Service service)
+		{
+			GameOptions(service);
+		}
+
+		private void SaveProfileOptions()
+		{
+			if (_profileOptions != null)
+				_profileOptions.Save(ProfileOptionsFile);
+		}
+
+		/// <summary>
+		/// Shows a dialog over the main window, when there is one, and disposes of it.
+		/// </summary>
+		private DialogResult ShowDialog(Form form)
+		{
+			using (form)
+				return form.ShowDialog(Handle == IntPtr.Zero ? null : this);
 		}
 
 		#endregion
