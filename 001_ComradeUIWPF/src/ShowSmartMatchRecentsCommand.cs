@@ -1,4 +1,5 @@
 using BelbeTia.Services;
+using Comrade.SmartMatch;
 
 namespace Comrade.UI.WPF
 {

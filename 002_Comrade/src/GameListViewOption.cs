@@ -6,6 +6,10 @@ namespace Comrade
 	public enum GameListViewOption
 	{
 		Icon,
-		Line
+		Line,
+		/// <summary>
+		/// None chosen; the games show as icons.
+		/// </summary>
+		None
 	}
 }

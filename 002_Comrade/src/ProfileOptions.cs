@@ -205,6 +205,11 @@ namespace Comrade
         public SmartMatch.SmartMatchTab LastSmartMatchTab { get; set; }
 
         /// <summary>
+        /// The tab of a server's information shown last in SmartMatch.
+        /// </summary>
+        public SmartMatch.ServerInfoTab ServerInfoTab { get; set; }
+
+        /// <summary>
         /// SmartMatch shows its search criteria.
         /// </summary>
         public bool SmartMatchShowCriteria

@@ -335,7 +335,7 @@ namespace Comrade.UI.WPF.Controls
 			string str = "No account linked";
 			switch(accountLinkControl.LinkStatus)
 			{
-			case AccountLinkManager.LinkStatus.CDKey_Valid:
+			case AccountLinkManager.LinkStatus.Linked:
 				str = "Linked";
 				break;
 			case AccountLinkManager.LinkStatus.GameID_Multiple_Results:

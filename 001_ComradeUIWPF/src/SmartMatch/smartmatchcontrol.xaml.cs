@@ -73,7 +73,7 @@ namespace Comrade.UI.WPF.SmartMatch
 					{
 						// A server with no data yet is queried once, when it is selected; the
 						// result is kept on the ServerInfo.
-						if (_lastSelectedServerInfo.ServerData == null) _lastSelectedServerInfo.ServerData = App.ServerManager.SingleServerQuery(Service, LastSelectedServerInfo.JoinIPAndPort, true);
+						if (_lastSelectedServerInfo.ServerData == null) _lastSelectedServerInfo.ServerData = App.State.ServerManager.SingleServerQuery(Service, LastSelectedServerInfo.JoinIPAndPort, true);
 						_lastSelectedServerInfo.PropertyChanged += lastSelectedServerInfo_PropertyChanged;
 					}
 				}

@@ -42,10 +42,10 @@ namespace Comrade.UI.WPF.Util
 
             // now find the return DataTemplate
             DataTemplate ret;
-            // Only TextListView selects the text template; every other option, None included, gets
+            // Only Line selects the text template; every other option, None included, gets
             // the icon template. TryFindResource gives null when the key is absent, so this can
             // still return null.
-            if (option == GameListViewOption.TextListView)
+            if (option == GameListViewOption.Line)
                 ret = target.TryFindResource("TextGameTemplate") as DataTemplate;
             else
                 ret = target.TryFindResource("IconGameTemplate") as DataTemplate;
