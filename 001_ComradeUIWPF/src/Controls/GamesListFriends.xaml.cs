@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using Comrade.ProfileOptionsEnums;
+using BelbeTia.Services;
 
 namespace Comrade.UI.WPF.Controls
 {

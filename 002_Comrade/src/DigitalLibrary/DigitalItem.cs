@@ -364,6 +364,55 @@ namespace Comrade.DigitalLibrary
 				return item.Record == null ? DateTime.MinValue : File.GetLastWriteTime(item.Record.GetRunFilePath());
 			}
 		}
+
+		/// <summary>
+		/// The game played last first (the last time on one of its recent SmartMatch servers), then by name.
+		/// </summary>
+		public class LastPlayedSorter : NameSorter, IComparer
+		{
+			int IComparer.Compare(object x, object y)
+			{
+				int played = LastPlayed((DigitalItem)y).CompareTo(LastPlayed((DigitalItem)x));
+				return played != 0 ? played : Compare(x, y);
+			}
+
+			private static DateTime LastPlayed(DigitalItem item)
+			{
+				DateTime last = DateTime.MinValue;
+				if (item.ServiceItem != null)
+				{
+					foreach (SmartMatch.ServerRecord record in SmartMatch.ProfileServers.Get(item.ServiceItem.Service).Recents)
+					{
+						if (record.LastPlayed > last)
+							last = record.LastPlayed;
+					}
+				}
+				return last;
+			}
+		}
+
+		/// <summary>
+		/// The game played longest first (its time on its recent SmartMatch servers), then by name.
+		/// </summary>
+		public class PlayDurationSorter : NameSorter, IComparer
+		{
+			int IComparer.Compare(object x, object y)
+			{
+				int played = PlayDuration((DigitalItem)y).CompareTo(PlayDuration((DigitalItem)x));
+				return played != 0 ? played : Compare(x, y);
+			}
+
+			private static TimeSpan PlayDuration(DigitalItem item)
+			{
+				TimeSpan total = TimeSpan.Zero;
+				if (item.ServiceItem != null)
+				{
+					foreach (SmartMatch.ServerRecord record in SmartMatch.ProfileServers.Get(item.ServiceItem.Service).Recents)
+						total += record.TotalPlayTime;
+				}
+				return total;
+			}
+		}
 		#endregion
 	}
 }
