@@ -208,6 +208,41 @@ namespace Comrade.Tests
         }
 
         [Fact]
+        public void AutoJoinJoinsTheFirstAnsweringServerOfTheFilterOrSaysNoneWasFound()
+        {
+            Assert.True(state.LogOn("alice", "alice-pass"));
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            try
+            {
+                // Of the two open ctf servers without a password one does not answer.
+                App.ProfileOptions.ServiceOptions[quake3].LastQueryString = "maxplayers - numplayers >= 1 and password = 0 and gametype = 'ctf'";
+                AutoJoinForm.LaunchAutoJoin(quake3);
+                WaitFor(() => File.Exists(Path.Combine(Information.DataRoot, "args.txt")));
+                Assert.Equal("+set r_fullscreen 1 +connect 192.0.2.10:27960", File.ReadAllText(Path.Combine(Information.DataRoot, "args.txt")).Trim());
+
+                // None found: the message is told and the dialog stays open until it is closed.
+                App.ProfileOptions.ServiceOptions[quake3].LastQueryString = "gametype = 'tdm'";
+                bool told = false;
+                timer.Tick += delegate
+                {
+                    Form top = Application.OpenForms.Cast<Form>().LastOrDefault();
+                    told |= top != null && top.Text == "No Servers Found";
+                    if (told && top != null)
+                        top.Close();
+                };
+                timer.Start();
+                AutoJoinForm.LaunchAutoJoin(quake3);
+                Assert.True(told);
+            }
+            finally
+            {
+                timer.Dispose();
+                WindowsFormsSynchronizationContext.AutoInstall = true;
+            }
+        }
+
+        [Fact]
         public void FullServerIsRedialedUntilAPlaceOpens()
         {
             Assert.Equal(DialogResult.Retry, ShowDialog(() => new ServerFullForm(quake3, "192.0.2.12:27960"), form =>
