@@ -88,6 +88,19 @@ namespace Comrade.UI.WPF
 
             this.Loaded += new RoutedEventHandler(HomeWindow_Loaded);
 
+            // The tabs follow HomeWindowTab's order, so the saved tab selects by its number and
+            // each Show* call that sets it brings its tab forward.
+            if (App.State.ProfileOptions != null)
+            {
+                tabcontrol.SelectedIndex = (int)App.State.ProfileOptions.HomeWindowTab;
+                App.State.ProfileOptions.PropertyChanged += ProfileOptions_PropertyChanged;
+            }
+        }
+
+        void ProfileOptions_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "HomeWindowTab")
+                tabcontrol.SelectedIndex = (int)App.State.ProfileOptions.HomeWindowTab;
         }
 
         void HomeWindow_Loaded(object sender, RoutedEventArgs e)
@@ -366,6 +379,8 @@ namespace Comrade.UI.WPF
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
+            if (App.State.ProfileOptions != null)
+                App.State.ProfileOptions.PropertyChanged -= ProfileOptions_PropertyChanged;
             // Clearing the cache lets the next Instance access create a new window instead of
             // reusing a closed one.
             instance = null;
@@ -405,8 +420,11 @@ namespace Comrade.UI.WPF
                 return;
 
             TabItem tabItem = tabcontrol.SelectedItem as TabItem;
-            if (tabItem == null)
+            if (tabItem == null || e.OriginalSource != tabcontrol)
                 return;
+
+            if (App.State.ProfileOptions != null)
+                App.State.ProfileOptions.HomeWindowTab = (HomeWindowTab)tabcontrol.SelectedIndex;
 
             // The title changes only while a profile is connected; otherwise it stays as it was.
             if (ApplicationState.Instance.Connection != null && ApplicationState.Instance.Connection.ConnectedProfile != null)

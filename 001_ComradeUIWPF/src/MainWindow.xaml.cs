@@ -602,6 +602,27 @@ namespace Comrade.UI.WPF
 			}
 		}
 
+		/// <summary>
+		/// Shows a page in the home window's frame, sliding it in from (left, top) and growing it
+		/// from the point (x, y) of a width by height area over the given time.
+		/// </summary>
+		public void NavigateFromPoint(FrameworkElement page, double top, double left, double width, double height, double x, double y, TimeSpan duration)
+		{
+			ScaleTransform scale = new ScaleTransform(0, 0, x, y);
+			TranslateTransform slide = new TranslateTransform(left, top);
+			TransformGroup group = new TransformGroup();
+			group.Children.Add(scale);
+			group.Children.Add(slide);
+			page.RenderTransform = group;
+			HomeWindow.Navigate(page);
+
+			DoubleAnimation grow = new DoubleAnimation(0, 1, duration);
+			scale.BeginAnimation(ScaleTransform.ScaleXProperty, grow);
+			scale.BeginAnimation(ScaleTransform.ScaleYProperty, grow);
+			slide.BeginAnimation(TranslateTransform.XProperty, new DoubleAnimation(left, 0, duration));
+			slide.BeginAnimation(TranslateTransform.YProperty, new DoubleAnimation(top, 0, duration));
+		}
+
 		protected static object GetSelectedDataContext(object sender)
 		{
 			ListBox listbox = sender as ListBox;
