@@ -63,6 +63,7 @@ namespace Comrade.UI.WPF
                 _chatSession = session;
             }
             InitializeComponent();
+            chatControl.ChatSession = _chatSession;
             // Runs after InitializeComponent so stored size and position override the XAML values,
             // and before the size and location handlers are attached so applying them is not saved
             // back.

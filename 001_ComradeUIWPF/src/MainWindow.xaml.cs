@@ -76,6 +76,10 @@ namespace Comrade.UI.WPF
 			// This needs gamesListBox, so it must follow InitializeComponent. It also writes the
 			// same sort option back to the profile options.
 			sortGames(ApplicationState.Instance.ProfileOptions.GameSort.ToString());
+			((CollectionViewSource)Resources["installedGames"]).Source = App.State.DigitalLibraryManager.Items;
+			buddyList.ItemsSource = App.State.BuddyList;
+			noticesControl.DataContext = App.State.Notices;
+			Connection_StatusChanged(this, EventArgs.Empty);
 			itemDragDropManager = new ItemDragDropManager();
 			itemDragDropManager.ListBox = buddyList;
 			wireEvents(true);
