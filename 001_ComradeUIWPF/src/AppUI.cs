@@ -279,6 +279,16 @@ namespace Comrade.UI.WPF
 
             state.Start();
 
+            // A broken comrade: protocol key is mended only when the player agrees.
+            string exePath = System.Reflection.Assembly.GetEntryAssembly().Location;
+            if (!RegistryKeyCheck.CheckRegistryKeys(exePath))
+            {
+                RegistryChangeWindow registryWindow = new RegistryChangeWindow();
+                registryWindow.ShowDialog();
+                if (registryWindow.Fix)
+                    RegistryKeyCheck.FixRegistryKeys(exePath);
+            }
+
             if (appSetup.CommandLine.ProtocolString != null && !String.IsNullOrEmpty(appSetup.CommandLine.Login))
                 ApplicationState.Instance.SaveProtocol(appSetup.CommandLine.Login, appSetup.CommandLine.ProtocolString);
 

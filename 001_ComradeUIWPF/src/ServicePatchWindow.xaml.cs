@@ -112,6 +112,7 @@ namespace Comrade.UI.WPF
         /// </summary>
         private void StartPatchCheck()
         {
+            State = CheckState.Checking.ToString();
             _patcher = new ServicePatcher(Service);
 
             _timer = new DispatcherTimer();
@@ -119,6 +120,7 @@ namespace Comrade.UI.WPF
             _timer.Interval = new TimeSpan(0, 0, TIMEOUT);
             _timer.Tag = _patcher;
             _timer.Start();
+            _patcher.UpdateChecked += serviceCheckComplete;
         }
 
         private void timer_Tick(object sender, EventArgs e)
@@ -147,6 +149,8 @@ namespace Comrade.UI.WPF
             {
                 patcher.UpdateChecked -= serviceCheckComplete;
                 _patcher = patcher;
+                if (_timer != null)
+                    cancelTimer();
             }
 
             update();
@@ -167,6 +171,7 @@ namespace Comrade.UI.WPF
             {
                 this.State = Comrade.UI.WPF.ServicePatchWindow.CheckState.Patch.ToString();
                 PatchInfo = _patcher.Info;
+                infoUrl = Service.InfoURL;
             }
             else
                 this.State = Comrade.UI.WPF.ServicePatchWindow.CheckState.NoPatch.ToString();
@@ -189,14 +194,23 @@ namespace Comrade.UI.WPF
 
         private void info_Click(object sender, RoutedEventArgs e)
         {
+            if (!string.IsNullOrEmpty(infoUrl))
+                ApplicationState.GotoURL(infoUrl);
         }
 
+        /// <summary>
+        /// The patch of the game's library item is downloaded through the Patch command.
+        /// </summary>
         private void download_Click(object sender, RoutedEventArgs e)
         {
+            DownloadCommands.Patch.Execute(App.State.DigitalLibraryManager.Find(Service), this);
+            Close();
         }
 
         private void cancel_Click(object sender, RoutedEventArgs e)
         {
+            State = CheckState.Cancel.ToString();
+            Close();
         }
     }
 }

@@ -58,6 +58,7 @@ namespace Comrade.UI.WPF
                 UIEvents.ShowMainWindow += new UIEvents.ShowMainWindowEventHandler(UIEvents_ShowMainWindow);
                 UIEvents.ExitApplication += new EventHandler(UIEvents_ExitApplication);
                 UIEvents.LogOffPrompt += new UIEvents.LogOffPromptEventHandler(UIEvents_LogOffPrompt);
+                UIEvents.SwitchLogin += new UIEvents.SwitchLoginEventHandler(UIEvents_SwitchLogin);
                 UIEvents.ShowBuddyAuthorization += new UIEvents.ShowBuddyAuthorizationEventHandler(UIEvents_ShowBuddyAuthorization);
                 UIEvents.ShowBuddyChat += new UIEvents.ShowBuddyChatEventHandler(UIEvents_ShowBuddyChat);
                 UIEvents.SoundNewMessage += new UIEvents.SoundNewMessageEventHandler(UIEvents_SoundNewMessage);
@@ -80,6 +81,7 @@ namespace Comrade.UI.WPF
                 UIEvents.ShowMainWindow -= new UIEvents.ShowMainWindowEventHandler(UIEvents_ShowMainWindow);
                 UIEvents.ExitApplication -= new EventHandler(UIEvents_ExitApplication);
                 UIEvents.LogOffPrompt -= new UIEvents.LogOffPromptEventHandler(UIEvents_LogOffPrompt);
+                UIEvents.SwitchLogin -= new UIEvents.SwitchLoginEventHandler(UIEvents_SwitchLogin);
                 UIEvents.ShowBuddyAuthorization -= new UIEvents.ShowBuddyAuthorizationEventHandler(UIEvents_ShowBuddyAuthorization);
                 UIEvents.ShowBuddyChat -= new UIEvents.ShowBuddyChatEventHandler(UIEvents_ShowBuddyChat);
                 UIEvents.SoundNewMessage -= new UIEvents.SoundNewMessageEventHandler(UIEvents_SoundNewMessage);
@@ -154,9 +156,13 @@ namespace Comrade.UI.WPF
 
         private static void UIEvents_ShowNotice(object sender, UIEvents.ShowNoticeEventArgs e)
         {
-            // The cast expects a DriverNotice; any other notice type gives null and the next line
-            // throws.
+            // Only the driver notice shows this dialog; any other notice does its own action.
             DriverNotice notice = e.Notice as DriverNotice;
+            if (notice == null)
+            {
+                e.Notice.Notice();
+                return;
+            }
             notice.Seen = true;
 
             TaskDialog taskDialog = new TaskDialog();
@@ -193,10 +199,19 @@ namespace Comrade.UI.WPF
                 }
             }
         }
+        /// <summary>
+        /// The log-off has brought back the login window, which shows the new account; a command
+        /// line that also carries the password signs in with it at once.
+        /// </summary>
+        private static void UIEvents_SwitchLogin(object sender, UIEvents.SwitchLoginEventArgs e)
+        {
+            CommandLine commandLine = App.State.CommandLine;
+            if (commandLine != null && !String.IsNullOrEmpty(commandLine.Login) && !String.IsNullOrEmpty(commandLine.Password))
+                App.State.LogOn(commandLine.Login, commandLine.Password);
+        }
         private static void UIEvents_PatchNoticeAction(object sender, UIEvents.PatchNoticeActionEventArgs e)
         {
-            Comrade.DigitalLibrary.DigitalItem holder = App.State.DigitalLibraryManager.Find(e.Service);
-            DownloadCommands.Patch.Execute(holder, null);
+            ServicePatchWindow.Show(e.Service);
         }
         private static void UIEvents_ShowPlayerInfo(object sender, UIEvents.ShowPlayerInfoEventArgs e)
         {
