@@ -217,6 +217,8 @@ namespace Comrade.UI.WPF.SmartMatch
 		{
 			if (_joinIPAndPort != null)
 				showServer(_joinIPAndPort);
+			// The source list opens on the profile's tab, as the Show* calls set it.
+			dataSourceList.SelectedIndex = (int)App.State.ProfileOptions.LastSmartMatchTab;
 		}
 
 		private void SmartMatchControl_Unloaded(object sender, RoutedEventArgs e)
@@ -754,6 +756,7 @@ namespace Comrade.UI.WPF.SmartMatch
 				if (serverList.SelectedItem != null)
 					lastServer[(int)smartMatchInfo.CurrentDataSource] = ((ServerInfo)serverList.SelectedItem).JoinIPAndPort;
 			}
+			App.State.ProfileOptions.LastSmartMatchTab = (SmartMatchTab)dataSourceList.SelectedIndex;
 			smartMatchInfo.CurrentDataSource = App.State.ProfileOptions.LastSmartMatchTab;
 			// The first selection change is not logged as a tab view; every later one is.
 			if (tabSet)
