@@ -96,6 +96,7 @@ namespace Comrade.UI.WPF
                 enableButtons = false;
 
             RequestButton.IsEnabled = enableButtons;
+            UniqueNickLabel.Text = Profile.UniqueNick;
 
             FillComboBox();
         }
@@ -133,7 +134,7 @@ namespace Comrade.UI.WPF
 
         void Profiles_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.NewStartingIndex == Profile.ID)
+            if (e.NewItems != null && e.NewItems.Contains(Profile))
                 updateDisplay();
         }
 

@@ -66,7 +66,8 @@ namespace Comrade.UI.WPF.Controls
 
         public ProfileInfo()
         {
-            installedGames = new ObservableCollection<ServiceItem>();
+            // The profile's installed games are the list makeGamesList fills.
+            installedGames = _friendsGames;
             buddies = new ObservableCollection<Person>();
         }
 
