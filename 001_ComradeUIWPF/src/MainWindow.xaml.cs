@@ -76,6 +76,10 @@ namespace Comrade.UI.WPF
 			// This needs gamesListBox, so it must follow InitializeComponent. It also writes the
 			// same sort option back to the profile options.
 			sortGames(ApplicationState.Instance.ProfileOptions.GameSort.ToString());
+			((CollectionViewSource)Resources["installedGames"]).Source = App.State.DigitalLibraryManager.Items;
+			buddyList.ItemsSource = App.State.BuddyList;
+			noticesControl.DataContext = App.State.Notices;
+			Connection_StatusChanged(this, EventArgs.Empty);
 			itemDragDropManager = new ItemDragDropManager();
 			itemDragDropManager.ListBox = buddyList;
 			wireEvents(true);
@@ -600,6 +604,27 @@ namespace Comrade.UI.WPF
 				ComradeCommands.ShowGameInfo.Execute(game, this);
 				e.Handled = true;
 			}
+		}
+
+		/// <summary>
+		/// Shows a page in the home window's frame, sliding it in from (left, top) and growing it
+		/// from the point (x, y) of a width by height area over the given time.
+		/// </summary>
+		public void NavigateFromPoint(FrameworkElement page, double top, double left, double width, double height, double x, double y, TimeSpan duration)
+		{
+			ScaleTransform scale = new ScaleTransform(0, 0, x, y);
+			TranslateTransform slide = new TranslateTransform(left, top);
+			TransformGroup group = new TransformGroup();
+			group.Children.Add(scale);
+			group.Children.Add(slide);
+			page.RenderTransform = group;
+			HomeWindow.Navigate(page);
+
+			DoubleAnimation grow = new DoubleAnimation(0, 1, duration);
+			scale.BeginAnimation(ScaleTransform.ScaleXProperty, grow);
+			scale.BeginAnimation(ScaleTransform.ScaleYProperty, grow);
+			slide.BeginAnimation(TranslateTransform.XProperty, new DoubleAnimation(left, 0, duration));
+			slide.BeginAnimation(TranslateTransform.YProperty, new DoubleAnimation(top, 0, duration));
 		}
 
 		protected static object GetSelectedDataContext(object sender)
