@@ -263,6 +263,12 @@ namespace Comrade.Tests
             PatchReadyNotice ready = (PatchReadyNotice)App.Notices.Find(typeof(PatchReadyNotice), item.PatchInfo);
             Assert.Same(item, ready.DigitalItem);
             Assert.Equal("Patch Ready: Battlefield 2", ready.Description);
+
+            // A patch notice dismissed for good is not made again for that version.
+            ((PatchNotice)App.Notices.Find(typeof(PatchNotice), webPatch)).Dismiss();
+            Assert.Null(PatchNotice.CreateNotice(webPatch, null));
+            ready.Dismiss();
+            Assert.Null(PatchReadyNotice.CreateNotice(item, null));
         }
     }
 }

@@ -12,14 +12,22 @@ namespace Comrade.Reactions
         private ActivatePatchNoticeDelegate _activator;
 
         /// <summary>
-        /// Returns null when there is nothing to show: no patch or no new version id.
+        /// Returns null when there is nothing to show: no patch, no new version id, or this version was
+        /// dismissed for good.
         /// </summary>
         public static PatchNotice CreateNotice(PatchInfo patchInfo, ActivatePatchNoticeDelegate activator)
         {
             if (patchInfo == null || String.IsNullOrEmpty(patchInfo.NewVerID))
                 return null;
 
-            return new PatchNotice(patchInfo, activator);
+            NoticeRecord record = App.ProfileOptions == null ? new NoticeRecord() : App.ProfileOptions.ServiceOptions[patchInfo.Service].PatchNotice;
+            if (patchInfo.NewVerID.Equals(record.Data) && record.Dismissed)
+                return null;
+
+            PatchNotice notice = new PatchNotice(patchInfo, activator);
+            if (patchInfo.NewVerID.Equals(record.Data))
+                notice._seen = record.Seen;
+            return notice;
         }
 
         protected PatchNotice(PatchInfo patchInfo, ActivatePatchNoticeDelegate activator)
@@ -27,6 +35,24 @@ namespace Comrade.Reactions
         {
             this.patchInfo = patchInfo;
             _activator = activator;
+        }
+
+        /// <summary>
+        /// Keeps Seen and Dismissed with the patch's version in the game's options, where this notice and
+        /// PatchReadyNotice read them.
+        /// </summary>
+        protected override void OnPropertyChanged(string property)
+        {
+            if ((property == "Seen" || property == "Dismissed") && App.ProfileOptions != null)
+            {
+                NoticeRecord nr = new NoticeRecord();
+                nr.Seen = Seen;
+                nr.Dismissed = Dismissed;
+                nr.Data = patchInfo.NewVerID;
+                App.ProfileOptions.ServiceOptions[patchInfo.Service].PatchNotice = nr;
+            }
+
+            base.OnPropertyChanged(property);
         }
 
         public PatchInfo PatchInfo
