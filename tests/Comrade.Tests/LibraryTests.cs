@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using BelbeTia.Core;
 using BelbeTia.Downloader;
@@ -68,8 +67,7 @@ namespace Comrade.Tests
         }
 
         /// <summary>
-        /// Alice signs in; her downloads are the queue's, and the program is ready (as the sign-in makes it once her
-        /// options are loaded).
+        /// Alice signs in, which makes the program ready; her downloads are the queue's.
         /// </summary>
         private void SignIn()
         {
@@ -77,7 +75,6 @@ namespace Comrade.Tests
             Assert.True(state.LogOn("alice", "alice-pass"));
             Queue.UserId = state.Connection.ConnectedUserID;
             Queue.Instance.RemoveAll();
-            typeof(ApplicationState).GetMethod("SetReadyState", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(state, new object[] { ReadyState.Ready });
             for (int i = 0; i < 100 && !state.ServiceManager.IsPatchInfoLoaded; i++)
                 Thread.Sleep(100);
             state.ServiceCollections.Initialize();
