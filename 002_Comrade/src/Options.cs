@@ -119,8 +119,7 @@ namespace Comrade
 			{
 				try
 				{
-					using (FileStream stream = File.OpenRead(FileName))
-						return (Options)new XmlSerializer(typeof(Options)).Deserialize(stream);
+					return (Options)Serializer.XmlDeserialize(FileName, typeof(Options));
 				}
 				catch (System.InvalidOperationException ex)
 				{
@@ -139,8 +138,7 @@ namespace Comrade
 			if (_instance == this)
 			{
 				Directory.CreateDirectory(Information.DataRoot);
-				using (FileStream stream = File.Create(FileName))
-					new XmlSerializer(typeof(Options)).Serialize(stream, this);
+				Serializer.XmlSerialize(FileName, this);
 			}
 			OnPropertyChanged(name);
 		}

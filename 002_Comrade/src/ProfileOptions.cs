@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Windows.Forms;
 
+using BelbeTia.Core;
 using BelbeTia.Core.Configuration;
 using BelbeTia.Core.Diagnostics;
 using BelbeTia.Services;
@@ -111,8 +112,7 @@ namespace Comrade
             {
                 try
                 {
-                    using (FileStream stream = File.OpenRead(file))
-                        return (ProfileOptions)new XmlSerializer(typeof(ProfileOptions)).Deserialize(stream);
+                    return (ProfileOptions)Serializer.XmlDeserialize(file, typeof(ProfileOptions));
                 }
                 catch (InvalidOperationException ex)
                 {
@@ -124,8 +124,7 @@ namespace Comrade
 
         public void Save(string file)
         {
-            using (FileStream stream = File.Create(file))
-                new XmlSerializer(typeof(ProfileOptions)).Serialize(stream, this);
+            Serializer.XmlSerialize(file, this);
         }
 
         /// <summary>
