@@ -292,6 +292,8 @@ namespace Comrade.Tests
                 state.LaunchGame(cod4);
                 Assert.Equal(new object[] { UIEvents.UIScreen.CannotRunGameWhilePatching, cod4 }, told);
                 Assert.Empty(state.ProcessMonitor.RunningProcesses.Where(p => p.Service == cod4));
+                // The patch writes into the folder until it ends.
+                Pump(() => state.ProcessMonitor.Find(quake3) == null);
             }
             finally
             {

@@ -67,16 +67,17 @@ namespace Comrade.Tests
         }
 
         /// <summary>
-        /// Alice signs in, which makes the program ready; her downloads are the queue's.
+        /// Alice signs in, which makes the program ready; her downloads are the queue's, and the web calls complete on
+        /// the test's thread.
         /// </summary>
         private void SignIn()
         {
+            UIThread.Install();
             state = new ApplicationState(new ApplicationSetup());
             Assert.True(state.LogOn("alice", "alice-pass"));
             Queue.UserId = state.Connection.ConnectedUserID;
             Queue.Instance.RemoveAll();
-            for (int i = 0; i < 100 && !state.ServiceManager.IsPatchInfoLoaded; i++)
-                Thread.Sleep(100);
+            Pump(() => state.ServiceManager.IsPatchInfoLoaded);
             state.ServiceCollections.Initialize();
         }
 
@@ -84,6 +85,7 @@ namespace Comrade.Tests
         {
             for (int i = 0; i < 1000 && found() == null; i++)
             {
+                System.Windows.Forms.Application.DoEvents();
                 Queue.Think(DateTime.Now);
                 Thread.Sleep(10);
             }

@@ -63,28 +63,16 @@ namespace Comrade.Tests
             Assert.True(done());
         }
 
-        /// <summary>
-        /// Shows the dialog, calling tick every 50 ms while it is open; it is closed after 20 seconds. It keeps the
-        /// test's synchronization context: Mono's WinForms one posts through a control of the first thread that used
-        /// WinForms, which may be another test's.
-        /// </summary>
+        /// <summary>Shows the dialog, calling tick every 50 ms while it is open; it is closed after 20 seconds.</summary>
         private static DialogResult ShowDialog(Func<Form> create, Action<Form> tick)
         {
-            WindowsFormsSynchronizationContext.AutoInstall = false;
-            try
+            Form form = create();
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
             {
-                Form form = create();
-                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
                 DateTime end = DateTime.Now.AddSeconds(20);
                 timer.Tick += delegate { if (DateTime.Now > end) form.Close(); else tick(form); };
                 timer.Start();
-                DialogResult result = form.ShowDialog();
-                timer.Dispose();
-                return result;
-            }
-            finally
-            {
-                WindowsFormsSynchronizationContext.AutoInstall = true;
+                return form.ShowDialog();
             }
         }
 
@@ -97,6 +85,7 @@ namespace Comrade.Tests
         [Fact]
         public void SearchWithTheGamesRulesListsTheMatchingServersAndKeepsTheUsersRules()
         {
+            UIThread.Install();
             Assert.True(state.LogOn("alice", "alice-pass"));
             SmartMatchInfo info = new SmartMatchInfo();
             info.Service = quake3;
@@ -135,6 +124,7 @@ namespace Comrade.Tests
         [Fact]
         public void ListOnlyQueryGivesTheRuleValuesAndCounts()
         {
+            UIThread.Install();
             ArrayList rules = new ArrayList { new RuleDescription("gametype", typeof(string)), new RuleDescription("numplayers", typeof(int)) };
             QueryResult query = Complete(state.ServerManager.ServerQuery(quake3, rules, null, null, null, true));
             Assert.Equal(6, query.ServerCount);
@@ -146,6 +136,7 @@ namespace Comrade.Tests
         [Fact]
         public void ServerQueriedAndMadeFavouriteIsKeptForTheUser()
         {
+            UIThread.Install();
             Assert.True(state.LogOn("alice", "alice-pass"));
             ServerInfo info = new ServerInfo(quake3, "", "192.0.2.11:27960");
             Assert.False(info.IsFavorite);
@@ -165,6 +156,7 @@ namespace Comrade.Tests
         [Fact]
         public void ComradesOnServersOfTheGameAreListed()
         {
+            UIThread.Install();
             Connection bob = new Connection();
             Assert.True(bob.Connect("bob", "bob-pass"));
             try
@@ -196,6 +188,7 @@ namespace Comrade.Tests
         [Fact]
         public void JoiningAServerWithAPlaceStartsItsGameThereAndCountsItAsRecent()
         {
+            UIThread.Install();
             Assert.True(state.LogOn("alice", "alice-pass"));
             Assert.Equal(DialogResult.OK, ShowDialog(() => new ServerFullForm(quake3, "192.0.2.11:27960"), delegate { }));
             ServerRecord recent = ProfileServers.Get(quake3).FindRecent("192.0.2.11:27960");
@@ -210,10 +203,9 @@ namespace Comrade.Tests
         [Fact]
         public void AutoJoinJoinsTheFirstAnsweringServerOfTheFilterOrSaysNoneWasFound()
         {
+            UIThread.Install();
             Assert.True(state.LogOn("alice", "alice-pass"));
-            WindowsFormsSynchronizationContext.AutoInstall = false;
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
-            try
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
             {
                 // Of the two open ctf servers without a password one does not answer.
                 App.ProfileOptions.ServiceOptions[quake3].LastQueryString = "maxplayers - numplayers >= 1 and password = 0 and gametype = 'ctf'";
@@ -235,16 +227,12 @@ namespace Comrade.Tests
                 AutoJoinForm.LaunchAutoJoin(quake3);
                 Assert.True(told);
             }
-            finally
-            {
-                timer.Dispose();
-                WindowsFormsSynchronizationContext.AutoInstall = true;
-            }
         }
 
         [Fact]
         public void FullServerIsRedialedUntilAPlaceOpens()
         {
+            UIThread.Install();
             Assert.Equal(DialogResult.Retry, ShowDialog(() => new ServerFullForm(quake3, "192.0.2.12:27960"), form =>
             {
                 Button redial = (Button)form.Controls.Find("redial", false)[0];

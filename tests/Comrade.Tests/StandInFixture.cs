@@ -3,6 +3,10 @@ using System.IO;
 using ComradeServer;
 using Xunit;
 
+// One test at a time: Mono's WinForms and the fonts it draws with are not safe on two threads at once, and the
+// tests share the program's statics.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Comrade.Tests
 {
     /// <summary>

@@ -6,6 +6,7 @@ using System.IO;
 using System.Threading;
 using BelbeTia.Core;
 using BelbeTia.Core.Diagnostics;
+using BelbeTia.Core.Threading;
 using Comrade.Reactions;
 using Microsoft.CSharp;
 using Microsoft.Win32;
@@ -188,10 +189,18 @@ namespace Comrade.Tests
         [Fact]
         public void ProcessWatcherCallsBackOnceTheProcessEndsOrFailsToStart()
         {
-            new ApplicationState(new ApplicationSetup());
-            ManualResetEvent ended = new ManualResetEvent(false);
-            Assert.NotNull(ProcessWatcher.CreateProcessWatcher("/bin/true", () => ended.Set()));
-            Assert.True(ended.WaitOne(10000));
+            // As App.OnStartup sets it: Exited comes on the UI thread, after CreateProcessWatcher returned.
+            ApplicationSetup setup = new ApplicationSetup();
+            setup.SynchronizingObject = new HiddenForm("ComradeSynchronizer");
+            new ApplicationState(setup);
+            bool ended = false;
+            Assert.NotNull(ProcessWatcher.CreateProcessWatcher("/bin/true", () => ended = true));
+            for (int i = 0; i < 500 && !ended; i++)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert.True(ended);
 
             int calls = 0;
             Assert.Null(ProcessWatcher.CreateProcessWatcher("/no/such/patch.exe", () => calls++));
