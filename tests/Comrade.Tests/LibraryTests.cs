@@ -29,6 +29,7 @@ namespace Comrade.Tests
         private readonly StandInFixture standIn;
         private readonly string folder = Path.Combine(Path.GetTempPath(), "comrade-library-" + Guid.NewGuid().ToString("N"));
         private ApplicationState state;
+        private Queue queue;
 
         public LibraryTests(StandInFixture standIn)
         {
@@ -76,7 +77,9 @@ namespace Comrade.Tests
             state = new ApplicationState(new ApplicationSetup());
             Assert.True(state.LogOn("alice", "alice-pass"));
             Queue.UserId = state.Connection.ConnectedUserID;
-            Queue.Instance.RemoveAll();
+            // The queue is registered only weakly: the program holds it from ApplicationState.Start on.
+            queue = Queue.Instance;
+            queue.RemoveAll();
             Pump(() => state.ServiceManager.IsPatchInfoLoaded);
             state.ServiceCollections.Initialize();
         }
