@@ -706,8 +706,8 @@ namespace Comrade
 		/// </summary>
 		public void ShowWhatsNew(bool alwaysShow)
 		{
-			_whatsNewFeed.Load();
 			_whatsNewFeed.ShowNewOnly = !alwaysShow;
+			_whatsNewFeed.Load();
 			if (alwaysShow || _whatsNewFeed.Items.Count > 0)
 				UIEvents.OnShowUI(UIEvents.UIScreen.WhatsNew, null);
 		}

@@ -109,11 +109,9 @@ namespace BelbeTia.Downloader
             }
             else
             {
-                // new Uri throws UriFormatException on a malformed link, and Parse does not catch
-                // it. Text before the scheme is ignored for parsing, but Protocol keeps the full
-                // input string.
-                uri = new Uri(str.Substring(num));
-                if (string.Compare(uri.Scheme, "comrade") != 0)
+                // A malformed link gives null, as a link of another scheme does. Text before the
+                // scheme is ignored for parsing, but Protocol keeps the full input string.
+                if (!Uri.TryCreate(str.Substring(num), UriKind.Absolute, out uri) || string.Compare(uri.Scheme, "comrade") != 0)
                 {
                     protocol2 = null;
                 }

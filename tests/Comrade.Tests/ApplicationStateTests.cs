@@ -209,9 +209,15 @@ namespace Comrade.Tests
             UIEvents.ShowUI += show;
             try
             {
+                // The first sign-in lists every item: none was seen yet.
+                Assert.True(state.LogOn("alice", "alice-pass"));
+                Assert.Equal(1, shown);
+                Assert.Equal(new[] { "welcome", "smartmatch" }, state.WhatsNewFeed.Items.Select(i => i.ID));
+                state.LogOff();
+
                 state.ShowWhatsNew(true);
                 WhatsNew.Feed feed = state.WhatsNewFeed;
-                Assert.Equal(1, shown);
+                Assert.Equal(2, shown);
                 Assert.Null(feed.Error);
                 Assert.Equal(new[] { "welcome", "smartmatch" }, feed.Items.Select(i => i.ID));
                 Assert.Equal("http://127.0.0.1:18080/whatsnew/news.xaml", feed.CurrentItem.Template);
@@ -224,7 +230,7 @@ namespace Comrade.Tests
 
                 // Both items were seen: nothing new to show.
                 state.ShowWhatsNew(false);
-                Assert.Equal(1, shown);
+                Assert.Equal(2, shown);
                 Assert.Empty(feed.Items);
                 Assert.Null(feed.CurrentItem);
             }

@@ -64,6 +64,10 @@ namespace Comrade.Tests
             Assert.Equal("secret", options.Password);
             Assert.Equal(BelbeTia.Core.Diagnostics.Logger.Category.Verbose, options.DebugLevel);
             Assert.Null(options.DownloadProtocol);
+
+            // A malformed link, on the first copy's command line or forwarded to it, gives no download.
+            Assert.Null(new CommandLine("Comrade.exe comrade://[broken").DownloadProtocol);
+            Assert.Null(new CommandLine("Comrade.exe comrade://host:99999999/?fileid=4").DownloadProtocol);
         }
 
         [Fact]
@@ -183,6 +187,25 @@ namespace Comrade.Tests
             {
                 Log.LogToFile = Log.LogTime = false;
                 Log.LogLevel.Level = Logger.Category.Warning;
+            }
+        }
+
+        [Fact]
+        public void ACrashInAStartWithoutDebugIsWrittenToTheLogFile()
+        {
+            // As App.OnStartup sets it up, with no -debug on the command line.
+            CrashHandler.SetProductInformation(10489, "Comrade", Versioning.VER_UNIQUEID, Versioning.VER_DISTID);
+            new ApplicationSetup().Initialize(new string[0]);
+            string crash = "crash " + Guid.NewGuid();
+            try
+            {
+                CrashHandler.UnhandledExceptionHandler(null, new UnhandledExceptionEventArgs(new InvalidOperationException(crash), true));
+                Assert.Contains("Unhandled exception in Comrade (product 10489, version 1000, distribution 1)" + Environment.NewLine +
+                    "System.InvalidOperationException: " + crash, File.ReadAllText(Log.LogFile));
+            }
+            finally
+            {
+                Log.LogToFile = false;
             }
         }
 
