@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -7,8 +8,8 @@ namespace Comrade
 {
 	/// <summary>
 	/// A game's options (ProfileServiceOptions) and the link of the player's account with his account of
-	/// the game's maker (AccountLinkManager). OK keeps the options and links the account typed in; a
-	/// link the service refuses keeps the dialog open and says why.
+	/// the game's maker (AccountLinkManager). OK keeps the options of each game edited and links the
+	/// account typed in; a link the service refuses keeps the dialog open and says why.
 	/// </summary>
 	public class GameOptionsForm : Form
 	{
@@ -18,6 +19,7 @@ namespace Comrade
 		private readonly Label linkLabel = new Label();
 		private readonly TextBox gameIdTextBox = new TextBox();
 		private readonly TextBox passwordTextBox = new TextBox();
+		private readonly Dictionary<Service, bool> autoPatch = new Dictionary<Service, bool>();
 
 		/// <param name="service">The game shown first; null for the first game.</param>
 		public GameOptionsForm(ApplicationState state, Service service)
@@ -41,6 +43,7 @@ namespace Comrade
 			autoPatchCheckBox.Name = "autoPatchCheckBox";
 			autoPatchCheckBox.Text = "Download the game's patches as soon as they come out";
 			autoPatchCheckBox.SetBounds(12, 45, 336, 20);
+			autoPatchCheckBox.CheckedChanged += delegate { autoPatch[Game] = autoPatchCheckBox.Checked; };
 			linkLabel.Name = "linkLabel";
 			linkLabel.SetBounds(12, 80, 336, 20);
 			Label gameIdLabel = new Label();
@@ -77,7 +80,8 @@ namespace Comrade
 
 		private void ShowGame()
 		{
-			autoPatchCheckBox.Checked = state.ProfileOptions.ServiceOptions[Game].AutoPatch;
+			bool edited;
+			autoPatchCheckBox.Checked = autoPatch.TryGetValue(Game, out edited) ? edited : state.ProfileOptions.ServiceOptions[Game].AutoPatch;
 			bool linkable = Game.PartnerID != 0;
 			gameIdTextBox.Enabled = passwordTextBox.Enabled = linkable;
 			linkLabel.Text = linkable ? "Account link: " + state.AccountLinkManager.GetLinkStatus(state.Connection.ConnectedProfile.ID, Game.PartnerID)
@@ -91,7 +95,6 @@ namespace Comrade
 				DialogResult = DialogResult.Cancel;
 				return;
 			}
-			state.ProfileOptions.ServiceOptions[Game].AutoPatch = autoPatchCheckBox.Checked;
 			if (gameIdTextBox.Enabled && gameIdTextBox.Text.Trim().Length > 0)
 			{
 				AccountLinkManager.LinkStatus status = state.AccountLinkManager.Link(state.Connection.ConnectedProfile.ID, Game.PartnerID, gameIdTextBox.Text.Trim(), passwordTextBox.Text);
@@ -99,6 +102,8 @@ namespace Comrade
 				if (status != AccountLinkManager.LinkStatus.Linked)
 					return;
 			}
+			foreach (KeyValuePair<Service, bool> edit in autoPatch)
+				state.ProfileOptions.ServiceOptions[edit.Key].AutoPatch = edit.Value;
 			DialogResult = DialogResult.OK;
 		}
 	}

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 using BelbeTia.Presence;
@@ -6,7 +7,8 @@ using BelbeTia.Presence;
 namespace Comrade
 {
 	/// <summary>
-	/// Asks before a comrade is removed; with "Block" checked he is blocked too.
+	/// Asks before a comrade is removed, from the player's groups too; with "Block" checked he is
+	/// blocked too.
 	/// </summary>
 	public class RemoveIgnoreForm : Form
 	{
@@ -49,6 +51,8 @@ namespace Comrade
 			connection.DeleteBuddy(id);
 			if (blockCheckBox.Checked)
 				connection.IgnoreProfile(id);
+			foreach (UserBuddyGroup group in ApplicationState.Instance.GroupManager.Items.OfType<UserBuddyGroup>())
+				group.Items.Remove(group.Find(id, typeof(BuddyItem)));
 			DialogResult = DialogResult.OK;
 		}
 	}

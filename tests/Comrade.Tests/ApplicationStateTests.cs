@@ -28,7 +28,7 @@ namespace Comrade.Tests
     [Collection("StandIn")]
     public class ApplicationStateTests : IDisposable
     {
-        private const int Alice = 1001, Bob = 1002;
+        private const int Alice = 1001, Bob = 1002, Carol = 1003;
         private readonly StandInFixture standIn;
         private readonly string dataRoot = Path.Combine(Path.GetTempPath(), "comrade-state-" + Guid.NewGuid().ToString("N"));
         private readonly List<Connection> connections = new List<Connection>();
@@ -234,19 +234,25 @@ namespace Comrade.Tests
             }
         }
 
+        /// <summary>
+        /// A game of the shipped catalogue (bf2) links with the shipped accounts of its maker; alice links in
+        /// DialogsTests, so carol stands for a player not linked.
+        /// </summary>
         [Fact]
         public void AnAccountIsLinkedOnlyWithItsPasswordAndAnUnambiguousName()
         {
-            AccountLinkManager links = new ApplicationState(new ApplicationSetup()).AccountLinkManager;
+            ApplicationState state = new ApplicationState(new ApplicationSetup());
+            AccountLinkManager links = state.AccountLinkManager;
+            int partner = state.ServiceManager.GetFromScope("bf2").PartnerID;
             List<AccountLinkManager.LinkStatus> changes = new List<AccountLinkManager.LinkStatus>();
             links.LinkStatusChanged += (s, e) => changes.Add(e.Status);
 
-            Assert.Equal(AccountLinkManager.LinkStatus.NotLinked, links.GetLinkStatus(Bob, 7));
-            Assert.Equal(AccountLinkManager.LinkStatus.NotLinked, links.Link(Bob, 7, "alice_a", "wrong"));
-            Assert.Equal(AccountLinkManager.LinkStatus.GameID_Multiple_Results, links.Link(Bob, 7, "sniper", "one"));
-            Assert.Equal(AccountLinkManager.LinkStatus.Linked, links.Link(Bob, 7, "ALICE_A", "gold"));
-            Assert.Equal(AccountLinkManager.LinkStatus.Linked, new AccountLinkManager().GetLinkStatus(Bob, 7));
-            Assert.Equal(AccountLinkManager.LinkStatus.NotLinked, links.GetLinkStatus(Alice, 7));
+            Assert.Equal(AccountLinkManager.LinkStatus.NotLinked, links.GetLinkStatus(Bob, partner));
+            Assert.Equal(AccountLinkManager.LinkStatus.NotLinked, links.Link(Bob, partner, "alice_a", "wrong"));
+            Assert.Equal(AccountLinkManager.LinkStatus.GameID_Multiple_Results, links.Link(Bob, partner, "sniper", "one"));
+            Assert.Equal(AccountLinkManager.LinkStatus.Linked, links.Link(Bob, partner, "ALICE_A", "gold"));
+            Assert.Equal(AccountLinkManager.LinkStatus.Linked, new AccountLinkManager().GetLinkStatus(Bob, partner));
+            Assert.Equal(AccountLinkManager.LinkStatus.NotLinked, links.GetLinkStatus(Carol, partner));
             Assert.Equal(new[] { AccountLinkManager.LinkStatus.NotLinked, AccountLinkManager.LinkStatus.GameID_Multiple_Results, AccountLinkManager.LinkStatus.Linked }, changes.ToArray());
         }
 

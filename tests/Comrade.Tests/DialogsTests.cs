@@ -21,14 +21,12 @@ namespace Comrade.Tests
     public class DialogsTests : IDisposable
     {
         private const int Alice = 1001, Carol = 1003;
-        private readonly StandInFixture standIn;
         private readonly string dataRoot = Path.Combine(Path.GetTempPath(), "comrade-dialogs-" + Guid.NewGuid().ToString("N"));
         private readonly ApplicationState state;
         private Connection bob, carol;
 
-        public DialogsTests(StandInFixture standIn)
+        public DialogsTests()
         {
-            this.standIn = standIn;
             Information.DataRoot = dataRoot;
             Directory.CreateDirectory(dataRoot);
             state = new ApplicationState(new ApplicationSetup());
@@ -151,7 +149,8 @@ namespace Comrade.Tests
         }
 
         /// <summary>
-        /// Carol, whom the presence tests' alice already blocks, so that no other test loses a comrade.
+        /// Carol, whom the presence tests' alice already blocks, so that no other test loses a comrade. She
+        /// leaves alice's own group too, also at the next sign-in.
         /// </summary>
         [Fact]
         public void AComradeIsListedAsHavingMeThenRemovedAndBlocked()
@@ -162,6 +161,10 @@ namespace Comrade.Tests
             carol.AuthorizeBuddyRequest(Alice);
             state.Connection.Think();
             Assert.True(state.Connection.IsBuddy(Carol));
+            UserBuddyGroup squad = new UserBuddyGroup();
+            squad.Name = "Squad";
+            state.GroupManager.Items.Insert(0, squad);
+            squad.Items.Add(new BuddyItem(state.Connection.GetProfile(Carol)));
 
             Drive<ReverseBuddiesForm>(state.ShowReverseBuddiesForm, form =>
                 Assert.Contains("carol (Carol Cook)", Find<ListBox>(form, "profileList").Items.Cast<string>()));
@@ -175,6 +178,9 @@ namespace Comrade.Tests
             state.Connection.Think();
             Assert.False(state.Connection.IsBuddy(Carol));
             Assert.False(carol.IsBuddy(Alice));
+            state.LogOff();
+            Assert.True(state.LogOn("alice", "alice-pass"));
+            Assert.Empty(state.GroupManager.Items.OfType<UserBuddyGroup>().Single().Items);
             int requests = 0;
             state.Connection.BuddyRequestReceived += (s, e) => requests++;
             carol.SendBuddyRequest(Alice, "again");
@@ -224,29 +230,42 @@ namespace Comrade.Tests
         }
 
         /// <summary>
-        /// A game's options are kept; its account is linked only with the right password, and a refused link
-        /// keeps the dialog open.
+        /// A game's options reach ProfileOptions only with OK, for each game edited; the account is linked only
+        /// with the right password, and a refused link keeps the dialog open, where Cancel keeps nothing.
         /// </summary>
         [Fact]
-        public void GameOptionsKeepAutoPatchAndLinkTheAccount()
+        public void GameOptionsKeepTheEditsOfEachGameOnlyWithOkAndLinkTheAccount()
         {
-            File.AppendAllText(Path.Combine(standIn.DataDir, "gameaccounts.txt"), "1\tbf2_alice\tmedic\n");
-            Service bf2 = state.ServiceManager.GetFromScope("bf2");
+            Service bf2 = state.ServiceManager.GetFromScope("bf2"), quake3 = state.ServiceManager.GetFromScope("quake3");
             Drive<GameOptionsForm>(() => state.ShowAccountLinkForm(bf2), form =>
             {
                 Assert.True(Find<CheckBox>(form, "autoPatchCheckBox").Checked);
                 Assert.Equal("Account link: NotLinked", Find<Label>(form, "linkLabel").Text);
                 Find<CheckBox>(form, "autoPatchCheckBox").Checked = false;
-                Find<TextBox>(form, "gameIdTextBox").Text = "bf2_alice";
+                Find<TextBox>(form, "gameIdTextBox").Text = "alice_a";
                 Find<TextBox>(form, "passwordTextBox").Text = "wrong";
                 form.AcceptButton.PerformClick();
                 Assert.Equal(DialogResult.None, form.DialogResult);
-                Find<TextBox>(form, "passwordTextBox").Text = "medic";
+                form.CancelButton.PerformClick();
+            });
+            Assert.True(state.ProfileOptions.ServiceOptions[bf2].AutoPatch);
+
+            Drive<GameOptionsForm>(() => state.ShowAccountLinkForm(bf2), form =>
+            {
+                ComboBox games = form.Controls.OfType<ComboBox>().Single();
+                Find<CheckBox>(form, "autoPatchCheckBox").Checked = false;
+                games.SelectedItem = quake3;
+                Find<CheckBox>(form, "autoPatchCheckBox").Checked = false;
+                games.SelectedItem = bf2;
+                Assert.False(Find<CheckBox>(form, "autoPatchCheckBox").Checked);
+                Find<TextBox>(form, "gameIdTextBox").Text = "alice_a";
+                Find<TextBox>(form, "passwordTextBox").Text = "gold";
                 form.AcceptButton.PerformClick();
                 Assert.Equal(DialogResult.OK, form.DialogResult);
             });
             Assert.False(state.ProfileOptions.ServiceOptions[bf2].AutoPatch);
-            Assert.Equal(AccountLinkManager.LinkStatus.Linked, new AccountLinkManager().GetLinkStatus(Alice, 1));
+            Assert.False(state.ProfileOptions.ServiceOptions[quake3].AutoPatch);
+            Assert.Equal(AccountLinkManager.LinkStatus.Linked, new AccountLinkManager().GetLinkStatus(Alice, bf2.PartnerID));
         }
     }
 }
