@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using BelbeTia.Downloader;
+using ComradeServer;
 using Microsoft.Win32;
 using Xunit;
 using Record = BelbeTia.Downloader.Record;
@@ -109,6 +110,108 @@ namespace Comrade.Tests
             Assert.True(record.Retry());
             Pump(() => record.State == Record.DownloadState.dsFinished);
             Assert.Equal(Served("readme.txt"), File.ReadAllBytes(record.GetRunFilePath()));
+        }
+
+        /// <summary>
+        /// PauseToggle, enabled while the record runs, flips its pause.
+        /// </summary>
+        private static void PauseToggle(Record record)
+        {
+            Assert.True(record.IsRunning);
+            record.IsPaused = !record.IsPaused;
+        }
+
+        /// <summary>
+        /// A download paused in the middle of its transfer still runs for PauseToggle, which resumes it from its partial
+        /// file. The transfer sends the first half of the file, then holds until the download lets it go.
+        /// </summary>
+        [Fact]
+        public void DownloadPausedWithTheToggleIsResumedWithIt()
+        {
+            byte[] served = Served("readme.txt");
+            ManualResetEvent stopped = new ManualResetEvent(false);
+            standIn.Server.Map("held", ctx =>
+            {
+                string range = ctx.Request.Headers["Range"];
+                if (range != null)
+                {
+                    int from = int.Parse(range.Substring(6).TrimEnd('-'));
+                    ctx.Response.AddHeader("Content-Range", "bytes " + from + "-" + (served.Length - 1) + "/" + served.Length);
+                    StandInServer.Reply(ctx, 206, "application/octet-stream", served.Skip(from).ToArray());
+                    return;
+                }
+                ctx.Response.ContentLength64 = served.Length;
+                ctx.Response.OutputStream.Write(served, 0, served.Length / 2);
+                ctx.Response.OutputStream.Flush();
+                stopped.WaitOne(10000);
+                ctx.Response.Abort();
+            });
+            try
+            {
+                Record record = Add("fileid=1&url=" + standIn.Server.BaseUrl + "held");
+                Pump(() => record.BytesReceived > 0);
+
+                PauseToggle(record);
+                Queue.Think(DateTime.Now);
+                Queue.Think(DateTime.Now);
+                Assert.True(record.IsPaused);
+                Assert.Equal(Record.DownloadState.dsPending, record.State);
+
+                PauseToggle(record);
+                Pump(() => record.State == Record.DownloadState.dsFinished);
+                Assert.Equal(served, File.ReadAllBytes(record.GetRunFilePath()));
+            }
+            finally
+            {
+                stopped.Set();
+            }
+        }
+
+        /// <summary>
+        /// Pause All pauses every download, a failed one too, and Resume All resumes the pending ones only; the failed
+        /// one that is retried starts.
+        /// </summary>
+        [Fact]
+        public void DownloadRetriedAfterPauseAllAndResumeAllRuns()
+        {
+            Record record = Add("fileid=1");
+            Assert.True(record.Cancel(false));
+            Pump(() => record.State == Record.DownloadState.dsError);
+            foreach (Record paused in queue.Records)
+                paused.IsPaused = true;
+            foreach (Record resumed in queue.Records.Where(r => r.State == Record.DownloadState.dsPending))
+                resumed.IsPaused = false;
+
+            Assert.True(record.Retry());
+            Pump(() => record.State == Record.DownloadState.dsFinished);
+            Assert.False(record.IsPaused);
+        }
+
+        /// <summary>
+        /// A download whose folder cannot be made stops before its transfer, pending, to be retried, and does not start
+        /// again by itself; once the folder can be made, Retry (after the program's check of the folder) finishes it.
+        /// </summary>
+        [Fact]
+        public void DownloadWhoseFolderCannotBeMadeWaitsToBeRetried()
+        {
+            string blocker = Path.Combine(folder, "blocker");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(blocker, string.Empty);
+            Record record = Add("fileid=1");
+            record.Directory = Path.Combine(blocker, "downloads");
+            Record.DetailedStateEnum reported = Record.DetailedStateEnum.stateLoad;
+            record.PropertyChanged += (s, e) => reported = e.PropertyName == "State" && record.State == Record.DownloadState.dsPending ? record.DetailedState : reported;
+
+            Pump(() => reported != Record.DetailedStateEnum.stateLoad);
+            Assert.Equal(Record.DetailedStateEnum.PreDownloadRetrying, reported);
+            Queue.Think(DateTime.Now);
+            Queue.Think(DateTime.Now);
+            Assert.Equal(Record.DownloadState.dsPending, record.State);
+
+            File.Delete(blocker);
+            Assert.True(record.Retry());
+            Pump(() => record.State == Record.DownloadState.dsFinished);
+            Assert.Equal(Served("readme.txt"), File.ReadAllBytes(Path.Combine(blocker, "downloads", "readme.txt")));
         }
 
         [Fact]

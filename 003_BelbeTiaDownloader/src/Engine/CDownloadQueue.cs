@@ -178,7 +178,7 @@ namespace BelbeTia.Downloader
             {
                 CDownloadRecord* pDL = (CDownloadRecord*)records[i];
                 DownloadJob job = pDL->Job;
-                if (!running && !_suspended && job.State == CDownloadRecord.DownloadState.pending && !job.Paused)
+                if (!running && !_suspended && job.State == CDownloadRecord.DownloadState.pending && !job.Paused && !job.Retrying)
                 {
                     job.Start();
                     running = true;

@@ -44,9 +44,12 @@ namespace BelbeTia.Downloader
             Load();
             State = (CDownloadRecord.DownloadState)GetInt("State", 0);
             Detailed = (InternalState)GetInt("DetailedState", 0);
-            // A download the program left while it ran starts again from its partial file.
+            // A download the program left while it ran, or while it waited for its folder check, starts again from
+            // its partial file.
             if (State == CDownloadRecord.DownloadState.active || State == CDownloadRecord.DownloadState.loading || State == CDownloadRecord.DownloadState.preorder)
                 State = CDownloadRecord.DownloadState.pending;
+            if (Retrying)
+                Detailed = InternalState.load;
             _received = File.Exists(FilePath) ? new FileInfo(FilePath).Length : 0;
             PostedState = MainState;
             PostedDetailed = Detailed;
@@ -62,6 +65,11 @@ namespace BelbeTia.Downloader
         internal bool IsRunning { get { return _worker != null && _worker.IsAlive; } }
 
         internal bool Paused { get { return GetInt("Paused", 0) == 1; } }
+
+        /// <summary>
+        /// Stopped because its file could not be written: it waits, pending, for the program's folder check and Retry.
+        /// </summary>
+        internal bool Retrying { get { return Detailed == InternalState.retrying || Detailed == InternalState.predownload_retrying; } }
 
         internal string Filename
         {
@@ -213,12 +221,14 @@ namespace BelbeTia.Downloader
         }
 
         /// <summary>
-        /// Stops a download in place (pause, suspend); it goes on later from its partial file.
+        /// Stops a download in place (pause, suspend); it goes on later from its partial file. One that does not run
+        /// stays as it is.
         /// </summary>
         internal void Halt()
         {
+            bool running = IsRunning;
             Stop();
-            if (State != CDownloadRecord.DownloadState.downloaded && State != CDownloadRecord.DownloadState.error)
+            if (running && State != CDownloadRecord.DownloadState.downloaded && State != CDownloadRecord.DownloadState.error)
                 SetState(CDownloadRecord.DownloadState.pending, InternalState.download_pause_active);
         }
 
@@ -233,13 +243,17 @@ namespace BelbeTia.Downloader
             return true;
         }
 
+        /// <summary>
+        /// Puts a failed or retrying download back into the queue, no longer paused, so that it starts.
+        /// </summary>
         internal bool Retry()
         {
-            if (State != CDownloadRecord.DownloadState.error)
+            if (State != CDownloadRecord.DownloadState.error && !Retrying)
                 return false;
             // A file that came in whole but wrong is fetched again from the start.
-            if (Detailed >= InternalState.finalerror_wrongfilesize)
+            if (State == CDownloadRecord.DownloadState.error && Detailed >= InternalState.finalerror_wrongfilesize)
                 DeleteFile();
+            Set("Paused", 0);
             SetState(CDownloadRecord.DownloadState.pending, InternalState.load);
             return true;
         }
@@ -269,7 +283,11 @@ namespace BelbeTia.Downloader
             }
             catch (Exception e)
             {
-                if (!_stopping)
+                // A file that cannot be written (its folder missing or read-only, the disk full) stops the record
+                // before or during the transfer, to be retried once the program has checked the folder.
+                if (!_stopping && ErrorState(e) == InternalState.error_filewritefailed)
+                    SetState(CDownloadRecord.DownloadState.pending, Received > 0 ? InternalState.retrying : InternalState.predownload_retrying);
+                else if (!_stopping)
                     Fail(ErrorState(e), e.Message);
             }
             _request = null;

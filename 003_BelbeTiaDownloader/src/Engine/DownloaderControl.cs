@@ -53,7 +53,14 @@ namespace BelbeTia.Downloader
             return state == CDownloadRecord.DownloadState.active || state == CDownloadRecord.DownloadState.loading || state == CDownloadRecord.DownloadState.preorder ? 1 : 0;
         }
 
-        internal static int GetInternalDlActive(CDownloadRecord* pDL) { return pDL->Job.IsRunning ? 1 : 0; }
+        /// <summary>
+        /// A download paused while it ran stays active, waiting in place, until it finishes, fails or is removed.
+        /// </summary>
+        internal static int GetInternalDlActive(CDownloadRecord* pDL)
+        {
+            DownloadJob job = pDL->Job;
+            return job.IsRunning || job.Detailed == InternalState.download_pause_active || job.Detailed == InternalState.download_resume_pending ? 1 : 0;
+        }
 
         internal static byte GetInternalPaused(CDownloadRecord* pDL) { return (byte)(pDL->Job.Paused ? 1 : 0); }
 
