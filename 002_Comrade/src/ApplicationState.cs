@@ -864,10 +864,15 @@ namespace Comrade
 			}
 		}
 
+		/// <summary>
+		/// A download whose files could not be deleted when it was removed stays, and the user is told.
+		/// </summary>
 		private void Record_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName == "State" || e.PropertyName == "DetailedState")
 				UIEvents.OnDownloadStateChanged((Record)sender);
+			if (e.PropertyName == "DetailedState" && ((Record)sender).DetailedState == Record.DetailedStateEnum.stateFinalError_FileDelete)
+				UIEvents.OnShowUI(UIEvents.UIScreen.RecordDeleteFailed, sender);
 		}
 
 		/// <summary>

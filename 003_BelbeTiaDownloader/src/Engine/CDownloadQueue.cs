@@ -145,14 +145,23 @@ namespace BelbeTia.Downloader
         }
 
         /// <summary>
-        /// Removes the download for good: its request leaves the registry and, when asked, its file the disk.
+        /// Removes the download for good: its request leaves the registry and, when asked, its file the disk. A file
+        /// that cannot be deleted (in use) keeps the download, stopped with the error FileDelete.
         /// </summary>
         internal void Erase(CDownloadRecord* pDL, bool deleteFiles)
         {
             DownloadJob job = pDL->Job;
+            try
+            {
+                if (deleteFiles)
+                    job.DeleteFile();
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                job.SetState(CDownloadRecord.DownloadState.error, InternalState.finalerror_filedelete);
+                return;
+            }
             Drop(pDL);
-            if (deleteFiles)
-                job.DeleteFile();
             Registry.CurrentUser.DeleteSubKeyTree(job.KeyName, false);
         }
 

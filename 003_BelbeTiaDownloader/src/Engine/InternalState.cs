@@ -31,6 +31,7 @@ namespace BelbeTia.Downloader
         finalerror_unexpectederror = 47,
         finalerror_nopreorderaccess = 56,
         finalerror_nopreorderconnect = 57,
+        finalerror_filedelete = 61,
         /// <summary>The file could not be written during the transfer; the record waits for the folder check and Retry.</summary>
         retrying = 64,
         /// <summary>The file could not be written before the transfer began; the record waits as retrying does.</summary>
