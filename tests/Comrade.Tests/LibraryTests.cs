@@ -234,8 +234,9 @@ namespace Comrade.Tests
         }
 
         /// <summary>
-        /// An installed game's patch with a download downloads by itself, and its Patch Ready notice comes at the
-        /// next start of the library; a patch offered on the web only gets the Patch Available notice.
+        /// An installed game's patch with a download downloads by itself, and its Patch Ready notice comes as soon as
+        /// it is in, and again at the next start of the library; a patch offered on the web only gets the Patch
+        /// Available notice.
         /// </summary>
         [Fact]
         public void PatchesOfInstalledGamesDownloadAndRaiseTheirNotices()
@@ -257,14 +258,16 @@ namespace Comrade.Tests
             Assert.NotNull(App.Notices.Find(typeof(PatchNotice), webPatch));
             Assert.Equal(DigitalItem.StateEnum.Update, library.Find(webPatch.Service).State);
             Pump(() => item.State == DigitalItem.StateEnum.PatchReady);
-            Assert.Null(App.Notices.Find(typeof(PatchReadyNotice), item.PatchInfo));
-
-            library.Close();
-            library.Initialize();
-            item = library.Find(bf2);
             PatchReadyNotice ready = (PatchReadyNotice)App.Notices.Find(typeof(PatchReadyNotice), item.PatchInfo);
             Assert.Same(item, ready.DigitalItem);
             Assert.Equal("Patch Ready: Battlefield 2", ready.Description);
+
+            App.Notices.Remove(ready);
+            library.Close();
+            library.Initialize();
+            item = library.Find(bf2);
+            ready = (PatchReadyNotice)App.Notices.Find(typeof(PatchReadyNotice), item.PatchInfo);
+            Assert.Same(item, ready.DigitalItem);
 
             // A patch notice dismissed for good is not made again for that version.
             ((PatchNotice)App.Notices.Find(typeof(PatchNotice), webPatch)).Dismiss();

@@ -7,6 +7,7 @@ using BelbeTia.Core;
 using BelbeTia.Downloader;
 using BelbeTia.Services;
 
+using Comrade.Reactions;
 using Comrade.RetailProducts;
 
 namespace Comrade.DigitalLibrary
@@ -295,10 +296,17 @@ namespace Comrade.DigitalLibrary
 			UpdateState();
 		}
 
+		/// <summary>
+		/// A patch whose download finishes in the session is ready at once, as DigitalLibraryManager.handleNewPatch
+		/// finds it at the next start.
+		/// </summary>
 		private void Record_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
-			if (e.PropertyName == "State")
-				UpdateState();
+			if (e.PropertyName != "State")
+				return;
+			UpdateState();
+			if (_state == StateEnum.Install && App.ProfileOptions != null && App.ProfileOptions.ServiceOptions[_patchInfo.Service].AutoPatch)
+				App.Notices.Add(PatchReadyNotice.CreateNotice(this, new ActivatePatchNoticeDelegate(ApplicationState.PatchNoticeAction)));
 		}
 
 		protected void OnPropertyChanged(string property)
