@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -190,6 +192,50 @@ namespace Comrade.Tests
             Assert.True(quake3.Installed);
             Assert.Null(library.InstallingItem);
             Assert.False(game.CanInstall());
+        }
+
+        /// <summary>
+        /// The main window sorts the installed games by the properties its sort names, the newest or most played first;
+        /// they give the order of the games list's sorters.
+        /// </summary>
+        [Fact]
+        public void GamesSortByLastAndMostPlayedInBothViews()
+        {
+            foreach (string game in new[] { Path.Combine(folder, "Quake III", "quake3.exe"), Path.Combine(folder, "Battlefield 2", "BF2.exe") })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(game));
+                File.WriteAllText(game, string.Empty);
+            }
+            SignIn();
+            state.DigitalLibraryManager.Initialize();
+            DigitalItem quake3 = state.DigitalLibraryManager.Find(state.ServiceManager.GetFromScope("quake3"));
+            DigitalItem bf2 = state.DigitalLibraryManager.Find(state.ServiceManager.GetFromScope("bf2"));
+            // Battlefield 2 was played an hour ago for two hours, Quake III now for five minutes.
+            SmartMatch.ServerRecord wake = SmartMatch.ProfileServers.Get(bf2.ServiceItem.Service).AddRecent("Wake Island", "192.0.2.30:16567");
+            wake.LastPlayed = wake.LastPlayed.AddHours(-1);
+            wake.TotalPlayTime = TimeSpan.FromHours(2);
+            SmartMatch.ProfileServers.Get(quake3.ServiceItem.Service).AddRecent("Frag Hall", "192.0.2.11:27960").TotalPlayTime = TimeSpan.FromMinutes(5);
+            DigitalItem[] games = { bf2, quake3 };
+
+            Assert.Equal(new[] { quake3, bf2 }, SortedBy(games, "LastPlayed"));
+            Assert.Equal(SortedBy(games, "LastPlayed"), games.OrderBy(g => g, Comparer(new DigitalItem.LastPlayedSorter())));
+            Assert.Equal(new[] { bf2, quake3 }, SortedBy(games, "PlayDuration"));
+            Assert.Equal(SortedBy(games, "PlayDuration"), games.OrderBy(g => g, Comparer(new DigitalItem.PlayDurationSorter())));
+        }
+
+        /// <summary>
+        /// As MainWindow.sortGames sorts its view: by the named property, descending.
+        /// </summary>
+        private static DigitalItem[] SortedBy(DigitalItem[] games, string property)
+        {
+            PropertyDescriptor descriptor = TypeDescriptor.GetProperties(typeof(DigitalItem))[property];
+            Assert.NotNull(descriptor);
+            return games.OrderByDescending(g => descriptor.GetValue(g)).ToArray();
+        }
+
+        private static IComparer<DigitalItem> Comparer(System.Collections.IComparer sorter)
+        {
+            return Comparer<DigitalItem>.Create((x, y) => sorter.Compare(x, y));
         }
 
         /// <summary>

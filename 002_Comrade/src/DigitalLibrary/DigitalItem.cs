@@ -173,6 +173,43 @@ namespace Comrade.DigitalLibrary
 		}
 
 		/// <summary>
+		/// The last time on one of the game's recent SmartMatch servers; the games lists sort by it.
+		/// </summary>
+		public DateTime LastPlayed
+		{
+			get
+			{
+				DateTime last = DateTime.MinValue;
+				if (_serviceItem != null)
+				{
+					foreach (SmartMatch.ServerRecord record in SmartMatch.ProfileServers.Get(_serviceItem.Service).Recents)
+					{
+						if (record.LastPlayed > last)
+							last = record.LastPlayed;
+					}
+				}
+				return last;
+			}
+		}
+
+		/// <summary>
+		/// The game's time on its recent SmartMatch servers; the games lists sort by it.
+		/// </summary>
+		public TimeSpan PlayDuration
+		{
+			get
+			{
+				TimeSpan total = TimeSpan.Zero;
+				if (_serviceItem != null)
+				{
+					foreach (SmartMatch.ServerRecord record in SmartMatch.ProfileServers.Get(_serviceItem.Service).Recents)
+						total += record.TotalPlayTime;
+				}
+				return total;
+			}
+		}
+
+		/// <summary>
 		/// Recomputes State from the patch and its download.
 		/// </summary>
 		public void UpdateState()
@@ -372,22 +409,8 @@ namespace Comrade.DigitalLibrary
 		{
 			int IComparer.Compare(object x, object y)
 			{
-				int played = LastPlayed((DigitalItem)y).CompareTo(LastPlayed((DigitalItem)x));
+				int played = ((DigitalItem)y).LastPlayed.CompareTo(((DigitalItem)x).LastPlayed);
 				return played != 0 ? played : Compare(x, y);
-			}
-
-			private static DateTime LastPlayed(DigitalItem item)
-			{
-				DateTime last = DateTime.MinValue;
-				if (item.ServiceItem != null)
-				{
-					foreach (SmartMatch.ServerRecord record in SmartMatch.ProfileServers.Get(item.ServiceItem.Service).Recents)
-					{
-						if (record.LastPlayed > last)
-							last = record.LastPlayed;
-					}
-				}
-				return last;
 			}
 		}
 
@@ -398,19 +421,8 @@ namespace Comrade.DigitalLibrary
 		{
 			int IComparer.Compare(object x, object y)
 			{
-				int played = PlayDuration((DigitalItem)y).CompareTo(PlayDuration((DigitalItem)x));
+				int played = ((DigitalItem)y).PlayDuration.CompareTo(((DigitalItem)x).PlayDuration);
 				return played != 0 ? played : Compare(x, y);
-			}
-
-			private static TimeSpan PlayDuration(DigitalItem item)
-			{
-				TimeSpan total = TimeSpan.Zero;
-				if (item.ServiceItem != null)
-				{
-					foreach (SmartMatch.ServerRecord record in SmartMatch.ProfileServers.Get(item.ServiceItem.Service).Recents)
-						total += record.TotalPlayTime;
-				}
-				return total;
 			}
 		}
 		#endregion
