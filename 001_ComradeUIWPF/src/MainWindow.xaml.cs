@@ -78,6 +78,7 @@ namespace Comrade.UI.WPF
 			sortGames(ApplicationState.Instance.ProfileOptions.GameSort.ToString());
 			((CollectionViewSource)Resources["installedGames"]).Source = App.State.DigitalLibraryManager.Items;
 			buddyList.ItemsSource = App.State.BuddyList;
+			GameComradeSplitter.IsEnabled = !ApplicationState.Instance.ProfileOptions.BuddyListSplitterLocked;
 			noticesControl.DataContext = App.State.Notices;
 			Connection_StatusChanged(this, EventArgs.Empty);
 			itemDragDropManager = new ItemDragDropManager();
@@ -126,6 +127,7 @@ namespace Comrade.UI.WPF
                 UIEvents.ProfileServiceOptionChanged += new PropertyChangedEventHandler(UIEvents_ProfileServiceOptionChanged);
                 buddyList.KeyDown += new KeyEventHandler(buddyList_KeyDown);
 				App.State.Connection.StatusChanged += new EventHandler(Connection_StatusChanged);
+				App.State.Connection.StateChanged += new EventHandler(Connection_StateChanged);
 				Options.Instance.PropertyChanged += new PropertyChangedEventHandler(Options_PropertyChanged);
 			}
 			else
@@ -139,7 +141,10 @@ namespace Comrade.UI.WPF
                 if (buddyList != null)
                     buddyList.KeyDown -= new KeyEventHandler(buddyList_KeyDown);
 				if (App.State.Connection != null)
+				{
 					App.State.Connection.StatusChanged -= new EventHandler(Connection_StatusChanged);
+					App.State.Connection.StateChanged -= new EventHandler(Connection_StateChanged);
+				}
 				Options.Instance.PropertyChanged -= new PropertyChangedEventHandler(Options_PropertyChanged);
 			}
 		}
@@ -164,6 +169,20 @@ namespace Comrade.UI.WPF
 			onlineModeSetInCode = true;
 			onlineModeCombo.SelectedItem = om;
 			onlineModeSetInCode = false;
+		}
+
+		/// <summary>
+		/// After a drop the reconnect offer shows with the player's nick and the time the connection
+		/// dropped, until the connection is back; a log off brings the login window instead.
+		/// </summary>
+		void Connection_StateChanged(object sender, EventArgs e)
+		{
+			DateTime? lost = App.State.ConnectionLost;
+			reconnecting.Visibility = lost == null ? Visibility.Collapsed : Visibility.Visible;
+			if (lost == null)
+				return;
+			reconnecting.reconnectTime.Text = "Disconnected at " + lost.Value.ToShortTimeString();
+			reconnecting.reconnectNick.Text = App.State.Connection.ConnectedProfile.UniqueNick;
 		}
 
         /// <summary>
@@ -440,6 +459,7 @@ namespace Comrade.UI.WPF
 		private void LockSplitterItem_Click(object sender, RoutedEventArgs e)
 		{
             ApplicationState.Instance.ProfileOptions.BuddyListSplitterLocked = !ApplicationState.Instance.ProfileOptions.BuddyListSplitterLocked;
+            GameComradeSplitter.IsEnabled = !ApplicationState.Instance.ProfileOptions.BuddyListSplitterLocked;
         }
 
 		private void createGroup_Click(object sender, RoutedEventArgs e)

@@ -30,6 +30,7 @@ namespace Comrade
 			_setup = setup;
 			SynchronizingObject = setup.SynchronizingObject;
 			CommandLine = setup.CommandLine;
+			_connection.StateChanged += Connection_StateChanged;
 		}
 
 		/// <summary>
@@ -352,6 +353,23 @@ namespace Comrade
 		public void ShowRequestComrade(int id)
 		{
 			UIEvents.OnShowRequestComrade(id);
+		}
+
+		/// <summary>
+		/// When the connection dropped while the player was signed in; null while it is up, and after a log off. The
+		/// main window offers a reconnect meanwhile.
+		/// </summary>
+		public DateTime? ConnectionLost { get; private set; }
+
+		/// <summary>
+		/// A reconnect that fails keeps the time of the drop.
+		/// </summary>
+		private void Connection_StateChanged(object sender, EventArgs e)
+		{
+			if (_connection.State == BelbeTia.Presence.ConnectionState.Disconnected && _readyState == ReadyState.Ready && ConnectionLost == null)
+				ConnectionLost = DateTime.Now;
+			else if (_connection.State != BelbeTia.Presence.ConnectionState.Disconnected && _connection.State != BelbeTia.Presence.ConnectionState.Connecting)
+				ConnectionLost = null;
 		}
 		#endregion
 
@@ -797,6 +815,7 @@ namespace Comrade
 		private void SignedIn()
 		{
 			_profileOptions = ProfileOptions.Load(ProfileOptionsFile);
+			_groupManager.FollowOptions(_profileOptions);
 			Record.DefaultDirectory = _profileOptions.DownloadFolder;
 			Queue.UserId = _connection.ConnectedUserID;
 			Queue.Ticket = _connection.GetLoginTicket();

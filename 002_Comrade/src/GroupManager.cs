@@ -72,6 +72,24 @@ namespace Comrade
 			Init();
 		}
 
+		/// <summary>
+		/// The Offline group shows while the player's options collect his offline buddies, and follows them.
+		/// </summary>
+		public void FollowOptions(ProfileOptions options)
+		{
+			System.ComponentModel.PropertyChangedEventHandler follow = delegate
+			{
+				foreach (Item item in Items)
+				{
+					BuddyFilterGroup group = item as BuddyFilterGroup;
+					if (group != null && group.GroupType == BuddyFilterGroup.BuddyGroupType.Offline)
+						group.Visible = options.CollectOfflineBuddies;
+				}
+			};
+			options.PropertyChanged += follow;
+			follow(options, null);
+		}
+
 		public void Save(string fileName)
 		{
 			List<string> lines = new List<string>();

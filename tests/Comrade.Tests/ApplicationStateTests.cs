@@ -194,6 +194,45 @@ namespace Comrade.Tests
             state.LogOff();
         }
 
+        /// <summary>
+        /// Alice's connection drops (she signed in elsewhere): the program stays ready and keeps when it dropped, through
+        /// a reconnect that the server does not answer, until a reconnect signs her in again; a log off is no drop.
+        /// </summary>
+        [Fact]
+        public void ADroppedConnectionIsKeptUntilItIsBack()
+        {
+            ApplicationState state = new ApplicationState(new ApplicationSetup());
+            Assert.True(state.LogOn("alice", "alice-pass"));
+            DateTime before = DateTime.Now;
+            SignIn("alice", "alice-pass");
+            state.Think();
+            Assert.Equal(ConnectionState.Disconnected, state.Connection.State);
+            Assert.Equal(ReadyState.Ready, state.ReadyState);
+            DateTime lost = state.ConnectionLost.Value;
+            Assert.InRange(lost, before, DateTime.Now);
+
+            standIn.Server.Map("presence", ctx => ctx.Response.Abort());
+            try
+            {
+                state.Connection.Reconnect();
+                Assert.Equal(ConnectionState.Disconnected, state.Connection.State);
+                Assert.Equal(lost, state.ConnectionLost);
+            }
+            finally
+            {
+                PresenceService.Register(standIn.Server);
+            }
+            state.Connection.Reconnect();
+            Assert.True(state.Connection.IsConnected);
+            Assert.Null(state.ConnectionLost);
+
+            SignIn("alice", "alice-pass");
+            state.Think();
+            Assert.NotNull(state.ConnectionLost);
+            Assert.True(state.LogOff());
+            Assert.Null(state.ConnectionLost);
+        }
+
         private static void ReadOptions()
         {
             Information.DataRoot = (string)AppDomain.CurrentDomain.GetData("DataRoot");

@@ -369,6 +369,39 @@ namespace Comrade.Tests
             Assert.False(Filter(BuddyFilterGroup.BuddyGroupType.Online).Expanded);
         }
 
+        /// <summary>
+        /// "Show Offline Comrades" shows the Offline group, with Bob who signed out, and hides it again; the next
+        /// sign-in shows it as the options kept it.
+        /// </summary>
+        [Fact]
+        public void OfflineGroupFollowsCollectOfflineBuddies()
+        {
+            Connection bob = SignIn("bob", "bob-pass");
+            state = new ApplicationState(new ApplicationSetup());
+            state.LogOn("alice", "alice-pass");
+            bob.SendBuddyRequest(Alice, "");
+            state.Connection.AuthorizeBuddyRequest(Bob);
+            bob.Disconnect();
+            state.Think();
+            Group offline = Filter(BuddyFilterGroup.BuddyGroupType.Offline);
+            offline.Expanded = true;
+            Item bobItem = offline.Find(Bob, typeof(BuddyItem));
+            Assert.DoesNotContain(offline, state.BuddyList);
+            Assert.DoesNotContain(bobItem, state.BuddyList);
+
+            state.ProfileOptions.CollectOfflineBuddies = true;
+            Assert.Contains(offline, state.BuddyList);
+            Assert.Contains(bobItem, state.BuddyList);
+            state.ProfileOptions.CollectOfflineBuddies = false;
+            Assert.DoesNotContain(offline, state.BuddyList);
+            Assert.DoesNotContain(bobItem, state.BuddyList);
+
+            state.ProfileOptions.CollectOfflineBuddies = true;
+            state.LogOff();
+            state.LogOn("alice", "alice-pass");
+            Assert.Contains(Filter(BuddyFilterGroup.BuddyGroupType.Offline), state.BuddyList);
+        }
+
         private Group Filter(BuddyFilterGroup.BuddyGroupType type)
         {
             return state.GroupManager.Items.OfType<BuddyFilterGroup>().Single(g => g.GroupType == type);
