@@ -289,6 +289,9 @@ namespace Comrade.UI.WPF
                     RegistryKeyCheck.FixRegistryKeys(exePath);
             }
 
+            // The program's icon stays in the notification area while it runs; the pointer on it shows the tray tooltip.
+            BelbeTia.Core.Win32.NotifyControl.Show(System.Drawing.Icon.ExtractAssociatedIcon(exePath), delegate { UIEvents.OnShowUI(UIEvents.UIScreen.Toaster, null); });
+
             if (appSetup.CommandLine.ProtocolString != null && !String.IsNullOrEmpty(appSetup.CommandLine.Login))
                 ApplicationState.Instance.SaveProtocol(appSetup.CommandLine.Login, appSetup.CommandLine.ProtocolString);
 
@@ -312,6 +315,7 @@ namespace Comrade.UI.WPF
         protected override void OnExit(ExitEventArgs e)
         {
             base.OnExit(e);
+            BelbeTia.Core.Win32.NotifyControl.Hide();
 
             if (state != null)
             {
