@@ -443,8 +443,18 @@ namespace Comrade
 				return;
 			}
 			BelbeTia.Services.Service service = GetCompatibleService(location.Protocol);
-			if (service != null && CanLaunchGame(service, true, true, true))
-				_processMonitor.Launch(service, location.Address);
+			if (service != null && CanLaunchGame(service, true, true, true) && _processMonitor.Launch(service, location.Address))
+				SetLocation(service, location.Address);
+		}
+
+		/// <summary>
+		/// The signed-in player's comrades see the server he joined: "scope://address/join", as
+		/// Buddy.Location reads it.
+		/// </summary>
+		private void SetLocation(BelbeTia.Services.Service service, string address)
+		{
+			if (_peopleManager != null)
+				_connection.SetStatus(_connection.Status, _connection.StatusString, service.Scope + "://" + address + "/join");
 		}
 
 		/// <summary>
@@ -464,7 +474,8 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// While a game the program started runs (not a patch), the player is Playing.
+		/// While a game the program started runs (not a patch), the player is Playing; once none
+		/// runs, he is Online and his location is cleared.
 		/// </summary>
 		private void ProcessMonitor_ActiveProcessChanged(object sender, EventArgs e)
 		{
@@ -473,6 +484,8 @@ namespace Comrade
 				playing |= process.Service != null && process.Path == process.Service.RunPath;
 			if (_peopleManager != null)
 				SetOnlineMode(playing ? BelbeTia.Presence.OnlineMode.Playing : BelbeTia.Presence.OnlineMode.Online);
+			if (_peopleManager != null && !playing && _connection.LocationString.Length > 0)
+				_connection.SetStatus(_connection.Status, _connection.StatusString, String.Empty);
 		}
 		#endregion
 
@@ -488,13 +501,15 @@ namespace Comrade
 		}
 
 		/// <summary>
-		/// Joins the server: its game starts with the server's address, and the server goes to the top
-		/// of the user's recent servers, with the time the game ran once it ends.
+		/// Joins the server: its game starts with the server's address, the server is the player's
+		/// location, and it goes to the top of the user's recent servers, with the time the game ran
+		/// once it ends.
 		/// </summary>
 		public void GoToLocation(BelbeTia.Servers.ServerData server)
 		{
 			if (!_processMonitor.Launch(server.Service, server.JoinIPAndPort))
 				return;
+			SetLocation(server.Service, server.JoinIPAndPort);
 			SmartMatch.ProfileServers servers = SmartMatch.ProfileServers.Get(server.Service);
 			SmartMatch.ServerRecord recent = servers.AddRecent(server.ServerName, server.JoinIPAndPort);
 			servers.Save();

@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using BelbeTia.Core;
 using BelbeTia.Core.Threading;
 using BelbeTia.Downloader;
+using BelbeTia.GOA;
 using BelbeTia.Presence;
 using BelbeTia.Services;
 using Comrade.Reactions;
@@ -299,6 +300,54 @@ namespace Comrade.Tests
             {
                 UIEvents.ShowServiceNotInstalled -= notInstalled;
                 UIEvents.ShowUI -= showUI;
+                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\id\Quake III Arena", false);
+            }
+        }
+
+        /// <summary>
+        /// The server a player joins is his location: his comrade sees it, and can follow it, until no game runs.
+        /// </summary>
+        [Fact]
+        public void AComradeSeesTheServerAPlayerJoinedUntilHisGameEnds()
+        {
+            string folder = Path.Combine(dataRoot, "quake3");
+            Directory.CreateDirectory(folder);
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\id\Quake III Arena", "INSTALLPATH", folder);
+            string game = Path.Combine(folder, "quake3.exe");
+            File.WriteAllText(game, "#!/bin/sh\nsleep 1\n");
+            Process.Start(new ProcessStartInfo("chmod", "+x \"" + game + "\"") { UseShellExecute = false }).WaitForExit();
+            // As App starts it: the game's end is told on the UI thread, which runs while the test pumps.
+            UIThread.Install();
+            HiddenForm synchronizer = new HiddenForm("ComradeSynchronizer");
+            ApplicationState state = new ApplicationState(new ApplicationSetup { SynchronizingObject = synchronizer, Versioning = new Versioning() });
+            state.Start();
+            Connection bob = SignIn("bob", "bob-pass");
+            try
+            {
+                Assert.True(state.LogOn("alice", "alice-pass"));
+                bob.SendBuddyRequest(Alice, "play?");
+                state.Think();
+                state.Connection.AuthorizeBuddyRequest(Bob);
+                Service quake3 = state.ServiceManager.GetFromScope("quake3");
+                state.GoToLocation(state.ServerManager.SingleServerQuery(quake3, "192.0.2.11:27960", false));
+
+                bob.Think();
+                Buddy alice = bob.Buddies[Alice];
+                Assert.Equal(GPStatus.Playing, alice.Status);
+                Assert.Same(quake3, state.GetCompatibleService(alice.Location.Protocol));
+                Assert.Equal("192.0.2.11:27960", alice.Location.Address);
+                Assert.True(state.CanGoToLocation(alice.Location));
+
+                Pump(() => { bob.Think(); return alice.Location == null; });
+                Assert.Equal(GPStatus.Online, alice.Status);
+            }
+            finally
+            {
+                bob.DeleteBuddy(Alice);
+                state.Shutdown();
+                typeof(Queue).GetField("_shutdownState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+                Queue.Instance.IsSuspended = false;
+                synchronizer.Dispose();
                 Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\id\Quake III Arena", false);
             }
         }
