@@ -371,6 +371,16 @@ namespace Comrade.UI.WPF
         #region Event Handlers
 
         /// <summary>
+        /// The SmartMatch page is asked first: it keeps its settings, and stays open while redials
+        /// run unless the user stops them.
+        /// </summary>
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            e.Cancel = !smartMatchPage.control.QueryClose();
+            base.OnClosing(e);
+        }
+
+        /// <summary>
         /// 
         /// Override the onclosed event handler
         /// 

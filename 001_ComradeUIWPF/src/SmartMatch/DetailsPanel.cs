@@ -1,18 +1,18 @@
 namespace Comrade.UI.WPF.SmartMatch
 {
+    using System;
     using System.Windows;
     using System.Windows.Controls;
 
     public class DetailsPanel : Panel
     {
         /// <summary>
-        /// Children form groups of Count/2. For example, 6 children make groups 0-2 and 3-5. With
-        /// exactly one child the group size is 0 and the modulo throws. With an odd count the last
-        /// child is measured but belongs to no group.
+        /// Children form groups of Count/2 (at least one). For example, 6 children make groups 0-2
+        /// and 3-5. With an odd count the last child is measured but belongs to no group.
         /// </summary>
         protected override Size MeasureOverride(Size constraint)
         {
-            int multiple = Children.Count / 2;
+            int multiple = Math.Max(Children.Count / 2, 1);
             double lineHeight = 0, x = 0, y = 0;
             // Each child is offered half the width and unlimited height.
             Size availableSize = new Size(constraint.Width / 2, double.PositiveInfinity);
@@ -55,7 +55,7 @@ namespace Comrade.UI.WPF.SmartMatch
 
         protected override Size ArrangeOverride(Size arrangeBounds)
         {
-            int multiple = Children.Count / 2;
+            int multiple = Math.Max(Children.Count / 2, 1);
             double lineHeight = 0, x = 0, y = 0;
             for (int i = 0; i < InternalChildren.Count; i++)
             {

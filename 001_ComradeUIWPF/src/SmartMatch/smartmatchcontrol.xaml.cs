@@ -159,11 +159,11 @@ namespace Comrade.UI.WPF.SmartMatch
 			// smartMatchInfo must exist before wireEvents and the Service property, which both
 			// dereference it.
 			smartMatchInfo = new global::Comrade.SmartMatch.SmartMatchInfo();
-			wireEvents(true);
-			_instance = this;
 			InitializeComponent();
 			if ((bool)GetValue(DesignerProperties.IsInDesignModeProperty)) return;
 
+			// The games are the installed ones; Loaded selects one.
+			((CollectionViewSource)Resources["smartMatchGames"]).Source = App.State.ServiceCollections.InstalledGames;
 			this.Loaded += SmartMatchControl_Loaded;
 			this.Unloaded += SmartMatchControl_Unloaded;
 			currentRulesHeader = "Rule";
@@ -213,8 +213,16 @@ namespace Comrade.UI.WPF.SmartMatch
 
 		private bool tabSet = false;
 
+		/// <summary>
+		/// Puts back what Unloaded took away, as a tab switch unloads the page: the events, the
+		/// instance ShowServer reaches and the game.
+		/// </summary>
 		private void SmartMatchControl_Loaded(object sender, RoutedEventArgs e)
 		{
+			wireEvents(true);
+			_instance = this;
+			App.State.ProfileOptions.PropertyChanged += ProfileOptions_PropertyChanged;
+			selectSmartMatchGame();
 			if (_joinIPAndPort != null)
 				showServer(_joinIPAndPort);
 			// The source list opens on the profile's tab, as the Show* calls set it.
@@ -226,6 +234,7 @@ namespace Comrade.UI.WPF.SmartMatch
 			// The Redial list outlives this control, so its handler must be detached here.
 			wireEvents(false);
 			_instance = null;
+			App.State.ProfileOptions.PropertyChanged -= ProfileOptions_PropertyChanged;
 			// Setting null also detaches from the selected server's PropertyChanged.
 			LastSelectedServerInfo = null;
 			// Clearing the service saves the current settings first.
@@ -321,9 +330,10 @@ namespace Comrade.UI.WPF.SmartMatch
 				System.Windows.Forms.DialogResult message = confirm.ShowDialog();
 				confirm.Dispose();
 				App.State.ServerManager.Redial.PauseOff();
-				// Closing goes ahead only with no redials or when the dialog returns Cancel.
-				if (message != System.Windows.Forms.DialogResult.Cancel)
+				// Closing goes ahead only with no redials or when the user stops them.
+				if (message != System.Windows.Forms.DialogResult.Yes)
 					return false;
+				App.State.ServerManager.Redial.Clear();
 			}
 			return true;
 		}
@@ -772,6 +782,9 @@ namespace Comrade.UI.WPF.SmartMatch
 			// SelectionChanged bubbles up from the ListViews inside the tabs; only real tab
 			// switches are handled.
 			if (!(e.OriginalSource is TabControl) && !(e.OriginalSource is TabItem)) return;
+			// By tab, as the tabs (Details, Players, Rules) are not in the enum's order.
+			App.State.ProfileOptions.ServerInfoTab = tabControl.SelectedItem == detailsTab ? ServerInfoTab.Details
+				: tabControl.SelectedItem == playersTab ? ServerInfoTab.Players : ServerInfoTab.Rules;
 			UpdateServerInfoTabs(getSelectedItem());
 		}
 
@@ -821,9 +834,35 @@ namespace Comrade.UI.WPF.SmartMatch
 			// With nothing selected, the first game is picked once the control is loaded or when
 			// no game was saved (ID 0 or less).
 			if (gameList.SelectedItem != null)
+			{
 				Service = ((ServiceItem)gameList.SelectedItem).Service;
+				App.State.ProfileOptions.LastSmartMatchServiceID = Service.ID;
+			}
 			else if (IsLoaded || (App.State.ProfileOptions != null && App.State.ProfileOptions.LastSmartMatchServiceID <= 0))
 				gameList.SelectedIndex = 0;
+		}
+
+		/// <summary>
+		/// Selects the game ProfileOptions.LastSmartMatchServiceID names (HomeWindow.ShowSmartMatch
+		/// writes it), else the first; the selected game is the page's Service.
+		/// </summary>
+		private void selectSmartMatchGame()
+		{
+			foreach (ServiceItem item in gameList.Items)
+			{
+				if (item.Service.ID == App.State.ProfileOptions.LastSmartMatchServiceID)
+					gameList.SelectedItem = item;
+			}
+			if (gameList.SelectedIndex < 0)
+				gameList.SelectedIndex = 0;
+			if (gameList.SelectedItem != null)
+				Service = ((ServiceItem)gameList.SelectedItem).Service;
+		}
+
+		private void ProfileOptions_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName == "LastSmartMatchServiceID")
+				selectSmartMatchGame();
 		}
 
 		private void filterSmartMatchGames(object sender, FilterEventArgs e)

@@ -43,6 +43,14 @@ namespace Comrade.SmartMatch
 		}
 
 		/// <summary>
+		/// The rule's title, as the filters show it.
+		/// </summary>
+		public string Title
+		{
+			get { return translator.RuleTitle("-result", gameRule.Name); }
+		}
+
+		/// <summary>
 		/// The type of the rule's values on the servers.
 		/// </summary>
 		public abstract Type DataType { get; }

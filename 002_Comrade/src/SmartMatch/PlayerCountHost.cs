@@ -36,6 +36,11 @@ namespace Comrade.SmartMatch
 			get { return find("maxplayers"); }
 		}
 
+		public NumericHost OpenSlots
+		{
+			get { return find("openslots"); }
+		}
+
 		public override Type DataType
 		{
 			get { return typeof(int); }
