@@ -28,6 +28,14 @@ namespace Comrade
 		}
 
 		/// <summary>
+		/// The connection's buddy of this ID, with his status and location; null when he is none.
+		/// </summary>
+		public Buddy Buddy
+		{
+			get { return ApplicationState.Instance.Connection.Buddies.Contains(ID) ? ApplicationState.Instance.Connection.Buddies[ID] : null; }
+		}
+
+		/// <summary>
 		/// Reads the profile of ID from the connection and follows its changes.
 		/// </summary>
 		public override void Init()

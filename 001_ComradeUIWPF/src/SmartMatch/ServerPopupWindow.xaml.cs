@@ -198,8 +198,7 @@ namespace Comrade.UI.WPF.SmartMatch
 
 		private void refresh_Click(object sender, EventArgs e)
 		{
-			if (serverInfo.ServerData != null)
-				App.State.ServerManager.SingleServerQuery(serverInfo.ServerData, true);
+			serverInfo.Query(true);
 		}
 
 		private void copyIPAndPort_Click(object sender, EventArgs e)
