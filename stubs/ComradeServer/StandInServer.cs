@@ -48,6 +48,7 @@ namespace ComradeServer
             RedirectService.Register(this);
             ProductService.Register(this);
             MasterService.Register(this);
+            StoreFeedService.Register(this);
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             thread = new Thread(Serve) { IsBackground = true, Name = "StandInServer" };

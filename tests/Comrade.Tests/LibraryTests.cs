@@ -1,16 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
+using System.Xml;
 using BelbeTia.Core;
 using BelbeTia.Downloader;
 using BelbeTia.Services;
 using Comrade.DigitalLibrary;
 using Comrade.Reactions;
 using Comrade.RetailProducts;
+using Comrade.UI.WPF.Controls;
 using ComradeServer;
 using Microsoft.Win32;
 using Xunit;
@@ -137,6 +141,23 @@ namespace Comrade.Tests
             Assert.Equal("The strategy game, from the second source.", owned.OwnedProducts[1].Description);
             Assert.Null(owned.OwnedProducts[1].ProductKeys);
             Assert.Empty(Owned(Guid.NewGuid().ToString("N")).OwnedProducts);
+        }
+
+        /// <summary>
+        /// The store's feed that the Find Games setting names (on the store channel FindGamesControl adds) parses into
+        /// the items its XPath selects, each with the title, description and link that RssListControl shows and opens.
+        /// </summary>
+        [Fact]
+        public void FindGamesFeedOfTheSettingListsThePromotedGames()
+        {
+            XmlDocument feed = new XmlDocument();
+            using (WebClient client = new WebClient())
+                feed.LoadXml(client.DownloadString(ConfigurationManager.AppSettings["FindGames.Feed"] + "&ch=103"));
+
+            XmlElement[] games = feed.SelectNodes(FindGamesControl.FeedItemsXPath).Cast<XmlElement>().ToArray();
+            Assert.Equal(new[] { "Quake III", "Battlefield 2", "Civilization IV" }, games.Select(g => g["title"].InnerText));
+            Assert.Equal("Arena shooter. $9.99", games[0]["description"].InnerText);
+            Assert.All(games, g => Assert.Equal(Uri.UriSchemeHttp, new Uri(g["link"].InnerText).Scheme));
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -14,9 +15,14 @@ namespace Comrade.UI.WPF.Controls
             get { return _talrilixFeed; }
         }
 
+        /// <summary>
+        /// The feed's games, which the tab lists.
+        /// </summary>
+        public const string FeedItemsXPath = "/rss/channel/item";
+
         private readonly string 
-            D2DFEED_URL = "http://webservices.gamestore.example/feeds/datafeed.aspx?feedName=channelpromoproductfeed&siteid=2&ch=103",
-            UK_D2DFEED_URL = "http://webservices.gamestore.example/feeds/datafeed.aspx?feedName=channelpromoproductfeed&siteid=2&ch=109";
+            D2DFEED_URL = ConfigurationManager.AppSettings["FindGames.Feed"] + "&ch=103",
+            UK_D2DFEED_URL = ConfigurationManager.AppSettings["FindGames.Feed"] + "&ch=109";
 
         private bool _loaded = false;
         private DispatcherTimer _talrilixFeedTimer = null;
@@ -30,6 +36,7 @@ namespace Comrade.UI.WPF.Controls
         public FindGamesControl()
         {
             // Setup the data provider.
+            this.TALRILIXFeed.XPath = FeedItemsXPath;
             this.TALRILIXFeed.DataChanged += this.OnTALRILIXFeedChanged;
             this.InitializeComponent();
             this.Loaded += this.OnLoaded;
