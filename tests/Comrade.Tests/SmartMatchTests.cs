@@ -109,14 +109,24 @@ namespace Comrade.Tests
             Assert.Equal(13, server.OpenSlots());
             Assert.Equal("numplayers <= 64 and maxplayers - numplayers >= 1 and password = 0 and gametype = 'ctf'", App.ProfileOptions.ServiceOptions[quake3].LastQueryString);
             info.SaveUserSettings();
+            // A tab switch sets no game, then the same game again: its filters and servers are back.
+            info.Service = null;
+            info.Service = quake3;
+            Assert.Equal(4, info.RuleHosts.Count);
+            Assert.Equal("ctf", info.FindHost("gametype").UserValue);
+            WaitFor(() => !info.IsSearching && info.ServerInfoList.Count == 1);
             info.CleanUp();
 
             SmartMatchInfo again = new SmartMatchInfo();
             again.Service = quake3;
             Assert.Equal("ctf", again.FindHost("gametype").UserValue);
             Assert.False(again.IsDefaultSearch);
+            string announced = null;
+            again.FindHost("gametype").PropertyChanged += (s, e) => announced = e.PropertyName;
             again.RestoreDefaultSearch();
             Assert.True(again.IsDefaultSearch);
+            // The filter's control is told of the default value.
+            Assert.Equal("UserValue", announced);
             Assert.Equal("numplayers <= 64 and maxplayers - numplayers >= 1 and password = 0", App.ProfileOptions.ServiceOptions[quake3].LastQueryString);
             again.CleanUp();
         }

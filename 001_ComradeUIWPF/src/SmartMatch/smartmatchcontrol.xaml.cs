@@ -581,6 +581,8 @@ namespace Comrade.UI.WPF.SmartMatch
 
 		private void search_Click(object sender, EventArgs e)
 		{
+			// With no SmartMatch game there is nothing to search.
+			if (Service == null) return;
 			string searchType = smartMatchInfo.IsDefaultSearch ? "default" : "custom";
 			BelbeTia.Core.Diagnostics.Metrics.TrackAction(this.GetType().ToString(), "comrade://FindServer",
 				new string[] { "ServiceID", Service.Scope });
@@ -768,8 +770,8 @@ namespace Comrade.UI.WPF.SmartMatch
 			}
 			App.State.ProfileOptions.LastSmartMatchTab = (SmartMatchTab)dataSourceList.SelectedIndex;
 			smartMatchInfo.CurrentDataSource = App.State.ProfileOptions.LastSmartMatchTab;
-			// The first selection change is not logged as a tab view; every later one is.
-			if (tabSet)
+			// The first selection change is not logged as a tab view; every later one with a game is.
+			if (tabSet && Service != null)
 			{
 				BelbeTia.Core.Diagnostics.Metrics.TrackAction(this.GetType().ToString(), string.Format("comrade://ShowSmartMatch?tab={0}", ((ServerInfoTab)App.State.ProfileOptions.ServerInfoTab).ToString()),
 					new string[] { "ServiceID", Service.Scope });

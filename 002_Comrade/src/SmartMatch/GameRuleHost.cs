@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
 using BelbeTia.Servers;
 using BelbeTia.Services;
 
@@ -9,7 +10,7 @@ namespace Comrade.SmartMatch
 	/// Holds one SmartMatch filter (its GameRule) for the search: its value, whether that is the
 	/// default, and the part of the query it makes.
 	/// </summary>
-	public abstract class GameRuleHost
+	public abstract class GameRuleHost : INotifyPropertyChanged
 	{
 		/// <summary>
 		/// Separates the values of a filter that takes several.
@@ -23,6 +24,11 @@ namespace Comrade.SmartMatch
 		/// Raised when the value becomes the default or stops being it.
 		/// </summary>
 		public event EventHandler IsDefaultValueChanged;
+
+		/// <summary>
+		/// Raised for UserValue when a value is set, so the filter's control shows it.
+		/// </summary>
+		public event PropertyChangedEventHandler PropertyChanged;
 
 		protected GameRuleHost(GameRule rule, RuleTranslator translator)
 		{
@@ -127,13 +133,15 @@ namespace Comrade.SmartMatch
 		}
 
 		/// <summary>
-		/// Changes the value and tells whether it became or stopped being the default.
+		/// Changes the value, tells whether it became or stopped being the default, and announces it.
 		/// </summary>
 		protected void setValue(Action change)
 		{
 			bool wasDefault = IsDefaultValue;
 			change();
 			OnIsDefaultValueChanged(wasDefault);
+			if (PropertyChanged != null)
+				PropertyChanged(this, new PropertyChangedEventArgs("UserValue"));
 		}
 
 		protected void OnIsDefaultValueChanged(bool wasDefault)

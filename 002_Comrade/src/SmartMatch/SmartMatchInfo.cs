@@ -278,16 +278,16 @@ namespace Comrade.SmartMatch
 				if (service == value)
 					return;
 
-				// CleanUp runs before the null check. Setting Service to null therefore tears down
-				// the old service's events and search but leaves the service field pointing at it.
+				// Setting Service to null tears down the old service's events and search and clears
+				// the field, so setting the same service again builds the page anew.
 				CleanUp();
+				service = value;
 				if (value == null)
 					return;
 
 				// Order matters here. The translator must be set before initFilters creates hosts
 				// with it. The events must be wired first so _profileServers exists before
 				// OnCurrentDataSourceChanged builds lists that read it.
-				service = value;
 				translator = service.RuleTranslator;
 				wireEvents(true);
 				initFilters();
@@ -327,6 +327,8 @@ namespace Comrade.SmartMatch
 
 		public void RestoreDefaultSearch()
 		{
+			if (service == null)
+				return;
 			foreach (GameRuleHost ruleHost in ruleHosts)
 			{
 				ruleHost.SetToDefault();
