@@ -179,10 +179,13 @@ namespace Comrade.Tests
             Assert.Equal("Quake III", game.Name);
             Assert.Equal("The arena shooter, to download.", game.Product.Description);
             Assert.Equal("AB12-CD34 EF56", Assert.Single(game.Product.ProductKeys).Key);
+            // Owned with no download, it is listed in My Games (IsGame); its download is in My Files until installed.
+            Assert.True(game.IsGame);
             Assert.True(game.CanInstall());
 
             game.Install();
             Assert.Equal(1001, game.Record.FileID);
+            Assert.False(game.IsGame);
             Pump(() => game.Record.State == Record.DownloadState.dsPendingEULA);
             UIEvents.ShowUIEventArgs shown = null;
             string failed = null;
@@ -212,6 +215,7 @@ namespace Comrade.Tests
             Assert.Equal(installed + " AB12CD34EF56", File.ReadAllText(Path.Combine(installed, "setup-args.txt")).Trim());
             Assert.True(quake3.Installed);
             Assert.Null(library.InstallingItem);
+            Assert.True(game.IsGame);
             Assert.False(game.CanInstall());
         }
 
@@ -260,15 +264,17 @@ namespace Comrade.Tests
         }
 
         /// <summary>
-        /// A licensed download that finished before the library started asks for its licence; an installer after
-        /// which the game is not found raises InstallFailed.
+        /// A game's download from a link, not owned, is a file of My Files that installs: a licensed download that
+        /// finished before the library started asks for its licence, and Install asks again; an installer after which
+        /// the game is not found raises InstallFailed. A plain file does not install.
         /// </summary>
         [Fact]
         public void FinishedDownloadAsksForItsLicenceAndAFailedInstallIsReported()
         {
             SignIn();
+            state.StartDownload(1);
             state.StartDownload(1004);
-            Record download = Queue.Instance.Records.Single();
+            Record download = Queue.Instance.Records.Single(r => r.FileID == 1004);
             Pump(() => download.State == Record.DownloadState.dsPendingEULA);
             UIEvents.ShowUIEventArgs shown = null;
             string failed = null;
@@ -283,9 +289,19 @@ namespace Comrade.Tests
                 Assert.Equal(UIEvents.UIScreen.ShowGameEULA, shown.UIScreen);
                 Assert.Same(game, shown.DataContext);
                 Assert.Equal("Battlefield 2", game.Name);
+                Assert.False(game.IsGame);
+                Assert.True(game.CanInstall());
+                shown = null;
+                game.Install();
+                Assert.Equal(UIEvents.UIScreen.ShowGameEULA, shown.UIScreen);
+                DigitalItem readme = state.DigitalLibraryManager.Find(1);
+                Assert.False(readme.IsGame);
+                Assert.False(readme.CanInstall());
 
                 download.AcceptEULA();
                 Pump(() => download.State == Record.DownloadState.dsFinished);
+                Assert.False(game.IsGame);
+                Assert.True(game.CanInstall());
                 MakeRunnable(download);
                 game.Install();
                 Wait(() => failed);

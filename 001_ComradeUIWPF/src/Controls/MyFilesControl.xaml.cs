@@ -150,11 +150,15 @@ namespace Comrade.UI.WPF.Controls
                         }
                         break;
                     }
+                // A Reset, as the library's Clear at sign-out, carries no item lists.
                 case NotifyCollectionChangedAction.Reset:
                     {
-                        foreach (DigitalItem item in e.NewItems)
+                        if (e.NewItems != null)
                         {
-                            item.PropertyChanged += item_PropertyChanged;
+                            foreach (DigitalItem item in e.NewItems)
+                            {
+                                item.PropertyChanged += item_PropertyChanged;
+                            }
                         }
                         break;
                     }

@@ -146,11 +146,12 @@ namespace Comrade.DigitalLibrary
 		}
 
 		/// <summary>
-		/// A game (installed or owned), not a plain file.
+		/// An installed game, or an owned one with no download yet (My Games); the download of a game that is not
+		/// installed is a file (My Files) until the game is found installed.
 		/// </summary>
 		public bool IsGame
 		{
-			get { return _serviceItem != null || _product != null; }
+			get { return (_serviceItem != null && _serviceItem.Service.Installed) || (_product != null && _record == null); }
 		}
 
 		/// <summary>
@@ -261,7 +262,7 @@ namespace Comrade.DigitalLibrary
 		/// </summary>
 		public bool CanInstall()
 		{
-			if (!IsGame || _installState != InstallStateEnum.Idle || (_serviceItem != null && _serviceItem.Service.Installed))
+			if ((_serviceItem == null && _product == null) || _installState != InstallStateEnum.Idle || (_serviceItem != null && _serviceItem.Service.Installed))
 				return false;
 			if (_record == null)
 				return _product != null && _product.FileID > 0;
