@@ -54,7 +54,8 @@ namespace Comrade.UI.WPF.SmartMatch
 			if (settingSelection)
 				return;
 
-			// Case-insensitive key match; an unknown or null key leaves the selection unchanged.
+			// Case-insensitive key match; an unknown or null key (a filter back to no value) selects nothing.
+			SelectedItem = null;
 			foreach (Comrade.SmartMatch.KeyValuePair o in Items)
 			{
 				if (String.Compare(o.Key, newValue, true) == 0)
