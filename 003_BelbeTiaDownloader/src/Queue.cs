@@ -117,10 +117,10 @@ namespace BelbeTia.Downloader
                 }
                 else
                 {
-                    // The query is unescaped here, and GetOptionParameter URL-decodes each value
-                    // again, so every value is decoded twice. For example, "%2541" becomes "%41"
-                    // here and then "A".
-                    optionSource = uri.GetComponents(UriComponents.Query, UriFormat.Unescaped);
+                    // The query stays escaped here, so an encoded '&' does not split an option, and
+                    // GetOptionParameter URL-decodes each value once. For example, "%2541" becomes
+                    // "%41".
+                    optionSource = uri.GetComponents(UriComponents.Query, UriFormat.UriEscaped);
                     protocol = new DownloadProtocol();
                     separator = new char[] { '&' };
                     components = optionSource.Split(separator);
@@ -504,6 +504,7 @@ namespace BelbeTia.Downloader
                     if (record->IsNIBPending() != 0)
                     {
                         this._downloadQueue->Remove(record);
+                        num2--;
                     }
                     else
                     {

@@ -511,15 +511,15 @@ namespace BelbeTia.Downloader
             if (_downloadRecord == null)
                 return;
 
-            // Listeners get these six names before the native file info is refreshed below.
+            // The native file info is refreshed first, so listeners of these six names read the new values.
+            DownloaderControl.UpdateFileInfo(_downloadRecord);
+
             NotifyPropertyChanged("Filename");
             NotifyPropertyChanged("Title");
             NotifyPropertyChanged("BytesTotal");
             NotifyPropertyChanged("DownloadUrl");
             NotifyPropertyChanged("InfoUrl");
             NotifyPropertyChanged("NibID");
-
-            DownloaderControl.UpdateFileInfo(_downloadRecord);
         }
 
         // Manage situations where the downloader changed state

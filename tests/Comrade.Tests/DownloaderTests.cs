@@ -64,7 +64,7 @@ namespace Comrade.Tests
         public void ComradeLinkIsQueuedForTheUserAndDownloaded()
         {
             Assert.Null(Queue.Parse("comrade://download/?title=no%20file"));
-            Queue.DownloadProtocol link = Queue.Parse("Open comrade://download/?fileid:1&title=My%2520notes");
+            Queue.DownloadProtocol link = Queue.Parse("Open comrade://download/?fileid:1&title=My%20notes%20%26%20100%25");
             Assert.Equal("1", link.FileId);
             Assert.True(Queue.Add(link, 1));
             Assert.True(Queue.Add(Queue.Parse(link.Protocol), 1));
@@ -76,7 +76,7 @@ namespace Comrade.Tests
             Pump(() => record.State == Record.DownloadState.dsFinished);
 
             Assert.Equal(Record.DetailedStateEnum.stateDownload_Complete, record.DetailedState);
-            Assert.Equal("My notes", record.Title);
+            Assert.Equal("My notes & 100%", record.Title);
             Assert.Equal("readme.txt", record.Filename);
             Assert.Equal(Served("readme.txt"), File.ReadAllBytes(Path.Combine(folder, "readme.txt")));
             Assert.Equal(record.BytesTotal, record.BytesReceived);
