@@ -19,9 +19,8 @@ namespace Comrade.UI.WPF
             if (service == null)
                 return;
 
-            // CommonName is inserted without URL encoding, so its spaces and symbols reach the
-            // query exactly as they are.
-            ApplicationState.GotoURL(String.Format("http://www.fileplanet.com/search.aspx?q={0}", service.CommonName));
+            // CommonName is URL-encoded, so symbols such as & # + stay part of the search term.
+            ApplicationState.GotoURL(String.Format("http://www.fileplanet.com/search.aspx?q={0}", Uri.EscapeDataString(service.CommonName)));
         }
     }
 }

@@ -244,7 +244,8 @@ namespace Comrade.Tests
 
         /// <summary>
         /// Alice signs in through ApplicationState and Bob accepts her request: he shows in her online
-        /// group and as a Person with his mode, and leaves both when she removes him.
+        /// group and as a Person with his mode (his profile page has his hidden comrades' list done),
+        /// and leaves both when she removes him.
         /// </summary>
         [Fact]
         public void SignedInStateFollowsBuddiesInGroupsAndPeople()
@@ -279,6 +280,11 @@ namespace Comrade.Tests
             Comrade.MetaData.ProfileData data = state.ProfileDataManager.GetProfileData(Bob, true);
             Assert.Equal(1, data.BuddyCount);
             Assert.Equal(DateTime.Today, data.LastTimeOnline.Date);
+            Comrade.UI.WPF.Controls.ProfileInfo info = new Comrade.UI.WPF.Controls.ProfileInfo();
+            List<bool> downloaded = new List<bool>();
+            info.PropertyChanged += (s, e) => { if (e.PropertyName == "BuddiesDownloaded") downloaded.Add(info.BuddiesDownloaded); };
+            info.Person = person; // Bob's public mask hides his comrades: there is nothing to fetch
+            Assert.Equal(new[] { true }, downloaded);
 
             bob.Think();
             bob.SetStatus(GPStatus.Away, "out", "");

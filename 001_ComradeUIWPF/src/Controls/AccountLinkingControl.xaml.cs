@@ -124,16 +124,17 @@ namespace Comrade.UI.WPF.Controls
         }
 
         /// <summary>
-        /// Any link change re-reads this control's status, whichever partner it concerns. Only
-        /// LinkStatus is refreshed here; IsDataNeeded is set solely in handleServiceChanged.
+        /// Any link change re-reads this control's status, whichever partner it concerns; a service
+        /// that cannot be linked stays hidden.
         /// </summary>
         void AccountLinkManager_LinkStatusChanged(object sender, AccountLinkManager.LinkStatusChangedEventArgs e)
         {
-            if (Service == null)
+            if (Service == null || Service.PartnerID <= 0)
                 return;
 
             // check if the service link was lost
             LinkStatus = App.State.AccountLinkManager.GetLinkStatus(App.State.Connection.ConnectedProfile.ID, Service.PartnerID);
+            IsDataNeeded = (LinkStatus != AccountLinkManager.LinkStatus.Linked);
         }
     }
 }

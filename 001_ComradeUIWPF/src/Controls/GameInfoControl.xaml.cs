@@ -101,7 +101,7 @@ namespace Comrade.UI.WPF.Controls
 				// An empty info URL falls back to a search on the current Service's CommonName, so
 				// Service must be set before this runs, as handleServiceChanged does.
 				if (string.IsNullOrEmpty(value))
-					_infoURL = string.Format("http://search.belbetia.com/products?query={0}", Service.CommonName);
+					_infoURL = string.Format("http://search.belbetia.com/products?query={0}", Uri.EscapeDataString(Service.CommonName));
 				else
 					_infoURL = value;
 				OnUpdated("InfoURL");
@@ -209,10 +209,10 @@ namespace Comrade.UI.WPF.Controls
 				// handle updates to various non-dp properties...
 				this.Genre = newService.Genre;
 				this.InfoURL = newService.InfoURL;
-				this.FilePlanetURL = String.Format("http://www.fileplanet.com/search.aspx?q={0}", newService.CommonName);
-				this.IGNCheatsURL = String.Format("http://search.ign.com/articles?genNav=true&typeName=33&query={0}&objtName=article", newService.CommonName);
-				this.IGNGuidesURL = String.Format("http://search.ign.com/articles?genNav=true&typeName=29&query={0}&objtName=article", newService.CommonName);
-				this.IGNReviewsURL = String.Format("http://search.ign.com/articles?genNav=true&typeName=7&query={0}&objtName=article", newService.CommonName);
+				this.FilePlanetURL = String.Format("http://www.fileplanet.com/search.aspx?q={0}", Uri.EscapeDataString(newService.CommonName));
+				this.IGNCheatsURL = String.Format("http://search.ign.com/articles?genNav=true&typeName=33&query={0}&objtName=article", Uri.EscapeDataString(newService.CommonName));
+				this.IGNGuidesURL = String.Format("http://search.ign.com/articles?genNav=true&typeName=29&query={0}&objtName=article", Uri.EscapeDataString(newService.CommonName));
+				this.IGNReviewsURL = String.Format("http://search.ign.com/articles?genNav=true&typeName=7&query={0}&objtName=article", Uri.EscapeDataString(newService.CommonName));
 
 				// PlanetURL is only replaced for a GameService, so another service type keeps the
 				// previous game's PlanetURL.
@@ -223,17 +223,18 @@ namespace Comrade.UI.WPF.Controls
 				GetGameServerData();
 			}
 
-			// don't listen to old service anymore
+			// don't listen to old service anymore, nor wait for its data
 			if (e.OldValue != null)
 			{
 				((Service)e.OldValue).PropertyChanged -= new PropertyChangedEventHandler(Service_PropertyChanged);
+				((Service)e.OldValue).FileChanged -= Service_FileChanged;
 			}
 
 			// listen for updates of the new service
 			if (newService != null)
 			{
-				// Unhooked from the old service above and in Unloaded; hooking here on each change
-				// keeps exactly one subscription per current service.
+				// Unhooked from the old service above and in Unloaded (Loaded hooks it again);
+				// hooking here on each change keeps exactly one subscription per current service.
 				newService.PropertyChanged += new PropertyChangedEventHandler(Service_PropertyChanged);
 
 				// see if we can find this service in the digital library manager
@@ -286,6 +287,13 @@ namespace Comrade.UI.WPF.Controls
 		{
 			App.State.DigitalLibraryManager.Items.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Items_CollectionChanged);
 			accountLinkControl.LinkStatusChanged += new EventHandler(accountLinkControl_LinkStatusChanged);
+
+			// listen to the service again after an Unloaded; the first load finds it hooked already
+			if (Service != null)
+			{
+				Service.PropertyChanged -= Service_PropertyChanged;
+				Service.PropertyChanged += Service_PropertyChanged;
+			}
 
 			// refresh statuses that may have changed
 			setLinkStatusText();
@@ -389,6 +397,9 @@ namespace Comrade.UI.WPF.Controls
 			ArrayList descriptions = new ArrayList();
 			// we just need this to distinguish empty from nonempty servers in the stats
 			descriptions.Add(new RuleDescription("numplayers", typeof(int)));
+			// stop listening to the previous service's query
+			if (_serverQuery != null)
+				_serverQuery.Update -= new ServerQueryEventHandler(serverQuery_Update);
 			_serverQuery = ApplicationState.Instance.ServerManager.ServerQuery(Service, descriptions, null, null, null, true);
 			_serverQuery.Update += new ServerQueryEventHandler(serverQuery_Update);
 		}

@@ -118,10 +118,9 @@ namespace Comrade.UI.WPF.Controls
                 }
                 else      //just grab the first downloading item
                 {
-                    if ((digitem.Record != null) && (digitem.Record.State != DownloadState.dsFinished))
+                    if ((item == null) && (digitem.Record != null) && (digitem.Record.State != DownloadState.dsFinished))
                     {
-                        // Each non-Ready item overwrites the previous one, so the last such item
-                        // in view order ends up selected.
+                        // Only the first non-Ready item in view order is kept.
                         item = digitem;
                     }
                 }

@@ -51,9 +51,13 @@ namespace Comrade.UI.WPF.Controls
         /// </summary>
         private void PortraitImage_Loaded(object sender, RoutedEventArgs e)
         {
-            // Reattaches on each load, because unloading detached the handler.
+            // Reattaches on each load, because unloading detached the handler; an asset set before
+            // the first load is attached already, so it is detached first to be watched once.
             if (asset != null)
+            {
+                asset.PropertyChanged -= asset_PropertyChanged;
                 asset.PropertyChanged += asset_PropertyChanged;
+            }
         }
 
         /// <summary>

@@ -305,7 +305,7 @@ namespace Comrade.UI.WPF.Controls
             }
             else
             {
-                _buddiesDownloaded = true;
+                BuddiesDownloaded = true;
             }
         }
 

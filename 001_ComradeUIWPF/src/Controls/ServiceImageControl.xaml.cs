@@ -113,7 +113,8 @@ namespace Comrade.UI.WPF.Controls
 			if (e.FileName != ServiceImage.FileName)
 				return;
 
-			// Refresh the location
+			// Refresh the location: the same path may now hold the file, so it is cleared first
+			Location = null;
 			updateLocation();
 		}
 
