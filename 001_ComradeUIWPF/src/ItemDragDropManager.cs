@@ -43,6 +43,9 @@ namespace Comrade.UI.WPF
             { 
                 // Moving out of a read-only group leaves both groups untouched.
                 if (srcGroup.ReadOnly) return;
+                // The index was taken with the item in place; it shifts when the item leaves before it.
+                if (srcGroup == destGroup && srcGroup.Items.IndexOf(item) < destIndexIntoDestGroup)
+                    destIndexIntoDestGroup--;
                 srcGroup.Items.RemoveInternal(item);
                 destGroup.Items.InsertInternal(destIndexIntoDestGroup, item);
                 ListBox.SelectedItem = item;

@@ -85,8 +85,8 @@ namespace Comrade.UI.WPF
         }
 
         /// <summary>
-        /// Request stays disabled while the message is empty. Each call also refills the group list
-        /// and resets the selection to its first entry.
+        /// Request stays disabled while the message is empty. Each call also refills the group list,
+        /// keeping the group the user picked or typed.
         /// </summary>
         private void updateDisplay()
         {
@@ -106,6 +106,7 @@ namespace Comrade.UI.WPF
             // fill the combo box
             if (App.State.ReadyState != ReadyState.Ready) { return; }
 
+            string chosen = AddGroupComboBox.Text;
             AddGroupComboBox.Items.Clear();
             foreach (Item item in ApplicationState.Instance.GroupManager.Items)
             {
@@ -124,7 +125,8 @@ namespace Comrade.UI.WPF
                     AddGroupComboBox.Items.Add(currentGroup.Name);
                 }
             }
-            if (AddGroupComboBox.Items.Count > 0) AddGroupComboBox.SelectedIndex = 0;
+            if (!String.IsNullOrEmpty(chosen)) AddGroupComboBox.Text = chosen;
+            else if (AddGroupComboBox.Items.Count > 0) AddGroupComboBox.SelectedIndex = 0;
         }
 
         void connection_Error(object sender, EventArgs e)

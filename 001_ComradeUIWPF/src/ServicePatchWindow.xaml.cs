@@ -179,9 +179,9 @@ namespace Comrade.UI.WPF
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            // Stops a running timer so that its tick cannot complete the check after the window
-            // has closed.
-            if (this.State == Comrade.UI.WPF.ServicePatchWindow.CheckState.Checking.ToString() && (_timer != null && _timer.IsEnabled))
+            // Stops a running timer, whatever the state (Cancel sets its own), so that its tick
+            // cannot complete the check after the window has closed.
+            if (_timer != null && _timer.IsEnabled)
             {
                 cancelTimer();
             }

@@ -19,11 +19,13 @@ namespace Comrade.UI.WPF
     {
         private void UpdatePosition()
         {
+            // CalculateNoticePos works in screen pixels, the window in device-independent units.
+            System.Windows.DpiScale dpi = System.Windows.Media.VisualTreeHelper.GetDpi(toastList);
             System.Drawing.Point noticeLocation = CalculateNoticePos(
-                new System.Drawing.Size((int)toastList.ActualWidth, (int)toastList.ActualHeight));
+                new System.Drawing.Size((int)(toastList.ActualWidth * dpi.DpiScaleX), (int)(toastList.ActualHeight * dpi.DpiScaleY)));
 
-            toastList.Left = noticeLocation.X;
-            toastList.Top = noticeLocation.Y;
+            toastList.Left = noticeLocation.X / dpi.DpiScaleX;
+            toastList.Top = noticeLocation.Y / dpi.DpiScaleY;
         }
 
         private void toastList_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)

@@ -544,12 +544,11 @@ namespace Comrade.UI.WPF
             Application.Current.MainWindow.Closing += new System.ComponentModel.CancelEventHandler(MainWindow_Closing);
 
             newWindow.WindowState = state;
-            // A minimized window is not shown, so its handle may still be zero when it is read
-            // below.
+            // A minimized window is not shown, so its handle is made below without showing it.
             if(newWindow.WindowState != WindowState.Minimized) newWindow.Show();
 
             WindowInteropHelper helper = new WindowInteropHelper(newWindow);
-            App.State.Handle = helper.Handle;
+            App.State.Handle = helper.EnsureHandle();
             if (newWindow is SkinnedWindow) App.SingleInstance.SetFirstInstance(((SkinnedWindow)newWindow).Handle);
 
             if (oldWindow != null)

@@ -196,14 +196,20 @@ namespace Comrade.UI.WPF
         #endregion
 
         /// <summary>
-        /// Handlers are removed only if the close goes ahead. A cancelled close leaves the window
-        /// open and still listening.
+        /// Handlers are removed and the timer stopped only if the close goes ahead. A cancelled
+        /// close leaves the window open and still listening. A download that Cancel closed the
+        /// window on keeps the progress handler until its next progress, which it cancels.
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             base.OnClosing(e);
             if (!e.Cancel)
+            {
                 wireEvents(false);
+                checkingTimer.Stop();
+                if (Cancelled && versioning.State == PatchState.Downloading)
+                    versioning.DownloadProgress += new DownloadProgressEventHandler(versioning_DownloadProgress);
+            }
         }
 
         private void wireEvents(bool connect)
@@ -348,6 +354,7 @@ namespace Comrade.UI.WPF
             if (Cancelled)
             {
                 e.Cancel = true;
+                versioning.DownloadProgress -= new DownloadProgressEventHandler(versioning_DownloadProgress);
             }
         }
 
