@@ -11,6 +11,7 @@ using BelbeTia.Presence;
 using BelbeTia.Servers;
 using BelbeTia.Services;
 using Comrade.SmartMatch;
+using Comrade.UI.WPF.SmartMatch;
 using Microsoft.Win32;
 using Xunit;
 
@@ -161,6 +162,23 @@ namespace Comrade.Tests
 
             ProfileServers saved = (ProfileServers)Serializer.XmlDeserialize(Path.Combine(state.Connection.ConnectedProfile.DataRoot, "quake3.servers.xml"), typeof(ProfileServers));
             Assert.Equal("Frag Hall", saved.Favorites["192.0.2.11:27960"].Name);
+        }
+
+        /// <summary>The server list's ping order and the rules list of the SmartMatch page.</summary>
+        [Fact]
+        public void ServersNotYetQueriedSortTogetherAndARuleWithNoValueIsLeftOut()
+        {
+            UIThread.Install();
+            Assert.True(state.LogOn("alice", "alice-pass"));
+            ServerInfo first = new ServerInfo(quake3, "", "192.0.2.10:27960");
+            ServerInfo second = new ServerInfo(quake3, "", "192.0.2.11:27960");
+            PingSort sort = new PingSort();
+            Assert.Equal(0, sort.Compare(first, second));
+            Assert.Equal(0, sort.Compare(second, first));
+
+            TranslatedRulesList rules = new TranslatedRulesList();
+            rules.RulesHash = new DictionaryHash { { "mapname", "q3dm6" }, { "sv_hostname", null } };
+            Assert.Equal("q3dm6", Assert.Single(rules).Value);
         }
 
         [Fact]

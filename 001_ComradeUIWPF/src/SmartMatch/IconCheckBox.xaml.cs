@@ -47,18 +47,20 @@ namespace Comrade.UI.WPF.SmartMatch
             BitmapImage source;
             if (GameRule.StringToBool(host.Value))
             {
-                // A rule-specific image is tried first; checked.png is used when it is missing.
+                // A checked image is opaque. A rule-specific image is tried first; checked.png is
+                // used when it is missing.
+                image.Opacity = 1;
                 string path = "/images/" + host.Service.RuleTranslator.RuleTitle("-result", host.Key) + ".png";
                 source = load(path);
                 if (source == null)
                 {
-                    image.Opacity = 100;
                     source = load("/images/checked.png");
                 }
             }
             else
             {
-                image.Opacity = alpha;
+                // UncheckedAlpha is on the 0-255 scale, Opacity on 0-1.
+                image.Opacity = alpha / 255.0;
                 source = load("/images/unchecked.png");
             }
             image.Source = source;

@@ -63,11 +63,15 @@ namespace Comrade.UI.WPF.SmartMatch
 			if( settingSelection || host == null )
 				return;
 
-			//  No need to continue if the host doesn't have a value
-			if( string.IsNullOrEmpty( host.UserValue ) )
-				return;
-
 			settingSelection = true;
+
+			//  A host without a value selects nothing
+			if( string.IsNullOrEmpty( host.UserValue ) )
+			{
+				SelectedItems.Clear();
+				settingSelection = false;
+				return;
+			}
 
 			//  No need to call OnSelectionChanged(), so do our own thing
 			System.Collections.IList selectedItems = new ObservableCollection<object>();

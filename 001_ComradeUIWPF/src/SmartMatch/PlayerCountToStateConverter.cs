@@ -38,6 +38,9 @@ namespace Comrade.UI.WPF.SmartMatch
                     // Any player at all shows at least image 1, so a nearly empty server does not
                     // look empty.
                     if (state == 0 && count > 0) state = 1;
+                    // More players than the maximum (reserved slots), or a single image, keep to the
+                    // last image.
+                    if (state > images - 1) state = images - 1;
                 }
 
                 return state.ToString();

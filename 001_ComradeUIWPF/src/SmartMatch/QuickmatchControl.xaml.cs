@@ -33,8 +33,8 @@ namespace Comrade.UI.WPF.SmartMatch
 		{
 			ServerInfo info1 = x as ServerInfo;
 			ServerInfo info2 = y as ServerInfo;
-            // Entries with no ServerData sort after those with a ping.
-            if ((info1 == null) || (info1.ServerData == null)) return 1;
+            // Entries with no ServerData sort after those with a ping; two such count equal.
+            if ((info1 == null) || (info1.ServerData == null)) return ((info2 == null) || (info2.ServerData == null)) ? 0 : 1;
             if ((info2 == null) || (info2.ServerData == null)) return -1;
 
 			int i = info1.ServerData.Ping.CompareTo(info2.ServerData.Ping);

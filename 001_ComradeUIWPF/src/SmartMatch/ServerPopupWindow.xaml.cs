@@ -54,14 +54,14 @@ namespace Comrade.UI.WPF.SmartMatch
 					return;
 
 				// The popup goes 5 px below the rect. If EnsureVisible moved it, it flips above:
-				// rect Top 700, height 200 gives Top 505, so its bottom edge sits at 705.
+				// rect Top 700, height 200 gives Top 495, so its bottom edge sits at 695.
 				w.Left = w.AttachRect.Left;
 				w.Top = w.AttachRect.Bottom + 5;
 				SkinnedWindow.EnsureVisible(w);
 
 				if (w.Top != (w.AttachRect.Bottom + 5))
 				{
-					w.Top = w.AttachRect.Top + 5 - w.ActualHeight;
+					w.Top = w.AttachRect.Top - 5 - w.ActualHeight;
 					SkinnedWindow.EnsureVisible(w);
 				}
 			}

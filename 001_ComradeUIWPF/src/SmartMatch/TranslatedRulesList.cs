@@ -39,7 +39,7 @@ namespace Comrade.UI.WPF.SmartMatch
 			{
 				if (ruleTranslator != null)
 				{
-					// Rules without a value are left out when translating.
+					// Rules without a value are left out, translated or not.
 					if (de.Value == null)
 					{
 						continue;
@@ -50,7 +50,7 @@ namespace Comrade.UI.WPF.SmartMatch
 					this.Add(new TranslatedRule(ruleTranslator.RuleTitle("-result", de.Key.ToString()),
 			   ruleTranslator.RuleValueTitle("-result", de.Key.ToString(), val)));
 				}
-				else
+				else if (de.Value != null)
 				{
 					this.Add(new TranslatedRule(de.Key.ToString(), de.Value.ToString()));
 				}

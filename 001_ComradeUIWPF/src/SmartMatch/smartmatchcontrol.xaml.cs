@@ -372,6 +372,7 @@ namespace Comrade.UI.WPF.SmartMatch
 				{
 					global::Comrade.SmartMatch.RedialNotifyForm form = new global::Comrade.SmartMatch.RedialNotifyForm(Service.CommonName, serverData.ServerName);
 					System.Windows.Forms.DialogResult result = form.ShowDialog();
+					form.Dispose();
 					if (result == System.Windows.Forms.DialogResult.Cancel)
 					{
 						return;
@@ -505,8 +506,8 @@ namespace Comrade.UI.WPF.SmartMatch
 				}
 
 				playersListView.View = gridView;
-				// The first column's header is the default sort key until a header is clicked.
-				if (currentPlayersHeader == null) currentPlayersHeader = gridView.Columns[0].Header.ToString();
+				// The first column's binding path is the default sort key until a header is clicked.
+				if (currentPlayersHeader == null) currentPlayersHeader = ((Binding)gridView.Columns[0].DisplayMemberBinding).Path.Path;
 				sort(playersListView, currentPlayersHeader, playersSortDirection);
 				break;
 			}
@@ -631,9 +632,13 @@ namespace Comrade.UI.WPF.SmartMatch
 				// by.
 				if (headerClicked.Role != GridViewColumnHeaderRole.Padding)
 				{
+					// If it's bound, get the "Path"
+					string sortBy = headerClicked.Column.DisplayMemberBinding is Binding
+						? ((Binding)headerClicked.Column.DisplayMemberBinding).Path.Path
+						: (string)headerClicked.Column.Header;
 					// A new column starts ascending; clicking the same column again flips the
 					// direction.
-					if (headerClicked.ToString() != currentHeader)
+					if (sortBy != currentHeader)
 					{
 						sortDirection = ListSortDirection.Ascending;
 					}
@@ -644,14 +649,11 @@ namespace Comrade.UI.WPF.SmartMatch
 						else
 							sortDirection = ListSortDirection.Ascending;
 					}
-					currentHeader = headerClicked.ToString();
+					// Kept as the sort key, which a refresh of the list sorts by again.
+					currentHeader = sortBy;
 					ListView listView = sender as ListView;
 					if (listView == null) return;
 
-					// If it's bound, get the "Path"
-					string sortBy = headerClicked.Column.DisplayMemberBinding is Binding
-						? ((Binding)headerClicked.Column.DisplayMemberBinding).Path.Path
-						: (string)headerClicked.Column.Header;
 					// The binding path is preferred over the header because a SortDescription
 					// needs a property name.
 					sort(listView, sortBy, sortDirection);
@@ -764,7 +766,7 @@ namespace Comrade.UI.WPF.SmartMatch
 			{
 				ScrollViewer scrollViewer = (ScrollViewer)WpfHelper.FindVisualByType(serverList, typeof(ScrollViewer));
 				if (scrollViewer != null)
-					scrollOffset[(int)App.State.ProfileOptions.LastSmartMatchTab] = scrollViewer.VerticalOffset;
+					scrollOffset[(int)smartMatchInfo.CurrentDataSource] = scrollViewer.VerticalOffset;
 				if (serverList.SelectedItem != null)
 					lastServer[(int)smartMatchInfo.CurrentDataSource] = ((ServerInfo)serverList.SelectedItem).JoinIPAndPort;
 			}
@@ -773,7 +775,7 @@ namespace Comrade.UI.WPF.SmartMatch
 			// The first selection change is not logged as a tab view; every later one with a game is.
 			if (tabSet && Service != null)
 			{
-				BelbeTia.Core.Diagnostics.Metrics.TrackAction(this.GetType().ToString(), string.Format("comrade://ShowSmartMatch?tab={0}", ((ServerInfoTab)App.State.ProfileOptions.ServerInfoTab).ToString()),
+				BelbeTia.Core.Diagnostics.Metrics.TrackAction(this.GetType().ToString(), string.Format("comrade://ShowSmartMatch?tab={0}", App.State.ProfileOptions.LastSmartMatchTab.ToString()),
 					new string[] { "ServiceID", Service.Scope });
 			}
 			tabSet = true;
