@@ -9,6 +9,7 @@ using System.Net;
 using System.Threading;
 using System.Xml;
 using BelbeTia.Core;
+using BelbeTia.Core.Threading;
 using BelbeTia.Downloader;
 using BelbeTia.Services;
 using Comrade.DigitalLibrary;
@@ -35,6 +36,7 @@ namespace Comrade.Tests
         private readonly StandInFixture standIn;
         private readonly string folder = Path.Combine(Path.GetTempPath(), "comrade-library-" + Guid.NewGuid().ToString("N"));
         private ApplicationState state;
+        private HiddenForm synchronizer;
         private Queue queue;
 
         public LibraryTests(StandInFixture standIn)
@@ -55,6 +57,7 @@ namespace Comrade.Tests
                 state.ServiceCollections.Close();
                 Queue.Instance.RemoveAll();
                 state.LogOff();
+                synchronizer.Dispose();
             }
             Registry.CurrentUser.DeleteSubKeyTree(Queue.KeySoftware + @"\Subscription", false);
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\id\Quake III Arena", false);
@@ -74,13 +77,14 @@ namespace Comrade.Tests
         }
 
         /// <summary>
-        /// Alice signs in, which makes the program ready; her downloads are the queue's, and the web calls complete on
-        /// the test's thread.
+        /// Alice signs in, which makes the program ready; her downloads are the queue's, and the web calls and the
+        /// installers' ends come to the test's thread, as the program's come to its UI thread.
         /// </summary>
         private void SignIn()
         {
             UIThread.Install();
-            state = new ApplicationState(new ApplicationSetup());
+            synchronizer = new HiddenForm("ComradeSynchronizer");
+            state = new ApplicationState(new ApplicationSetup { SynchronizingObject = synchronizer });
             Assert.True(state.LogOn("alice", "alice-pass"));
             Queue.UserId = state.Connection.ConnectedUserID;
             // The queue is registered only weakly: the program holds it from ApplicationState.Start on.
@@ -141,6 +145,23 @@ namespace Comrade.Tests
             Assert.Equal("The strategy game, from the second source.", owned.OwnedProducts[1].Description);
             Assert.Null(owned.OwnedProducts[1].ProductKeys);
             Assert.Empty(Owned(Guid.NewGuid().ToString("N")).OwnedProducts);
+        }
+
+        /// <summary>
+        /// The catalogue's products come in the order asked for, without an id the store has no information for.
+        /// </summary>
+        [Fact]
+        public void CatalogueListsTheRequestedProductsItKnows()
+        {
+            ProductManager manager = new ProductManager();
+            ProductManager.ProductsEventArgs result = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            manager.GetProductsCompleted += (s, e) => { result = e; done.Set(); };
+            manager.GetProductsAsync(new List<int> { 202, 999, 201 }, null);
+            Assert.True(done.WaitOne(10000));
+            Assert.False(result.Error);
+            Assert.Equal(new[] { 202, 201 }, result.Products.Select(p => p.ProductID));
+            Assert.False(manager.IsBusy);
         }
 
         /// <summary>
@@ -217,6 +238,40 @@ namespace Comrade.Tests
             Assert.Null(library.InstallingItem);
             Assert.True(game.IsGame);
             Assert.False(game.CanInstall());
+        }
+
+        /// <summary>
+        /// An owned game that waits for its turn to install while another installer runs no longer waits once its
+        /// download is removed: the running install ends, and the game can be downloaded again.
+        /// </summary>
+        [Fact]
+        public void OwnedGameWhoseDownloadIsRemovedWhileWaitingToInstallCanBeInstalledAgain()
+        {
+            SignIn();
+            ProductService.Own(standIn.Server, state.Connection.GetLoginTicket(), 201, "CD Key", "AB12-CD34");
+            state.ProfileOptions.GameInstallFolder = folder;
+            DigitalLibraryManager library = state.DigitalLibraryManager;
+            library.Initialize();
+            DigitalItem quake3 = Wait(() => library.Items.FirstOrDefault(i => i.Product != null));
+            quake3.Install();
+            state.StartDownload(1004);
+            DigitalItem bf2 = Wait(() => library.Find(1004));
+            foreach (DigitalItem game in new[] { quake3, bf2 })
+            {
+                Pump(() => game.Record.State == Record.DownloadState.dsPendingEULA);
+                game.Record.AcceptEULA();
+                Pump(() => game.Record.State == Record.DownloadState.dsFinished);
+                MakeRunnable(game.Record);
+            }
+
+            bf2.Install();
+            quake3.Install();
+            Assert.Equal(DigitalItem.InstallStateEnum.WaitingToInstall, quake3.InstallState);
+            ApplicationState.RemoveDownload(1001);
+            Assert.Null(quake3.Record);
+            Pump(() => library.InstallingItem == null);
+            Assert.Equal(DigitalItem.InstallStateEnum.Idle, quake3.InstallState);
+            Assert.True(quake3.CanInstall());
         }
 
         /// <summary>

@@ -290,6 +290,8 @@ namespace Comrade.DigitalLibrary
             {
                 existingPatchItem.Record = null;
                 existingPatchItem.PatchInfo = null;
+                if (existingPatchItem.InstallState == DigitalItem.InstallStateEnum.WaitingToInstall)
+                    existingPatchItem.InstallState = DigitalItem.InstallStateEnum.Idle;
             }
 			
 			if (App.ProfileOptions != null && App.ProfileOptions.ServiceOptions[pi.Service].AutoPatch)
@@ -395,6 +397,9 @@ namespace Comrade.DigitalLibrary
 										_items.Remove(item);
 								}
 								item.Record = null;
+								// An item waiting to install has nothing left to install without its download.
+								if(item.InstallState == DigitalItem.InstallStateEnum.WaitingToInstall)
+									item.InstallState = DigitalItem.InstallStateEnum.Idle;
 								break;
 							}
 						}
@@ -404,6 +409,8 @@ namespace Comrade.DigitalLibrary
 					foreach(DigitalItem item in _items)
 					{
 						item.Record = null;
+						if(item.InstallState == DigitalItem.InstallStateEnum.WaitingToInstall)
+							item.InstallState = DigitalItem.InstallStateEnum.Idle;
 					}
 					break;
 				default:

@@ -445,8 +445,8 @@ namespace Comrade.RetailProducts
         }
 
         /// <summary>
-        /// Handles the reply for the catalogue chain. New items go into the cache, and the whole
-        /// requested list is then built from it.
+        /// Handles the reply for the catalogue chain. New items go into the cache, and the requested
+        /// products it holds are then listed from it.
         /// </summary>
         void productServices_GetProductInfoCompleted(object sender, GetProductInfoCompletedEventArgs e)
         {
@@ -489,6 +489,9 @@ namespace Comrade.RetailProducts
             // Spit out info for the product manager.
             foreach (int productID in requestedProductIDs)
             {
+                // An id the service returned no info for (delisted or invalid) is left out.
+                if (!productCache.ContainsKey(productID))
+                    continue;
                 // Copies are returned so that callers cannot change the cached instances.
                 products.Add(productCache[productID].Product.Copy());
             }
