@@ -402,6 +402,33 @@ namespace Comrade.Tests
             Assert.Contains(Filter(BuddyFilterGroup.BuddyGroupType.Offline), state.BuddyList);
         }
 
+        /// <summary>
+        /// The flattened list drops only the rows of a nested group that is collapsed or removed, the rows after it
+        /// staying, and drops all rows when the root's items are cleared.
+        /// </summary>
+        [Fact]
+        public void FlatListDropsTheRowsOfANestedGroupOnlyAndAllOfAClearedRoot()
+        {
+            Group root = new Group(), outer = new Group(), inner = new Group(), next = new Group();
+            Item a = new Item(), b = new Item(), c = new Item();
+            inner.Items.Add(b);
+            outer.Items.Add(a);
+            outer.Items.Add(inner);
+            next.Items.Add(c);
+            root.Items.Add(outer);
+            root.Items.Add(next);
+            GroupManagement.FlatList list = new GroupManagement.FlatList { Root = root };
+            Assert.Equal(new Item[] { outer, a, inner, b, next, c }, list);
+
+            inner.Expanded = false;
+            Assert.Equal(new Item[] { outer, a, inner, next, c }, list);
+            inner.Expanded = true;
+            outer.Items.Remove(inner);
+            Assert.Equal(new Item[] { outer, a, next, c }, list);
+            root.Items.Clear();
+            Assert.Empty(list);
+        }
+
         private Group Filter(BuddyFilterGroup.BuddyGroupType type)
         {
             return state.GroupManager.Items.OfType<BuddyFilterGroup>().Single(g => g.GroupType == type);

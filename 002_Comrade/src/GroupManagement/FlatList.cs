@@ -169,11 +169,11 @@ namespace Comrade.GroupManagement
 			}
 
 			index++;
-			// Everything after the group is removed until an item with the same parent as the
-			// group, that is a sibling, is reached. Deeper descendants are removed along with it.
+			// Everything after the group is removed until an item that is not its child is reached.
+			// Deeper descendants are removed along with their own group, by RemoveItem.
 			while (index < this.Count)
 			{
-				if (this[index].Parent == group.Parent)
+				if (this[index].Parent != group)
 				{
 					break;
 				}
@@ -398,6 +398,11 @@ namespace Comrade.GroupManagement
 					if (g >= 0)
 					{
 						this.removeChildren(g, itemList.Owner);
+					}
+					else if (itemList.Owner == this.treeRoot)
+					{
+						// The root is never in the list, and everything in the list is under it.
+						this.Clear();
 					}
 
 					break;
