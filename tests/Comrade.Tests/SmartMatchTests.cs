@@ -111,6 +111,7 @@ namespace Comrade.Tests
             info.SaveUserSettings();
             // A tab switch sets no game, then the same game again: its filters and servers are back.
             info.Service = null;
+            Assert.False(info.IsSearching);
             info.Service = quake3;
             Assert.Equal(4, info.RuleHosts.Count);
             Assert.Equal("ctf", info.FindHost("gametype").UserValue);
@@ -128,6 +129,13 @@ namespace Comrade.Tests
             // The filter's control is told of the default value.
             Assert.Equal("UserValue", announced);
             Assert.Equal("numplayers <= 64 and maxplayers - numplayers >= 1 and password = 0", App.ProfileOptions.ServiceOptions[quake3].LastQueryString);
+            // A text rule, which has no filter control, does not keep the rules after it from loading.
+            string rules = Path.Combine(Information.DataRoot, "server.query.xml");
+            File.WriteAllText(rules, "<ArrayOfGameRule><GameRule Name=\"hostname\" Control=\"TextBox\" Query=\"hostname = '{0}'\" />"
+                + "<GameRule Name=\"mapname\" Control=\"ComboBox\" Query=\"mapname = '{0}'\" /></ArrayOfGameRule>");
+            Assert.True(again.LoadRules(rules, GameRule.RuleOrigin.GameProfile));
+            Assert.Null(again.FindHost("hostname"));
+            Assert.NotNull(again.FindHost("mapname"));
             again.CleanUp();
         }
 
@@ -153,6 +161,12 @@ namespace Comrade.Tests
             info.Query(false);
             WaitFor(() => info.Name == "Frag Hall");
             Assert.Equal(2, info.ServerData.Players.Count);
+            // A full server's redial is offered as soon as its answer tells it is full.
+            ServerInfo full = new ServerInfo(quake3, "", "192.0.2.12:27960");
+            bool redial = false;
+            full.PropertyChanged += (s, e) => redial |= e.PropertyName == "IsRedialEnabled" && full.IsRedialEnabled;
+            full.Query(false);
+            WaitFor(() => redial);
 
             ProfileServers servers = ProfileServers.Get(quake3);
             servers.AddFavorite(info.Name, info.JoinIPAndPort);

@@ -187,9 +187,9 @@ namespace Comrade.SmartMatch
                 // An empty name means "all properties changed" and passes through as is. Other
                 // names get a "ServerData." prefix so bound paths can match them.
                 bm(this, new PropertyChangedEventArgs(String.IsNullOrEmpty(e.PropertyName) ? "" : "ServerData." + e.PropertyName));
-                // IsRedialEnabled is computed, not stored, so its change has to be raised on its
-                // own here.
-                if (e.PropertyName == "ServerRedial")
+                // IsRedialEnabled is computed, not stored, from the redial flag, the rules (the open
+                // slots) and the state, so its change has to be raised on its own here.
+                if (e.PropertyName == "ServerRedial" || e.PropertyName == "Rules" || e.PropertyName == "State")
                     bm(this, new PropertyChangedEventArgs("IsRedialEnabled"));
             }
 

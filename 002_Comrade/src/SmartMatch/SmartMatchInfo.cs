@@ -319,7 +319,7 @@ namespace Comrade.SmartMatch
 			needToRunPreQuery = true;
 			lastQuery = null;
 			queryResult = null;
-			setSearchProgress(0);
+			setSearchProgress(-1);
 			// If ServerInfoList was never assigned, this throws. It is only non-null after
 			// OnCurrentDataSourceChanged has run at least once with a service.
 			this.ServerInfoList.Clear();  //used to clean/unwireevents from existing observables when switching between games
@@ -387,9 +387,9 @@ namespace Comrade.SmartMatch
 		/// </summary>
 		private void Service_FileChanged(object sender, ServiceFileChangedEventArgs e)
 		{
-			// Changes to the per-game query file are ignored here. Any other service file change
-			// reloads every filter from scratch and recomputes the default flag.
-			if (e.FileName.EndsWith("server.query.xml", StringComparison.InvariantCultureIgnoreCase))
+			// Only a change to the per-game query file matters here. It reloads every filter from
+			// scratch and recomputes the default flag.
+			if (!e.FileName.EndsWith("server.query.xml", StringComparison.InvariantCultureIgnoreCase))
 				return;
 
 			initFilters();
@@ -576,8 +576,10 @@ namespace Comrade.SmartMatch
 					if (rule.Origin == GameRule.RuleOrigin.UserProfile)
 						continue;
 
-					// We need to add a new host
+					// We need to add a new host; a rule whose control has no host is skipped.
 					host = CreateGameRuleHost(rule, translator);
+					if (host == null)
+						continue;
 					addHost(host);
 					// Hosts are subscribed only when created here. Merged rules reuse the existing
 					// subscription.
@@ -655,7 +657,7 @@ namespace Comrade.SmartMatch
 		{
 			GameRuleHost host = null;
 			// TextBox rules and unlisted control types give no host, so the method returns null.
-			// LoadRules passes that to addHost without a check.
+			// LoadRules then skips the rule.
 			switch (rule.Control)
 			{
 				case GameRule.ControlType.CheckBox:
