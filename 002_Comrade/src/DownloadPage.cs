@@ -191,20 +191,22 @@ namespace Comrade
         /// </summary>
         public static string ChooseFolder(string path, string description)
         {
-            FolderBrowserDialog folderDlg = new FolderBrowserDialog();
-            folderDlg.Description = description;
-            folderDlg.ShowNewFolderButton = true;
-            folderDlg.SelectedPath = path;
-            if (folderDlg.ShowDialog() == DialogResult.OK)
+            using (FolderBrowserDialog folderDlg = new FolderBrowserDialog())
             {
-                return folderDlg.SelectedPath;
+                folderDlg.Description = description;
+                folderDlg.ShowNewFolderButton = true;
+                folderDlg.SelectedPath = path;
+                if (folderDlg.ShowDialog() == DialogResult.OK)
+                {
+                    return folderDlg.SelectedPath;
+                }
             }
             return path;
         }
 
         private void browseInstallButton_Click(object sender, EventArgs e)
         {
-            installDirectoryTextBox.Text = ChooseFolder(installDirectoryTextBox.Text, "Choose a location to install games. \\nComrade will pass this location to game installers if they support it");
+            installDirectoryTextBox.Text = ChooseFolder(installDirectoryTextBox.Text, "Choose a location to install games. \nComrade will pass this location to game installers if they support it");
             SetDirty(String.Compare(installDirectoryTextBox.Text, ApplicationState.Instance.ProfileOptions.GameInstallFolder, true) != 0);
         }
     }

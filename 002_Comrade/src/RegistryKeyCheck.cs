@@ -92,9 +92,10 @@ namespace Comrade
             }
             catch (Exception ex)
             {
-                // Any registry or path exception ends the check here, after it is logged.
+                // Any registry or path exception ends the check here, after it is logged, and the
+                // entries count as wrong so that the caller offers to fix them.
                 Log.Info("Regkey check for protocol had an expection: " + ex.Message);
-                return true;
+                return false;
             }
 
             return true;
@@ -153,7 +154,7 @@ namespace Comrade
                 if (key3 == null)
                 {
                     key3 = key2.CreateSubKey("command");
-                    if (key2 == null)
+                    if (key3 == null)
                         return;
                 }
 

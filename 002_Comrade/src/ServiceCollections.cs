@@ -116,7 +116,7 @@ namespace Comrade
         }
 
 
-        private void ServiceManager_ServiceChanged(object sender, ServiceChangedEventArgs e)
+        private static void ServiceManager_ServiceChanged(object sender, ServiceChangedEventArgs e)
         {
             ServiceCollections.checkInstalled(e.Service);
         }

@@ -15,7 +15,8 @@ namespace Comrade
             {
                 if (this[i].Service == service)
                 {
-                    RemoveAt(i);
+                    // The next item moves down into this place, so it is looked at again.
+                    RemoveAt(i--);
                 }
             }
         }
