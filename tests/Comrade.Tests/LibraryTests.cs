@@ -153,12 +153,12 @@ namespace Comrade.Tests
         [Fact]
         public void CatalogueListsTheRequestedProductsItKnows()
         {
+            UIThread.Install();
             ProductManager manager = new ProductManager();
             ProductManager.ProductsEventArgs result = null;
-            ManualResetEvent done = new ManualResetEvent(false);
-            manager.GetProductsCompleted += (s, e) => { result = e; done.Set(); };
+            manager.GetProductsCompleted += (s, e) => result = e;
             manager.GetProductsAsync(new List<int> { 202, 999, 201 }, null);
-            Assert.True(done.WaitOne(10000));
+            Pump(() => result != null);
             Assert.False(result.Error);
             Assert.Equal(new[] { 202, 201 }, result.Products.Select(p => p.ProductID));
             Assert.False(manager.IsBusy);
