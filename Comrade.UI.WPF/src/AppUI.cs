@@ -205,17 +205,17 @@ namespace Comrade.UI.WPF
                 // if this is a mandatory update then it gets forced
                 // to the front, else do nothing.
                 if (force)
-                    ((System.Windows.Window)updateWindow).Activate();
+                    updateWindow.Activate();
             }
             else
             {
                 // The timer is dropped here so it cannot open a second window.
                 killTakingTooLongTimer();
                 updateWindow = new UpdateCheckWindow(appSetup.Versioning, force);
-                ((System.Windows.Window)updateWindow).Closed += new EventHandler(updateWindow_Closed);
+                updateWindow.Closed += new EventHandler(updateWindow_Closed);
                 // if its not the first window then set it's owner, else show it as a TopMost.
-                if (Application.Current.MainWindow != (System.Windows.Window)updateWindow)
-                    ((System.Windows.Window)updateWindow).Owner = Current.MainWindow;
+                if (Application.Current.MainWindow != updateWindow)
+                    updateWindow.Owner = Current.MainWindow;
 
                 WpfHelper.ShowBehindGameOrMakeTopWindow(updateWindow);
                 // Later launches are now raised to the update window instead of the main one.
@@ -257,7 +257,7 @@ namespace Comrade.UI.WPF
             {
                 Shutdown();
             }
-            ((System.Windows.Window)updateWindow).Closed -= updateWindow_Closed;
+            updateWindow.Closed -= updateWindow_Closed;
             updateWindow = null;
         }
 
@@ -279,7 +279,7 @@ namespace Comrade.UI.WPF
 
             state.Start();
 
-            // A broken comrade: protocol key is mended only when the player agrees.
+            // A broken comrade: protocol key is repaired only when the player agrees.
             string exePath = System.Reflection.Assembly.GetEntryAssembly().Location;
             if (!RegistryKeyCheck.CheckRegistryKeys(exePath))
             {
@@ -374,26 +374,26 @@ namespace Comrade.UI.WPF
                 task.MainImage = image;
                 task.Title = "Switch Login";
                 task.Summary = "To continue, you must login with the account that is associated with your downloads";
-                String l = login;
+                String account = login;
 
                 // The download's nick is shown instead of the login only when both nick and ticket
                 // are present.
                 if (commandline.DownloadProtocol != null && !String.IsNullOrEmpty(commandline.DownloadProtocol.Nick)
                     && !String.IsNullOrEmpty(commandline.DownloadProtocol.Ticket))
                 {
-                    l = commandline.DownloadProtocol.Nick;
+                    account = commandline.DownloadProtocol.Nick;
                 }
 
-                task.Description = "Reconnect using account: " + l;
+                task.Description = "Reconnect using account: " + account;
                 TaskDialogButton okButton = new TaskDialogButton("Reconnect");
                 TaskDialogButton noButton = new TaskDialogButton("Cancel");
                 okButton.IsDefault = true;
                 task.Options.Add(okButton);
                 task.Options.Add(noButton);
-                var rez = task.ShowDialog();
+                var result = task.ShowDialog();
                 // A closed dialog (null), a false result or any option but Reconnect leaves the
                 // current login untouched.
-                if (rez == null || !(bool)rez || task.SelectedOption != okButton)
+                if (result == null || !(bool)result || task.SelectedOption != okButton)
                     return;
             }
 
