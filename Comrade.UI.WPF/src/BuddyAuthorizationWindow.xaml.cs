@@ -93,16 +93,16 @@ namespace Comrade.UI.WPF
 		void setName()
 		{
 			nickNameText.Text = profile.UniqueNick;
-			string fn;
+			string fullName;
 			if (String.IsNullOrEmpty(profile.FullName))
-				fn = String.Empty;
+				fullName = String.Empty;
 			else
-				fn = profile.FullName.Trim();
+				fullName = profile.FullName.Trim();
 			// A trimmed name must have at least two characters to be shown, e.g. "Al" becomes
 			// "(Al)".
-			if (!String.IsNullOrEmpty(fn) && fn.Length > 1)
+			if (!String.IsNullOrEmpty(fullName) && fullName.Length > 1)
 			{
-				realNameText.Text = String.Format("({0})", fn);
+				realNameText.Text = String.Format("({0})", fullName);
 			}
 			else
 			{
@@ -141,7 +141,7 @@ namespace Comrade.UI.WPF
 			Close();
 		}
 
-		void cancel_Click(object sender, EventArgs e)
+		void deny_Click(object sender, EventArgs e)
 		{
 			message.Read = true;
 			ApplicationState.Instance.Notices.Remove(typeof(Comrade.Reactions.BuddyRequestNotice), message.From);
