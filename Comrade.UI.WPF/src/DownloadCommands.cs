@@ -649,8 +649,8 @@ namespace Comrade.UI.WPF
 				task.Options.Add(delete);
 				task.Options.Add(cancel);
 
-				bool? place_holder = task.ShowDialog();
-				if(place_holder == true && task.SelectedOption == delete)
+				bool? result = task.ShowDialog();
+				if(result == true && task.SelectedOption == delete)
 				{
 					// Checked again after the dialog closes, since the item may have become the
 					// one being installed while the user was deciding.
@@ -715,8 +715,8 @@ namespace Comrade.UI.WPF
 				task.Options.Add(remove);
 				task.Options.Add(cancel);
 
-				bool? place_holder = task.ShowDialog();
-				if(place_holder != true || task.SelectedOption != remove)
+				bool? result = task.ShowDialog();
+				if(result != true || task.SelectedOption != remove)
 					return;
 
 				// Items are copied to an array first so the removal loop does not depend on the
@@ -834,8 +834,8 @@ namespace Comrade.UI.WPF
 					return false;
 				}
 
-                // Enabled only when the item's product has at least one key.
-                return item.Product != null && item.Product.ProductKeys != null && item.Product.ProductKeys.Count > 0;
+				// Enabled only when the item's product has at least one key.
+				return item.Product != null && item.Product.ProductKeys != null && item.Product.ProductKeys.Count > 0;
 			}
 
 			protected override void OnExecute(object parameter)

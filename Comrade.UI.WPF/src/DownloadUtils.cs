@@ -53,8 +53,8 @@ namespace Comrade.UI.WPF
             // sender is a Download
             if (sender is DigitalItem)
             {
-                DigitalItem rem = (DigitalItem)sender;
-                return rem.ServiceItem != null ? rem.ServiceItem.Service : null;
+                DigitalItem item = (DigitalItem)sender;
+                return item.ServiceItem != null ? item.ServiceItem.Service : null;
             }
             // or a element holding a dataContext of either
             else if (sender is FrameworkElement)
@@ -65,8 +65,8 @@ namespace Comrade.UI.WPF
 
                 if (senderAsFramework.DataContext is DigitalItem)
                 {
-                    DigitalItem rem = (DigitalItem)senderAsFramework.DataContext;
-                    return rem.ServiceItem != null ? rem.ServiceItem.Service : null;
+                    DigitalItem item = (DigitalItem)senderAsFramework.DataContext;
+                    return item.ServiceItem != null ? item.ServiceItem.Service : null;
 
                 }
             }
