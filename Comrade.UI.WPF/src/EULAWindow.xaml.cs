@@ -70,7 +70,7 @@ namespace Comrade.UI.WPF
                             if (inline is Hyperlink)
                             {
                                 Hyperlink hyperLink = (Hyperlink)inline;
-                                hyperLink.Click += h_Click;
+                                hyperLink.Click += hyperlink_Click;
                             }
                         }
                     }
@@ -84,7 +84,7 @@ namespace Comrade.UI.WPF
         /// </summary>
         /// <param name="sender">Hyperlink that was clicked -- need to type cast it to a Hyperling</param>
         /// <param name="e">Event handler components</param>
-        void h_Click(object sender, RoutedEventArgs e)
+        void hyperlink_Click(object sender, RoutedEventArgs e)
         {
             Hyperlink link = sender as Hyperlink;
             if (link == null)

@@ -15,10 +15,10 @@ namespace Comrade.UI.WPF
                 return false;
         }
 
-        protected override void OnExecute(object eventArgs)
+        protected override void OnExecute(object parameter)
         {
             // Rechecked so that a direct call cannot open an unreachable location.
-            if (!OnCanExecute(eventArgs))
+            if (!OnCanExecute(parameter))
                 return;
 
             App.State.GotoURL(Information.Dynamic.ComradeStartupTutorials, true);
