@@ -88,10 +88,10 @@ namespace Comrade.UI.WPF
             if (destGroup == null) return DragDropEffects.None;
             if (!destGroup.CanDrop(item.GetType())) return DragDropEffects.None; // cant drop that type
             
-            var itemDestGroup = destGroup.Find(item.ID, item.GetType()); // is it already there?
+            var existingItem = destGroup.Find(item.ID, item.GetType()); // is it already there?
             // A non-group item cannot land in its own group, or in a group that already holds an
             // item with the same ID and type.
-            if (!(item is Group) && (item.Parent == destGroup || itemDestGroup != null))
+            if (!(item is Group) && (item.Parent == destGroup || existingItem != null))
                 return DragDropEffects.None;
 
             // they must hold the right mouse button or control key to apply a copy
@@ -125,27 +125,27 @@ namespace Comrade.UI.WPF
                 return false;
 			
 			// get the item at the index
-			Item item2 = ListBox.Items[index] as Item;
-			if (item2 == null) return false;
+			Item destItem = ListBox.Items[index] as Item;
+			if (destItem == null) return false;
 			
 			int offsetWhenDroppingGroupOn = 0;
             // group is being dropped on a buddy.  The assumption here is that
             // the user wants to put the group after the buddy.  So adjust
             // the destination index we've calculated like is done for buddy->buddy
-            if ((item is Group) && !(item2 is Group))
+            if ((item is Group) && !(destItem is Group))
             {
-                item2 = item2.Parent;
+                destItem = destItem.Parent;
                 offsetWhenDroppingGroupOn = 1;
             }
 			
-			if (item2 == null) return false;
+			if (destItem == null) return false;
 			
 			// Dropping on the destination group's own row has no position inside it, so index 0 is
 			// used.
-			if (destGroup == item2)
+			if (destGroup == destItem)
 				destIndexIntoGroup = 0;
 			else
-            	destIndexIntoGroup = destGroup.Items.IndexOf(item2);
+            	destIndexIntoGroup = destGroup.Items.IndexOf(destItem);
 			
 			destIndexIntoGroup = destIndexIntoGroup + offsetWhenDroppingGroupOn;
             return true;			
@@ -160,12 +160,12 @@ namespace Comrade.UI.WPF
 			if(index < 0) return null;
 			Group destGroup;
 			
-			Item item2 = ListBox.Items[index] as Item;
+			Item destItem = ListBox.Items[index] as Item;
 			
-			if (item2 is Group)
-				destGroup = (Group)item2;
+			if (destItem is Group)
+				destGroup = (Group)destItem;
 			else 
-				destGroup = item2.Parent;
+				destGroup = destItem.Parent;
 			
 			// A dragged group goes beside the target group, not inside it, so the destination
 			// moves one level up.
