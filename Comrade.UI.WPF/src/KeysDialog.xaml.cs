@@ -41,7 +41,7 @@ namespace Comrade.UI.WPF
 					offsets.X += window.Left;
 					offsets.Y += window.Top;
 				}
-				frameWork = VisualTreeHelper.GetParent( frameWork ) as DependencyObject;
+				frameWork = VisualTreeHelper.GetParent( frameWork );
 			} while( frameWork != null );
 
 			//  Move the dialog

@@ -571,7 +571,7 @@ namespace Comrade.UI.WPF
 				return;
 			if (!(item is BuddyItem))
 				return;
-			if ((e.IsRepeat == false && e.Key == Key.Return && e.KeyboardDevice.Modifiers == 0)
+			if ((e.IsRepeat == false && e.Key == Key.Return && e.KeyboardDevice.Modifiers == ModifierKeys.None)
 				|| (e.Key == Key.M && e.KeyboardDevice.Modifiers == ModifierKeys.Control))
 			{
 				ComradeCommands.ShowGpChat.Execute(item.ID, this);
@@ -612,7 +612,7 @@ namespace Comrade.UI.WPF
 
 			// These two checks are independent, unlike the buddy list's else-if. Each one is
 			// tested on every key press.
-			if ((e.IsRepeat == false && e.Key == Key.Return && e.KeyboardDevice.Modifiers == 0)
+			if ((e.IsRepeat == false && e.Key == Key.Return && e.KeyboardDevice.Modifiers == ModifierKeys.None)
 				|| (e.Key == Key.M && e.KeyboardDevice.Modifiers == ModifierKeys.Control))
 			{
 				ComradeCommands.LaunchGame.Execute(game, this);
