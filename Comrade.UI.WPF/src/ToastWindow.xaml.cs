@@ -14,7 +14,7 @@ namespace Comrade.UI.WPF
     public partial class ToastWindow : Window
     {
         /// <summary>
-        /// Raised by Reanimate1 to restart the fade through the Timeline2 trigger in XAML.
+        /// Raised by RaiseReanimate to restart the fade through the Timeline2 trigger in XAML.
         /// </summary>
         public static readonly RoutedEvent ReanimateEvent = EventManager.RegisterRoutedEvent(
             "Reanimate", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(FrameworkElement));
@@ -25,8 +25,8 @@ namespace Comrade.UI.WPF
             remove { RemoveHandler(ReanimateEvent, value); }
         }
 
-        private Storyboard tm1;
-        private Storyboard tm2;
+        private Storyboard showStoryboard;
+        private Storyboard reanimateStoryboard;
 
         private BelbeTia.Core.Reactions.Notices notices;
 
@@ -38,15 +38,15 @@ namespace Comrade.UI.WPF
             this.InitializeComponent();
 
             // attach a storyboard event so we will properly close
-            tm1 = (Storyboard)this.Resources["Timeline1"];
+            showStoryboard = (Storyboard)this.Resources["Timeline1"];
             // The window closes when either fade storyboard finishes, so the toast closes itself.
-            if ( tm1 != null ) tm1.Completed += new EventHandler(tm_Completed); 
+            if ( showStoryboard != null ) showStoryboard.Completed += new EventHandler(storyboard_Completed); 
 
-            tm2 = (Storyboard)this.Resources["Timeline2"];
-            if (tm2 != null) tm2.Completed += new EventHandler(tm_Completed); 
+            reanimateStoryboard = (Storyboard)this.Resources["Timeline2"];
+            if (reanimateStoryboard != null) reanimateStoryboard.Completed += new EventHandler(storyboard_Completed); 
         }
 
-        public void Reanimate1()
+        public void RaiseReanimate()
         {
             RoutedEventArgs args = new RoutedEventArgs(ReanimateEvent);
             RaiseEvent(args);
@@ -83,11 +83,11 @@ namespace Comrade.UI.WPF
 
             // Unhooks from the shared resource storyboards so they no longer call into this window
             // after it closes.
-            if (tm1 != null) tm1.Completed -= new EventHandler(tm_Completed);
-            if (tm2 != null) tm2.Completed -= new EventHandler(tm_Completed);
+            if (showStoryboard != null) showStoryboard.Completed -= new EventHandler(storyboard_Completed);
+            if (reanimateStoryboard != null) reanimateStoryboard.Completed -= new EventHandler(storyboard_Completed);
         }
 
-        private void tm_Completed(object sender, EventArgs e)
+        private void storyboard_Completed(object sender, EventArgs e)
         {
             // Notices are cleared before closing so nothing stays held when the fade ends.
             notices.Clear();

@@ -20,15 +20,15 @@ namespace Comrade.UI.WPF
         private void UpdatePosition()
         {
             // CalculateNoticePos works in screen pixels, the window in device-independent units.
-            System.Windows.DpiScale dpi = System.Windows.Media.VisualTreeHelper.GetDpi(toastList);
+            System.Windows.DpiScale dpi = System.Windows.Media.VisualTreeHelper.GetDpi(toastWindow);
             System.Drawing.Point noticeLocation = CalculateNoticePos(
-                new System.Drawing.Size((int)(toastList.ActualWidth * dpi.DpiScaleX), (int)(toastList.ActualHeight * dpi.DpiScaleY)));
+                new System.Drawing.Size((int)(toastWindow.ActualWidth * dpi.DpiScaleX), (int)(toastWindow.ActualHeight * dpi.DpiScaleY)));
 
-            toastList.Left = noticeLocation.X / dpi.DpiScaleX;
-            toastList.Top = noticeLocation.Y / dpi.DpiScaleY;
+            toastWindow.Left = noticeLocation.X / dpi.DpiScaleX;
+            toastWindow.Top = noticeLocation.Y / dpi.DpiScaleY;
         }
 
-        private void toastList_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
+        private void toastWindow_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
         {
             UpdatePosition();
         }
@@ -37,11 +37,11 @@ namespace Comrade.UI.WPF
         /// Unhook and clear the field so the next notice builds a fresh window instead of touching
         /// the closed one.
         /// </summary>
-        private void toastList_Closed(object sender, EventArgs e)
+        private void toastWindow_Closed(object sender, EventArgs e)
         {
-            toastList.SizeChanged -= new System.Windows.SizeChangedEventHandler(toastList_SizeChanged);
-            toastList.Closed -= new EventHandler(toastList_Closed);
-            toastList = null;
+            toastWindow.SizeChanged -= new System.Windows.SizeChangedEventHandler(toastWindow_SizeChanged);
+            toastWindow.Closed -= new EventHandler(toastWindow_Closed);
+            toastWindow = null;
         }
 
         #region Class Implementation
@@ -168,13 +168,13 @@ namespace Comrade.UI.WPF
                 return;
 
             // The window exists only while there are notices to show; closing it nulls this field.
-            if (toastList == null)
+            if (toastWindow == null)
             {
-                toastList = new ToastWindow();
-                toastList.SizeChanged +=
-                    new System.Windows.SizeChangedEventHandler(toastList_SizeChanged);
-                toastList.Closed +=
-                    new EventHandler(toastList_Closed);
+                toastWindow = new ToastWindow();
+                toastWindow.SizeChanged +=
+                    new System.Windows.SizeChangedEventHandler(toastWindow_SizeChanged);
+                toastWindow.Closed +=
+                    new EventHandler(toastWindow_Closed);
             }
 
             // if we already have this notice, then don't add it again.
@@ -182,17 +182,17 @@ namespace Comrade.UI.WPF
                 return;
 
             // At MAX_NOTICES, further notices are dropped, not queued.
-            if (toastList.Notices.Count < MAX_NOTICES)
+            if (toastWindow.Notices.Count < MAX_NOTICES)
             {
-                toastList.Notices.Add(notice);
+                toastWindow.Notices.Add(notice);
 
                 // if this is the first window, then display it
-                if (toastList.Notices.Count == 1)
+                if (toastWindow.Notices.Count == 1)
                 {
                     // Only the first notice positions and shows the window. Later ones grow it,
                     // and SizeChanged moves it back into place.
                     UpdatePosition();
-                    toastList.ShowToast();
+                    toastWindow.ShowToast();
                 }
             }
         }
@@ -214,7 +214,7 @@ namespace Comrade.UI.WPF
             if (notice is MessageNotice)
             {
                 int i;
-                foreach (INotice n in toastList.Notices)
+                foreach (INotice n in toastWindow.Notices)
                 {
                     if (n is MessageNotice)
                     {
@@ -222,10 +222,10 @@ namespace Comrade.UI.WPF
                         {
                             // The loop returns right after changing the list, so the enumerator is
                             // never advanced past the change.
-                            i = toastList.Notices.IndexOf(n);
-                            toastList.Notices.Remove(n);
-                            toastList.Notices.Insert(i, notice);
-                            toastList.Reanimate1();
+                            i = toastWindow.Notices.IndexOf(n);
+                            toastWindow.Notices.Remove(n);
+                            toastWindow.Notices.Insert(i, notice);
+                            toastWindow.RaiseReanimate();
                             return true;
                         }
                     }
@@ -237,6 +237,6 @@ namespace Comrade.UI.WPF
         #endregion
 
         private const int MAX_NOTICES = 10;
-        private ToastWindow toastList = null;
+        private ToastWindow toastWindow = null;
     }
 }
