@@ -148,15 +148,15 @@ namespace Comrade.UI.WPF
             if (App.State.ReadyState != ReadyState.Ready) return;
 
             Group manager = ApplicationState.Instance.GroupManager;
-            String nickname = AddGroupComboBox.Text.Trim();
+            String groupName = AddGroupComboBox.Text.Trim();
             Group group = null;
             // An empty name or a built-in group name, compared without case, files the person into
             // the first search group rather than a group by that name.
-            if (String.IsNullOrEmpty(nickname)
-                || String.Compare(nickname, Comrade.Properties.Resources.AllGroupName, true) == 0
-                || String.Compare(nickname, Comrade.Properties.Resources.OfflineGroupName, true) == 0
-                || String.Compare(nickname, Comrade.Properties.Resources.OnlineGroupName, true) == 0
-                || String.Compare(nickname, Comrade.Properties.Resources.BigBuddies, true) == 0)
+            if (String.IsNullOrEmpty(groupName)
+                || String.Compare(groupName, Comrade.Properties.Resources.AllGroupName, true) == 0
+                || String.Compare(groupName, Comrade.Properties.Resources.OfflineGroupName, true) == 0
+                || String.Compare(groupName, Comrade.Properties.Resources.OnlineGroupName, true) == 0
+                || String.Compare(groupName, Comrade.Properties.Resources.BigBuddies, true) == 0)
             {
                 foreach (Item item in manager.Items)
                 {
@@ -171,12 +171,12 @@ namespace Comrade.UI.WPF
             // Otherwise look the group up by name. If nothing is found, a user group with the
             // typed name is created and added.
             if (group == null)
-                group = manager.Items.Find(nickname) as Group;
+                group = manager.Items.Find(groupName) as Group;
 
             if (group == null)
             {
                 group = new UserBuddyGroup();
-                group.Name = nickname;
+                group.Name = groupName;
                 manager.Items.Add(group);
             }
             App.State.Connection.SendBuddyRequest(Profile.ID, RequestMessageTextBox.Text);

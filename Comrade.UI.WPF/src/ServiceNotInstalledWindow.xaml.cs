@@ -43,15 +43,15 @@ namespace Comrade.UI.WPF
 			{
 				// Other open windows of other types are skipped; only one window per Service is
 				// kept.
-				var cwindow = window as ServiceNotInstalledWindow;
-				if (cwindow != null)
+				var notInstalledWindow = window as ServiceNotInstalledWindow;
+				if (notInstalledWindow != null)
 				{
 					// Matching is reference equality on the Service, so two distinct Service
 					// objects for one game each get their own window.
-					if (cwindow.Service == service)
+					if (notInstalledWindow.Service == service)
 					{
 						// An existing window is brought forward in place of opening a second one.
-						cwindow.Activate();
+						notInstalledWindow.Activate();
 						return;
 					}
 				}

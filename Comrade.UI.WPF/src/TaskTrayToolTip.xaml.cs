@@ -76,11 +76,11 @@ namespace Comrade.UI.WPF {
         /// The Popup is built on the first change to true and reused afterwards.
         /// </summary>
         private static void OnIsOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
-            TaskTrayToolTip popup = (TaskTrayToolTip)d;
+            TaskTrayToolTip toolTip = (TaskTrayToolTip)d;
 
             if ((bool)e.NewValue) {
-                if (popup._parentPopup == null) {
-                    popup.HookupParentPopup();
+                if (toolTip._parentPopup == null) {
+                    toolTip.HookupParentPopup();
                 }
             }
         }
@@ -166,35 +166,34 @@ namespace Comrade.UI.WPF {
         /// other state leaves the text empty.
         /// </summary>
         private void SetStatus() {
-            String _statusText = String.Empty;
+            String statusText = String.Empty;
             switch (ApplicationState.Instance.Connection.State) {
                 case ConnectionState.Connected:
-                    Int32 buddiesWithStatus;
                     Int32 buddiesOnline = ApplicationState.Instance.Connection.BuddiesOnline();
-                    buddiesWithStatus = ApplicationState.Instance.Connection.BuddiesWithStatus(BelbeTia.GOA.GPStatus.Playing);
-                    _statusText = String.Format(" {0}: Connected ({1} comrades online, {2} comrades playing) ", ApplicationState.AppName, buddiesOnline, buddiesWithStatus);
+                    Int32 buddiesPlaying = ApplicationState.Instance.Connection.BuddiesWithStatus(BelbeTia.GOA.GPStatus.Playing);
+                    statusText = String.Format(" {0}: Connected ({1} comrades online, {2} comrades playing) ", ApplicationState.AppName, buddiesOnline, buddiesPlaying);
                     break;
                 case ConnectionState.Disconnected:
                     if (ApplicationState.Instance.Connection.DisconnectReason == DisconnectReason.SocketError) {
-                        _statusText =
+                        statusText =
                             String.Format(" {0}: Connection Lost ", ApplicationState.AppName);
                     }
                     else {
-                        _statusText =
+                        statusText =
                             String.Format(" {0}: Not Connected ", ApplicationState.AppName);
                     }
                     break;
                 case ConnectionState.Connecting:
-                    _statusText =
+                    statusText =
                         String.Format(" {0}: Connecting ", ApplicationState.AppName);
                     break;
                 case ConnectionState.Disconnecting:
-                    _statusText =
+                    statusText =
                         String.Format(" {0}: Disconnecting ", ApplicationState.AppName);
                     break;
             }
 
-            TextBlockStatus.Text = _statusText;
+            TextBlockStatus.Text = statusText;
         }
     }
 }

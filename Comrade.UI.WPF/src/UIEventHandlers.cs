@@ -372,8 +372,8 @@ namespace Comrade.UI.WPF
         private static bool IsForeground()
         {
             var helper = new WindowInteropHelper(Application.Current.MainWindow);
-            IntPtr foregroundWindows = Win32Helper.GetForegroundWindow();
-            if (helper.Handle == foregroundWindows) return true;
+            IntPtr foregroundWindow = Win32Helper.GetForegroundWindow();
+            if (helper.Handle == foregroundWindow) return true;
             return false;
         }
 
@@ -382,8 +382,7 @@ namespace Comrade.UI.WPF
             Window window = Application.Current.MainWindow;
             if (window == null) return;
 
-            // Despite its name, this is true when the window was NOT minimized before being shown.
-            bool isMinimized = !(window.WindowState == WindowState.Minimized);
+            bool wasNotMinimized = !(window.WindowState == WindowState.Minimized);
 
             window.Show();
             window.WindowState = WindowState.Normal;
@@ -394,7 +393,7 @@ namespace Comrade.UI.WPF
 
             // The next notice is only shown when asked for and the window was already visible, not
             // when it is just being restored.
-            if (e.Notice && isMinimized) App.State.Notices.NoticeNext();
+            if (e.Notice && wasNotMinimized) App.State.Notices.NoticeNext();
         }
         private static void UIEvents_ShowBuddyChat(object sender, UIEvents.ShowBuddyChatEventArgs e)
         {
