@@ -143,9 +143,9 @@ namespace Comrade.UI.WPF.Controls
 				if (style != null)
 					loadingText.Style = style;
 
-				var brust = viewer.Document.FindResource("OutputBackgroundBrush") as Brush;
-				if (brust != null)
-					loading.Background = brust;
+				var brush = viewer.Document.FindResource("OutputBackgroundBrush") as Brush;
+				if (brush != null)
+					loading.Background = brush;
 
 			}
 		}

@@ -469,7 +469,7 @@ namespace Comrade.UI.WPF.Controls
 			// The selection can come out shorter than the requested span. If it covers fewer than
 			// amount symbols, the request grows by one and is retried.
 			int selectionLength = amount;        // The amount of text to try to delete (if this is too high, we need to backtrack)
-			bool shownError = false;                // Set once the selection has reached the start of the document
+			bool reachedStart = false;              // Set once the selection has reached the start of the document
 			bool cont;
 
 
@@ -482,7 +482,7 @@ namespace Comrade.UI.WPF.Controls
 				if (start == null)
 				{
 					start = Document.ContentStart;
-					shownError = true;
+					reachedStart = true;
 				}
 				Selection.Select(start, pt);
 				selectionLength += 1;
@@ -491,7 +491,7 @@ namespace Comrade.UI.WPF.Controls
 				 * and the amount selected isnt enough to delete, we continue
 				 */
 				cont =
-					(!shownError) && (Selection.Start.GetOffsetToPosition(Selection.End) < amount);
+					(!reachedStart) && (Selection.Start.GetOffsetToPosition(Selection.End) < amount);
 			} while (cont);
 
 			// A single delete happens only after the loop settles.

@@ -320,7 +320,7 @@ namespace Comrade.UI.WPF.Controls
                 OperationProfileBuddyList opbl = e.Operation as OperationProfileBuddyList;
                 if (opbl != null)
                 {
-                    int z = 0;
+                    int requestCount = 0;
                     Person p;
                     foreach (int id in opbl.ProfileIds)
                     {
@@ -328,10 +328,10 @@ namespace Comrade.UI.WPF.Controls
                         buddies.Add(p);
 
                         // throttle request rate
-                        if (z++ > 50)
+                        if (requestCount++ > 50)
                         {
                             person.Profile.Connection.Think( );
-                            z = 0;
+                            requestCount = 0;
                         }
                     }
 

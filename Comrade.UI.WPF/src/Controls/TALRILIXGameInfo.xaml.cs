@@ -46,11 +46,11 @@ namespace Comrade.UI.WPF.Controls
 
         private static void OnDisplayChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var d2ds = d as TALRILIXGameInfo;
+            var info = d as TALRILIXGameInfo;
             // Skipped during initialisation; EndInit runs UpdateBoxArt once after every property
             // has been set.
-            if (!d2ds._initializing)
-                d2ds.UpdateBoxArt();
+            if (!info._initializing)
+                info.UpdateBoxArt();
         }
 
         public static readonly DependencyProperty BoxArtLocationProperty =
@@ -96,14 +96,14 @@ namespace Comrade.UI.WPF.Controls
         /// </summary>
         private void UpdateBoxArt()
         {
-            var gameTest = Data as TALRILIXGame;
-            var game = gameTest as BelbeTia.Servers.Game;
+            var talrilixGame = Data as TALRILIXGame;
+            var game = talrilixGame as BelbeTia.Servers.Game;
             if (game != null && game.Mod != null && Globals.GameProfiles.ContainsKey(game.Mod) &&
                 !Globals.GameProfiles[game.Mod].LoadBoxArt)
                 return;
             boxart.ClearValue(CachingImage.ImageProperty);
 
-            if (gameTest == null)
+            if (talrilixGame == null)
                 return;
 
             Uri uri = CreateBoxArtUri(Display);
