@@ -193,11 +193,11 @@ namespace Comrade.UI.WPF.Controls
 		{
 			if (managerType == typeof(PropertyChangedEventManager))
 			{
-				ProfileOptionsChanged(sender, (PropertyChangedEventArgs)(object)e);
+				ProfileOptionsChanged(sender, (PropertyChangedEventArgs)e);
 			}
 			else if (managerType == typeof(CollectionChangedEventManager))
 			{
-				ChatMessagesChanged(sender, (NotifyCollectionChangedEventArgs)(object)e);
+				ChatMessagesChanged(sender, (NotifyCollectionChangedEventArgs)e);
 			}
 			else
 			{
@@ -398,11 +398,10 @@ namespace Comrade.UI.WPF.Controls
 			style.Setters.Add(new Setter(Block.FontWeightProperty, richStyle.Font.Bold ? FontWeights.Bold : FontWeights.Normal));
 			style.Setters.Add(new Setter(Block.FontStyleProperty, richStyle.Font.Italic ? FontStyles.Italic : FontStyles.Normal));
 			// System.Drawing sizes are in points; WPF uses device independent pixels (1/96 inch).
-			double size;
 			// Round to whole points first: 10.5pt becomes 11pt, which is 11 * 96 / 72 ≈ 14.67
 			// DIPs.
-			size = Math.Round((double)richStyle.Font.SizeInPoints, MidpointRounding.AwayFromZero); // round to whole points
-			style.Setters.Add(new Setter(Block.FontSizeProperty, (double)size * 96 / 72)); // points to DIPs
+			double size = Math.Round((double)richStyle.Font.SizeInPoints, MidpointRounding.AwayFromZero); // round to whole points
+			style.Setters.Add(new Setter(Block.FontSizeProperty, size * 96 / 72)); // points to DIPs
 			return (style);
 		}
 

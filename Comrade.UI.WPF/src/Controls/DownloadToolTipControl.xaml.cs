@@ -54,9 +54,8 @@ namespace Comrade.UI.WPF.Controls
                 if (!(values[0] is ulong)) return DependencyProperty.UnsetValue;
                 if (!(values[1] is ulong)) return DependencyProperty.UnsetValue;
 
-                ulong cur, total;
-                cur = (ulong)values[0];
-                total = (ulong)values[1];                
+                ulong cur = (ulong)values[0];
+                ulong total = (ulong)values[1];                
                 string res;
                 // A zero total shows 0% instead of dividing by zero.
                 if (total == 0)

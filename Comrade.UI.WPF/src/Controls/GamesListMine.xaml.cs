@@ -157,8 +157,7 @@ namespace Comrade.UI.WPF.Controls
                 _digitalLibrary.Items.CollectionChanged += new NotifyCollectionChangedEventHandler(Items_CollectionChanged);
                 foreach (DigitalItem item in _digitalLibrary.Items)
                 {
-                    DigitalItem dlitem = item;
-                    dlitem.PropertyChanged += new PropertyChangedEventHandler(item_PropertyChanged);
+                    item.PropertyChanged += new PropertyChangedEventHandler(item_PropertyChanged);
                 }
             }
             else
@@ -169,8 +168,7 @@ namespace Comrade.UI.WPF.Controls
                 _digitalLibrary.Items.CollectionChanged -= new NotifyCollectionChangedEventHandler(Items_CollectionChanged);
                 foreach (DigitalItem item in _digitalLibrary.Items)
                 {
-                    DigitalItem dlitem = item;
-                    dlitem.PropertyChanged -= new PropertyChangedEventHandler(item_PropertyChanged);
+                    item.PropertyChanged -= new PropertyChangedEventHandler(item_PropertyChanged);
                 }
             }
         }

@@ -235,11 +235,11 @@ namespace Comrade.UI.WPF.Controls
 		{
 			if (enable)
 			{
-				((OptionsBase)_profileOptions).PropertyChanged += ProfileOptionsPropertyChanged;
+				_profileOptions.PropertyChanged += ProfileOptionsPropertyChanged;
 			}
 			else
 			{
-				((OptionsBase)_profileOptions).PropertyChanged -= ProfileOptionsPropertyChanged;
+				_profileOptions.PropertyChanged -= ProfileOptionsPropertyChanged;
 			}
 		}
 

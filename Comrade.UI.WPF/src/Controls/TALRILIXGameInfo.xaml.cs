@@ -25,7 +25,7 @@ namespace Comrade.UI.WPF.Controls
             typeof(object), typeof(TALRILIXGameInfo), new PropertyMetadata(OnDataChanged));
         public object Data
         {
-            get { return (object)GetValue(TALRILIXGameInfo.DataProperty); }
+            get { return GetValue(TALRILIXGameInfo.DataProperty); }
             set { SetValue(TALRILIXGameInfo.DataProperty, value); }
         }
 

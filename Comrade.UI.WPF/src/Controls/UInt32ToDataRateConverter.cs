@@ -22,7 +22,7 @@ namespace Comrade.UI.WPF.Controls
 				return "Downloading...";
 			// The limits are inclusive. 1024 shows "1024 B/s", and 1536 shows "1.5 KB/s".
 			if(rate <= 1024)
-					return string.Format("Downloading {0:F0} B/s",rate/1.0);
+				return string.Format("Downloading {0:F0} B/s",rate/1.0);
 			// 1048576 still shows as KB: "1024.0 KB/s".
 			if(rate <= 1024*1024)
 				return string.Format("Downloading {0:F1} KB/s",rate/1024.0);
