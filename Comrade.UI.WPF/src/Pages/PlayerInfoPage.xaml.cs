@@ -43,9 +43,9 @@ namespace Comrade.UI.WPF.Pages
             // back as 0: "?id=42" gives 42, "?id=abc" gives 0.
             try
             {
-                string sName = PageHelper.GetQueryValue(uri.OriginalString, "id");
-                if (!String.IsNullOrEmpty(sName))
-                    ret = int.Parse(sName);
+                string idText = PageHelper.GetQueryValue(uri.OriginalString, "id");
+                if (!String.IsNullOrEmpty(idText))
+                    ret = int.Parse(idText);
             }
             catch
             {

@@ -29,14 +29,14 @@ namespace Comrade.UI.WPF.Pages
             if (profileId == 0) return DependencyProperty.UnsetValue;
 
             // get the person    
-            Person per =  ApplicationState.GetPerson(profileId);
+            Person person =  ApplicationState.GetPerson(profileId);
             // A person that is not found, or has no profile or nickname, falls back the same way
             // as profile 0.
-            if (per == null || per.Profile == null || string.IsNullOrEmpty(per.Profile.UniqueNick))
+            if (person == null || person.Profile == null || string.IsNullOrEmpty(person.Profile.UniqueNick))
                 return DependencyProperty.UnsetValue;
 
             // For the nickname "Ace" this gives "Profile / Ace".
-            return string.Format("Profile / {0}", per.Profile.UniqueNick);
+            return string.Format("Profile / {0}", person.Profile.UniqueNick);
         }
 
         ///<summary>

@@ -26,7 +26,7 @@ namespace Comrade.UI.WPF.Pages
 		private static readonly DependencyPropertyKey PersonPropertyKey =
 		  DependencyProperty.RegisterReadOnly("Person", typeof(Person), typeof(ProfileGameStatsPage), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
 		public static readonly DependencyProperty PersonProperty = PersonPropertyKey.DependencyProperty;
-		#region t
+		#region Properties
 		public int ProfileID
 		{
 			get { return (int)GetValue(ProfileIDProperty); }
@@ -63,12 +63,12 @@ namespace Comrade.UI.WPF.Pages
 			try
 			{
 				// Grab our query parameters
-				NameValueCollection q = PageHelper.ParseQueryString(this.NavigationService.CurrentSource.OriginalString);
+				NameValueCollection queries = PageHelper.ParseQueryString(this.NavigationService.CurrentSource.OriginalString);
 
 				// int.Parse throws if a parameter is missing or not numeric, which lands in the
 				// catch below.
-				int serviceID = int.Parse(q.Get("service"));
-				int profileID = int.Parse(q.Get("profile"));
+				int serviceID = int.Parse(queries.Get("service"));
+				int profileID = int.Parse(queries.Get("profile"));
 
 				this.ProfileID = profileID;
 				this.Person = ApplicationState.Instance.PeopleManager.GetPerson(ProfileID);

@@ -74,14 +74,14 @@ namespace Comrade.UI.WPF.SmartMatch
 			if (host == null)
 				return;
 
-			Comrade.SmartMatch.KeyValuePair silly = SelectedItem as Comrade.SmartMatch.KeyValuePair;
-			if (silly == null)
+			Comrade.SmartMatch.KeyValuePair pair = SelectedItem as Comrade.SmartMatch.KeyValuePair;
+			if (pair == null)
 				return;
 
 			// Flag must be cleared after the write; an exception from the setter would leave it
 			// set and block later key changes.
 			settingSelection = true;
-			host.UserValue = silly.Key;
+			host.UserValue = pair.Key;
 			settingSelection = false;
 		}
 	}

@@ -56,7 +56,7 @@ namespace Comrade.UI.WPF.SmartMatch
         protected override Size ArrangeOverride(Size arrangeBounds)
         {
             int multiple = Math.Max(Children.Count / 2, 1);
-            double lineHeight = 0, x = 0, y = 0;
+            double lineHeight = 0, groupTop = 0, y = 0;
             for (int i = 0; i < InternalChildren.Count; i++)
             {
                 UIElement uiElement = InternalChildren[i] as UIElement;
@@ -77,11 +77,11 @@ namespace Comrade.UI.WPF.SmartMatch
                     {
                         int start = i - (multiple - 1);
                         int end = i;
-                        arrangeLine(x, lineHeight, start, end);
-                        // x is the vertical offset of each group, because arrangeLine receives it
+                        arrangeLine(groupTop, lineHeight, start, end);
+                        // groupTop is the vertical offset of each group, which arrangeLine receives
                         // as y. It advances by lineHeight, the tallest child seen so far across
                         // all groups, which never resets.
-                        x += lineHeight;
+                        groupTop += lineHeight;
                     }
                 }
             }

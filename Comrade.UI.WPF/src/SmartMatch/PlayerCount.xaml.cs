@@ -56,42 +56,42 @@ namespace Comrade.UI.WPF.SmartMatch
 		/// </summary>
 		private void number_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
-			int m;
-			int x;
+			int min;
+			int max;
 			// Skips all checks while either field is empty.
-			if (getNumberValue(minPlayers.Text, out m) && getNumberValue(maxPlayers.Text, out x))
+			if (getNumberValue(minPlayers.Text, out min) && getNumberValue(maxPlayers.Text, out max))
 			{
 				if (sender == minPlayers)
 				{
-					if (x < m)
+					if (max < min)
 					{
-						x = m;
-						maxPlayers.Text = x.ToString();
+						max = min;
+						maxPlayers.Text = max.ToString();
 					}
 				}
 				else if (sender == maxPlayers)
 				{
-					if (m > x)
+					if (min > max)
 					{
-						m = x;
-						minPlayers.Text = m.ToString();
+						min = max;
+						minPlayers.Text = min.ToString();
 					}
 				}
 
 				// Open slots cannot exceed the spread: min 2, max 6 caps openSlots at 4.
-				validateOpenSlots(m, x);
+				validateOpenSlots(min, max);
 			}
 		}
 
 		private void validateOpenSlots(int min, int max)
 		{
-			int o;
-			if (getNumberValue(openSlots.Text, out o))
+			int slots;
+			if (getNumberValue(openSlots.Text, out slots))
 			{
-				if (o > max - min)
+				if (slots > max - min)
 				{
-					o = max - min;
-					openSlots.Text = o.ToString();
+					slots = max - min;
+					openSlots.Text = slots.ToString();
 				}
 			}
 		}

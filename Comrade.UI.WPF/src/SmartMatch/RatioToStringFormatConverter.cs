@@ -11,7 +11,7 @@ namespace Comrade.UI.WPF.SmartMatch
     /// </summary>
     public class RatioToStringFormatConverter : IMultiValueConverter
     {
-        public object Convert(object[] values, Type targetType, object maxImages, CultureInfo culture)
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             if (values.GetLength(0) < 2) return null;
             if (values[0] == System.Windows.DependencyProperty.UnsetValue ||

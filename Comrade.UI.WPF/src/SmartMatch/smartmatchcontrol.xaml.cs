@@ -327,11 +327,11 @@ namespace Comrade.UI.WPF.SmartMatch
 				global::Comrade.SmartMatch.SmartMatchConfirm confirm = new global::Comrade.SmartMatch.SmartMatchConfirm(
 					"You have server's being redialed.  Do you want to stop all redials?",
 					"Cancel Redials", System.Windows.Forms.MessageBoxButtons.YesNo);
-				System.Windows.Forms.DialogResult message = confirm.ShowDialog();
+				System.Windows.Forms.DialogResult result = confirm.ShowDialog();
 				confirm.Dispose();
 				App.State.ServerManager.Redial.PauseOff();
 				// Closing goes ahead only with no redials or when the user stops them.
-				if (message != System.Windows.Forms.DialogResult.Yes)
+				if (result != System.Windows.Forms.DialogResult.Yes)
 					return false;
 				App.State.ServerManager.Redial.Clear();
 			}
@@ -453,10 +453,10 @@ namespace Comrade.UI.WPF.SmartMatch
 				GridView gridView = new GridView();
 				gridView.AllowsColumnReorder = true;
 
-				GridViewColumn gridButton = new GridViewColumn();
-				gridButton.DisplayMemberBinding = new Binding("player");
-				gridButton.Header = Service.RuleTranslator.RuleDescription("-result", "player");
-				gridView.Columns.Add(gridButton);
+				GridViewColumn column = new GridViewColumn();
+				column.DisplayMemberBinding = new Binding("player");
+				column.Header = Service.RuleTranslator.RuleDescription("-result", "player");
+				gridView.Columns.Add(column);
 
 				if (player.PlayerInfo == null) return;
 
@@ -472,12 +472,12 @@ namespace Comrade.UI.WPF.SmartMatch
 							continue;
 						}
 						else {
-							gridButton = new GridViewColumn();
+							column = new GridViewColumn();
 							// Binds through the PlayerInfo indexer, so each column reads that key
 							// from every player.
-							gridButton.DisplayMemberBinding = new Binding("PlayerInfo[" + info.Key.ToString() + "]");
-							gridButton.Header = Service.RuleTranslator.RuleDescription("-result", info.Key.ToString());
-							gridView.Columns.Add(gridButton);
+							column.DisplayMemberBinding = new Binding("PlayerInfo[" + info.Key.ToString() + "]");
+							column.Header = Service.RuleTranslator.RuleDescription("-result", info.Key.ToString());
+							gridView.Columns.Add(column);
 						}
 					}
 				}

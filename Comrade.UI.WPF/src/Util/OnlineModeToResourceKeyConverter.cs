@@ -14,20 +14,20 @@ namespace Comrade.UI.WPF.Util
         /// <summary>
         /// Helper method to convert between the Online mode and the icon resource key
         /// </summary>
-        /// <param name="om">The online mode to get resource key for</param>
+        /// <param name="mode">The online mode to get resource key for</param>
         /// <returns>The resource key for the online mode parameter</returns>
-        public static string Convert(OnlineMode om)
+        public static string Convert(OnlineMode mode)
         {
             // The key is the prefix plus the lower-cased mode name, so OnlineMode.Unknown gives
             // "icon_status_unknown".
-            return keyPrefix + om.ToString().ToLower();
+            return keyPrefix + mode.ToString().ToLower();
         }
 
         public Object Convert(Object value, Type targetType, Object parameter,
             CultureInfo culture)
         {
-            var m = (OnlineMode)value;
-            return Convert(m);
+            var mode = (OnlineMode)value;
+            return Convert(mode);
         }
 
         public Object ConvertBack(Object value, Type targetType,
