@@ -94,7 +94,7 @@ namespace Comrade
 			}
 
 			if( result == MessageBoxResult.Yes )
-				( ( Group )group ).Parent.Items.Remove( group );
+				group.Parent.Items.Remove( group );
 		}
 
 		public static void ManageBigBuddies()

@@ -80,7 +80,7 @@ namespace Comrade.UI.WPF.Pages
 				// showing the error text.
 				if (service == null)
 				{
-					((HttpControl)this.loader).Source = null;
+					this.loader.Source = null;
 					return;
 				}
 
@@ -105,7 +105,7 @@ namespace Comrade.UI.WPF.Pages
 				// The redirect is applied last, to the fully built URL including the login ticket.
 				url = ApplicationState.RedirectUrl(url);
 
-				((HttpControl)this.loader).Source = new Uri(url, UriKind.Absolute);
+				this.loader.Source = new Uri(url, UriKind.Absolute);
 
 			}
 			catch

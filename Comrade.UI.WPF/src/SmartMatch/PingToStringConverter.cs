@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
+using BelbeTia.Servers;
 
 namespace Comrade.UI.WPF.SmartMatch
 {
@@ -13,7 +14,7 @@ namespace Comrade.UI.WPF.SmartMatch
             // The value must be a boxed int; anything else throws here.
             int ping = (int)value;
             // 65534 is shown as a blank cell instead of a ping time.
-            if (ping == 65534) return string.Empty;
+            if (ping == ServerData.NoPing) return string.Empty;
             return string.Format("{0} ms", ping.ToString());
         }
 

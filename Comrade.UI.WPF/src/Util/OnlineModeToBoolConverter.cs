@@ -17,8 +17,7 @@ namespace Comrade.UI.WPF.Util
 
             // Case-sensitive comparison of the value's text with the converter parameter: a value
             // whose text is "Away" matches parameter "Away" but not "away".
-            bool c = (string.Compare(value.ToString(), parameter.ToString()) == 0);
-            return c; 
+            return (string.Compare(value.ToString(), parameter.ToString()) == 0);
         }
 
         public Object ConvertBack(Object value, Type targetType,
