@@ -66,14 +66,11 @@ namespace Comrade.UI.WPF.Pages
         public SmartMatchPageOptions Option
         {
             get;
-
             set;
         }
         public object Param
         {
             get;
-
-
             set;
         }
 

@@ -12,7 +12,7 @@ namespace Comrade.UI.WPF.Pages
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-        	// Set the Smart Match title to the current game's title.
+            // Set the Smart Match title to the current game's title.
             return CachingHelper.GetProductName((int)value);
         }
 

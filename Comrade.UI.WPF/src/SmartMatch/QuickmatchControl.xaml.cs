@@ -13,8 +13,8 @@ namespace Comrade.UI.WPF.SmartMatch
 		{
 			ServerInfo info1 = x as ServerInfo;
 			ServerInfo info2 = y as ServerInfo;
-            if (info1 == null) return 1;
-            if (info2 == null) return -1;
+			if (info1 == null) return 1;
+			if (info2 == null) return -1;
 			// Servers without Recent go last; two such count equal, unordered by name.
 			if (info1.Recent == null && info2.Recent == null) return 0;
 			if (info1.Recent == null) return 1;
@@ -33,9 +33,9 @@ namespace Comrade.UI.WPF.SmartMatch
 		{
 			ServerInfo info1 = x as ServerInfo;
 			ServerInfo info2 = y as ServerInfo;
-            // Entries with no ServerData sort after those with a ping; two such count equal.
-            if ((info1 == null) || (info1.ServerData == null)) return ((info2 == null) || (info2.ServerData == null)) ? 0 : 1;
-            if ((info2 == null) || (info2.ServerData == null)) return -1;
+			// Entries with no ServerData sort after those with a ping; two such count equal.
+			if ((info1 == null) || (info1.ServerData == null)) return ((info2 == null) || (info2.ServerData == null)) ? 0 : 1;
+			if ((info2 == null) || (info2.ServerData == null)) return -1;
 
 			int i = info1.ServerData.Ping.CompareTo(info2.ServerData.Ping);
 

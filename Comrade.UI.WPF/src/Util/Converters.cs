@@ -40,7 +40,7 @@ namespace Comrade.UI.WPF.Util
 			// "$0.12", 3.5 gives "$3.5".
 			amount = Math.Round(amount, 2);
 
-			return "$" + amount.ToString(); ;
+			return "$" + amount.ToString();
 		}
 
 		public object ConvertBack(Object value, Type targetType,
