@@ -12,7 +12,7 @@ namespace Comrade.UI.WPF.Controls
     /// When its tooltip would open, this border shows either the server popup for the buddy's
     /// location or a text tooltip.
     /// </summary>
-    class ServerPopupBoundry : Border
+    class ServerPopupBoundary : Border
     {
         private static DependencyProperty BuddyProperty;
         private static DependencyProperty BoundingElementProperty;
@@ -29,29 +29,29 @@ namespace Comrade.UI.WPF.Controls
             set { SetValue(BoundingElementProperty, value); }
         }
 
-        static ServerPopupBoundry()
+        static ServerPopupBoundary()
         {
-            BuddyProperty = DependencyProperty.Register("Buddy", typeof(Buddy), typeof(ServerPopupBoundry), 
+            BuddyProperty = DependencyProperty.Register("Buddy", typeof(Buddy), typeof(ServerPopupBoundary), 
                 new PropertyMetadata(null));
 
             // A null BoundingElement places the popup over this border itself.
-            BoundingElementProperty = DependencyProperty.Register("BoundingElement", typeof(UIElement), typeof(ServerPopupBoundry), 
+            BoundingElementProperty = DependencyProperty.Register("BoundingElement", typeof(UIElement), typeof(ServerPopupBoundary), 
                 new PropertyMetadata(null));
 
             // The Left and Top defaults apply to this type only, so the border sizes to its
             // content instead of stretching.
             FrameworkElement.HorizontalAlignmentProperty.OverrideMetadata(
-                typeof(ServerPopupBoundry),
+                typeof(ServerPopupBoundary),
                 new FrameworkPropertyMetadata(HorizontalAlignment.Left));
 
             FrameworkElement.VerticalAlignmentProperty.OverrideMetadata(
-                typeof(ServerPopupBoundry),
+                typeof(ServerPopupBoundary),
                 new FrameworkPropertyMetadata(VerticalAlignment.Top));
         }
 
         private readonly string TOOLTIP_FILLER = "a";
 
-        public ServerPopupBoundry()
+        public ServerPopupBoundary()
         {
             MouseLeave += OnMouseLeave;
             // In case the buddy is null, the server popup will fail to show up, and a blank
