@@ -18,7 +18,7 @@ namespace Comrade.SmartMatch
         private bool isRecent;
         private Service service;
         private ServerData serverData;
-        private PropertyChangedEventHandler bm;
+        private PropertyChangedEventHandler propertyChanged;
         private ServerRecord recent;
 
         /// <summary>
@@ -29,9 +29,9 @@ namespace Comrade.SmartMatch
             // Synchronized locks on this instance, so concurrent add and remove cannot lose a
             // handler.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { bm += value; }
+            add { propertyChanged += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { bm -= value; }
+            remove { propertyChanged -= value; }
         }
 
         public bool IsFavorite
@@ -42,8 +42,8 @@ namespace Comrade.SmartMatch
                 if (isFavorite == value)
                     return;
                 isFavorite = value;
-                if (bm != null)
-                    bm(this, new PropertyChangedEventArgs("IsFavorite"));
+                if (propertyChanged != null)
+                    propertyChanged(this, new PropertyChangedEventArgs("IsFavorite"));
             }
         }
 
@@ -74,8 +74,8 @@ namespace Comrade.SmartMatch
             if (isRecent == value)
                 return;
             isRecent = value;
-            if (bm != null)
-                bm(this, new PropertyChangedEventArgs("IsRecent"));
+            if (propertyChanged != null)
+                propertyChanged(this, new PropertyChangedEventArgs("IsRecent"));
         }
 
 
@@ -87,8 +87,8 @@ namespace Comrade.SmartMatch
                 if (recent == value)
                     return;
                 recent = value;
-                if (bm != null)
-                    bm(this, new PropertyChangedEventArgs("Recent"));
+                if (propertyChanged != null)
+                    propertyChanged(this, new PropertyChangedEventArgs("Recent"));
                 // IsRecent always follows whether a Recent record is set.
                 setIsRecent(value != null);
             }
@@ -115,8 +115,8 @@ namespace Comrade.SmartMatch
 
                 JoinIPAndPort = serverData.JoinIPAndPort;
                 Service = serverData.Service;
-                ProfileServers Favorites = ProfileServers.Get(Service);
-                IsFavorite = Favorites.Favorites.Contains(JoinIPAndPort);
+                ProfileServers profileServers = ProfileServers.Get(Service);
+                IsFavorite = profileServers.Favorites.Contains(JoinIPAndPort);
 
                 // Every property of the new ServerData is followed (the handler runs under Mono,
                 // which has no weak event managers).
@@ -137,8 +137,8 @@ namespace Comrade.SmartMatch
                 if (name == value)
                     return;
                 name = value;
-                if (bm != null)
-                    bm(this, new PropertyChangedEventArgs("Name"));
+                if (propertyChanged != null)
+                    propertyChanged(this, new PropertyChangedEventArgs("Name"));
             }
         }
 
@@ -167,8 +167,8 @@ namespace Comrade.SmartMatch
             this.service = service;
             this.name = name;
             this.joinIPAndPort = joinIPAndPort;
-            ProfileServers Favorites = ProfileServers.Get(Service);
-            IsFavorite = Favorites.Favorites.Contains(JoinIPAndPort);
+            ProfileServers profileServers = ProfileServers.Get(Service);
+            IsFavorite = profileServers.Favorites.Contains(JoinIPAndPort);
         }
 
         public ServerInfo(ServerData serverData)
@@ -182,15 +182,15 @@ namespace Comrade.SmartMatch
             Name = serverData.ServerName;
 
 
-            if (bm != null)
+            if (propertyChanged != null)
             {
                 // An empty name means "all properties changed" and passes through as is. Other
                 // names get a "ServerData." prefix so bound paths can match them.
-                bm(this, new PropertyChangedEventArgs(String.IsNullOrEmpty(e.PropertyName) ? "" : "ServerData." + e.PropertyName));
+                propertyChanged(this, new PropertyChangedEventArgs(String.IsNullOrEmpty(e.PropertyName) ? "" : "ServerData." + e.PropertyName));
                 // IsRedialEnabled is computed, not stored, from the redial flag, the rules (the open
                 // slots) and the state, so its change has to be raised on its own here.
                 if (e.PropertyName == "ServerRedial" || e.PropertyName == "Rules" || e.PropertyName == "State")
-                    bm(this, new PropertyChangedEventArgs("IsRedialEnabled"));
+                    propertyChanged(this, new PropertyChangedEventArgs("IsRedialEnabled"));
             }
 
         }

@@ -22,7 +22,7 @@ namespace Comrade.SmartMatch
 		#region Fields
 
 		private const string PlayerCount = "playercount";
-		private PropertyChangedEventHandler di;
+		private PropertyChangedEventHandler propertyChanged;
 		private string hostOrIP = string.Empty;
 		private SmartMatchTab dataSource;
 		private bool needToRunPreQuery = true;
@@ -52,7 +52,7 @@ namespace Comrade.SmartMatch
 
 		public SmartMatchInfo()
 		{
-			dataSource = (SmartMatchTab)(ApplicationState.Instance != null ? (int)ApplicationState.Instance.ProfileOptions.LastSmartMatchTab : 0);
+			dataSource = ApplicationState.Instance != null ? ApplicationState.Instance.ProfileOptions.LastSmartMatchTab : SmartMatchTab.Match;
 			ruleHosts = new ObservableCollection<GameRuleHost>();
 			this.searchServerInfoList = new ServerInfoList();
 			this.buddiesPlayingList = new BuddiesPlayingList();
@@ -67,9 +67,9 @@ namespace Comrade.SmartMatch
 		public event PropertyChangedEventHandler PropertyChanged
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { di += value; }
+			add { propertyChanged += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { di -= value; }
+			remove { propertyChanged -= value; }
 		}
 
 		#endregion // IPropertyChanged
@@ -216,7 +216,7 @@ namespace Comrade.SmartMatch
 		{
 			// Snapshot of the old flag, so "IsSearching" is raised only when the value actually
 			// flips, while "SearchProgress" is raised on every call.
-			bool searchProgressUpdated = this.isSearching;
+			bool wasSearching = this.isSearching;
 
 			// A negative value means "not searching". It is clamped to 0, so SearchProgress is
 			// never negative. cancelSearch passes -1 for this reason, and so does the completion
@@ -233,7 +233,7 @@ namespace Comrade.SmartMatch
 
 			this.searchProgress = value;
 
-			if (searchProgressUpdated != this.isSearching)
+			if (wasSearching != this.isSearching)
 			{
 				OnUpdated("IsSearching");
 			}
@@ -500,10 +500,10 @@ namespace Comrade.SmartMatch
 
 		protected virtual void OnUpdated(string property)
 		{
-			if (di == null)
+			if (propertyChanged == null)
 				return;
 
-			di(this, new PropertyChangedEventArgs(property));
+			propertyChanged(this, new PropertyChangedEventArgs(property));
 		}
 
 		/// <summary>
@@ -965,7 +965,7 @@ namespace Comrade.SmartMatch
 					maxLimit = newValue;
 			}
 
-			PlayerCountHost playerCountHost = (PlayerCountHost)FindHost("playercount");
+			PlayerCountHost playerCountHost = (PlayerCountHost)FindHost(PlayerCount);
 			if(playerCountHost != null)
 			{
 				playerCountHost.MinPlayers.MaxRange = maxLimit;
