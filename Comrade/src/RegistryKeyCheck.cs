@@ -29,65 +29,65 @@ namespace Comrade
                 if (value == null || value != String.Empty)
                     return false;
 
-                RegistryKey key2 = key.OpenSubKey("DefaultIcon");
-                if (key2 == null)
+                RegistryKey subKey = key.OpenSubKey("DefaultIcon");
+                if (subKey == null)
                     return false;
 
-                string value2 = (string)key2.GetValue(null);
-                if (string.IsNullOrEmpty(value2) || string.Compare(value2, exepath, true) != 0)
+                string iconPath = (string)subKey.GetValue(null);
+                if (string.IsNullOrEmpty(iconPath) || string.Compare(iconPath, exepath, true) != 0)
                     return false;
 
-                key2 = key.OpenSubKey("shell");
-                if (key2 == null)
+                subKey = key.OpenSubKey("shell");
+                if (subKey == null)
                     return false;
 
-                key2 = key2.OpenSubKey("open");
-                if (key2 == null)
+                subKey = subKey.OpenSubKey("open");
+                if (subKey == null)
                     return false;
 
-                key2 = key2.OpenSubKey("command");
-                if (key2 == null)
+                subKey = subKey.OpenSubKey("command");
+                if (subKey == null)
                     return false;
 
-                string value3 = (string)key2.GetValue(null);
+                string data = (string)subKey.GetValue(null);
                 // This is a prefix match, so extra arguments after "%1" are still accepted. A null
                 // culture means the current culture.
-                if (string.IsNullOrEmpty(value3) || !value3.StartsWith("\"" + exepath + "\" \"%1\"", true, null))
+                if (string.IsNullOrEmpty(data) || !data.StartsWith("\"" + exepath + "\" \"%1\"", true, null))
                     return false;
 
-                RegistryKey key3 = Registry.LocalMachine.OpenSubKey(@"Software\MozillaPlugins\@comrade.belbetia.com/comrade");
-                if (key3 == null)
+                RegistryKey pluginKey = Registry.LocalMachine.OpenSubKey(@"Software\MozillaPlugins\@comrade.belbetia.com/comrade");
+                if (pluginKey == null)
                     return false;
 
-                value3 = (string)key3.GetValue("ProductName");
+                data = (string)pluginKey.GetValue("ProductName");
                 // A missing ProductName reads as null, which compares unequal, so the check
                 // returns false.
-                if (string.Compare(value3, "BelbeTia Comrade", true) != 0)
+                if (string.Compare(data, "BelbeTia Comrade", true) != 0)
                     return false;
 
-                value3 = (string)key3.GetValue("Path");
+                data = (string)pluginKey.GetValue("Path");
                 // This example shows how the plugin path is built: "C:\Games\Comrade\comrade.exe"
                 // gives "C:\Games\Comrade\npcomrade.dll". If exepath has no backslash, index is -1
                 // and Substring throws. The catch below then handles it.
                 int index = exepath.LastIndexOf(@"\");
                 string dllLocation = exepath.Substring(0, index) + @"\npcomrade.dll";
-                if (string.IsNullOrEmpty(value3) || string.Compare(value3, dllLocation, true) != 0)
+                if (string.IsNullOrEmpty(data) || string.Compare(data, dllLocation, true) != 0)
                     return false;
 
-                key2 = key3.OpenSubKey("MimeTypes");
-                if (key2 == null)
+                subKey = pluginKey.OpenSubKey("MimeTypes");
+                if (subKey == null)
                     return false;
 
-                key2 = key2.OpenSubKey("application/x-comrade");
-                if (key2 == null)
+                subKey = subKey.OpenSubKey("application/x-comrade");
+                if (subKey == null)
                     return false;
 
-                value3 = (string)key2.GetValue("Description");
-                if (string.IsNullOrEmpty(value3) || string.Compare(value3, "BelbeTia Comrade", true) != 0)
+                data = (string)subKey.GetValue("Description");
+                if (string.IsNullOrEmpty(data) || string.Compare(data, "BelbeTia Comrade", true) != 0)
                     return false;
 
-                value3 = (string)key2.GetValue("Suffixes");
-                if (string.IsNullOrEmpty(value3) || string.Compare(value3, ".comrade", true) != 0)
+                data = (string)subKey.GetValue("Suffixes");
+                if (string.IsNullOrEmpty(data) || string.Compare(data, ".comrade", true) != 0)
                     return false;
             }
             catch (Exception ex)
@@ -124,43 +124,43 @@ namespace Comrade
 
                 key.SetValue(null, "URL:Comrade Protocol");
                 key.SetValue("URL Protocol", "");
-                RegistryKey key2 = key.OpenSubKey("DefaultIcon", true);
-                if (key2 == null)
+                RegistryKey subKey = key.OpenSubKey("DefaultIcon", true);
+                if (subKey == null)
                 {
-                    key2 = key.CreateSubKey("DefaultIcon");
-                    if (key2 == null)
+                    subKey = key.CreateSubKey("DefaultIcon");
+                    if (subKey == null)
                         return;
                 }
-                key2.SetValue(null, exepath);
+                subKey.SetValue(null, exepath);
 
-                key2 = key.OpenSubKey("shell", true);
-                if (key2 == null)
+                subKey = key.OpenSubKey("shell", true);
+                if (subKey == null)
                 {
-                    key2 = key.CreateSubKey("shell");
-                    if (key2 == null)
-                        return;
-                }
-
-                RegistryKey key3 = key2.OpenSubKey("open", true);
-                if (key3 == null)
-                {
-                    key3 = key2.CreateSubKey("open");
-                    if (key3 == null)
+                    subKey = key.CreateSubKey("shell");
+                    if (subKey == null)
                         return;
                 }
 
-                key2 = key3;
-                key3 = key2.OpenSubKey("command", true);
-                if (key3 == null)
+                RegistryKey childKey = subKey.OpenSubKey("open", true);
+                if (childKey == null)
                 {
-                    key3 = key2.CreateSubKey("command");
-                    if (key3 == null)
+                    childKey = subKey.CreateSubKey("open");
+                    if (childKey == null)
+                        return;
+                }
+
+                subKey = childKey;
+                childKey = subKey.OpenSubKey("command", true);
+                if (childKey == null)
+                {
+                    childKey = subKey.CreateSubKey("command");
+                    if (childKey == null)
                         return;
                 }
 
                 // This must match the prefix the check expects: the quoted exe path, a space, then
                 // the quoted "%1".
-                key3.SetValue(null, "\"" + exepath + "\" \"%1\"");
+                childKey.SetValue(null, "\"" + exepath + "\" \"%1\"");
             }
             catch (Exception ex)
             {
@@ -185,25 +185,25 @@ namespace Comrade
                 string dllLocation = exepath.Substring(0, index) + @"\npcomrade.dll";
                 key.SetValue("Path", dllLocation);
 
-                RegistryKey key2 = key.OpenSubKey("MimeTypes", true);
-                if (key2 == null)
+                RegistryKey subKey = key.OpenSubKey("MimeTypes", true);
+                if (subKey == null)
                 {
-                    key2 = key.CreateSubKey("MimeTypes");
-                    if (key2 == null)
+                    subKey = key.CreateSubKey("MimeTypes");
+                    if (subKey == null)
                         return;
                 }
 
-                RegistryKey key3 = key2.OpenSubKey("application/x-comrade", true);
-                if (key3 == null)
+                RegistryKey childKey = subKey.OpenSubKey("application/x-comrade", true);
+                if (childKey == null)
                 {
-                    key3 = key2.CreateSubKey("application/x-comrade");
-                    if (key3 == null)
+                    childKey = subKey.CreateSubKey("application/x-comrade");
+                    if (childKey == null)
                         return;
                 }
 
-                key2 = key3;
-                key2.SetValue("Description", "BelbeTia Comrade");
-                key2.SetValue("Suffixes", ".comrade");
+                subKey = childKey;
+                subKey.SetValue("Description", "BelbeTia Comrade");
+                subKey.SetValue("Suffixes", ".comrade");
             }
             catch (Exception ex)
             {
