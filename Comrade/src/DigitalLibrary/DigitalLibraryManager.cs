@@ -463,13 +463,13 @@ namespace Comrade.DigitalLibrary
 				DigitalItem item = null;
 				// A record that is a known patch goes onto its game's item, not onto an item of
 				// its own.
-				PatchInfo finalpatch = this.FindPatch(record.FileID);
-                if(finalpatch != null)
+				PatchInfo patch = this.FindPatch(record.FileID);
+                if(patch != null)
                 {
-                    item = Find(finalpatch.Service);
+                    item = Find(patch.Service);
                     if (item != null)
                     {
-                        item.PatchInfo = finalpatch;
+                        item.PatchInfo = patch;
                     }
                 }
 
@@ -651,7 +651,7 @@ namespace Comrade.DigitalLibrary
 				return;
 			// A record whose "Metrics" value is 13 skips the install-started metric; the completed
 			// or errored metric after the install is still sent.
-			if(item.Record.GetDWord("Metrics", 0) != 13)
+			if(item.Record.GetDWord("Metrics", 0) != (int)DownloadProgress.InstallStarted)
 				ApplicationState.Instance.UpdateMetrics(item.Record, DownloadProgress.InstallStarted);
 			item.PreInstallProcessing();
 			InstallingItem = item;
@@ -716,9 +716,9 @@ namespace Comrade.DigitalLibrary
 						new Guid("65427536-1A4D-4fd1-B000-4D6D8E3E7EAD"),
 						new Guid("7EC66E8C-4B8B-4128-9A79-7955DB02B1C1")));
 				}
-					// If the elevated helper is still busy with another install, this request is
-					// ended instead of queued.
-					if (_uacActions.GetLaunchResult() == LaunchResult.AlreadyRunning) {
+				// If the elevated helper is still busy with another install, this request is
+				// ended instead of queued.
+				if (_uacActions.GetLaunchResult() == LaunchResult.AlreadyRunning) {
 					Log.Error(String.Format("We are trying to launch a game: {0}, but the UAC code is already processing an install.",
 						InstallingItem.Name));
 					EndInstall(InstallingItem);
@@ -726,12 +726,12 @@ namespace Comrade.DigitalLibrary
 				}
 				_uacActions.LaunchGame(Path.Combine(InstallingItem.Record.Directory, InstallingItem.Record.GetRunFilePath()),
 					InstallingItem.GetInstallCommandline());
-					// A thread can be started only once. The field is reused only while it is
-					// null, so it must be cleared after each run.
-					if (_waitForLaunchThread == null) {
+				// A thread can be started only once. The field is reused only while it is
+				// null, so it must be cleared after each run.
+				if (_waitForLaunchThread == null) {
 					_waitForLaunchThread = new Thread(new ParameterizedThreadStart(WaitForLaunchThread));
 				}
-					_waitForLaunchThread.Start(_uacActions);
+				_waitForLaunchThread.Start(_uacActions);
 			}
 			catch(Exception excp)
 			{
