@@ -83,21 +83,21 @@ namespace Comrade
 
             if (connect)
             {
-                App.ServiceManager.ServiceAdded += new ServiceChangedEventHandler(ServiceGroupManager_ServiceAdded);
+                App.ServiceManager.ServiceAdded += new ServiceChangedEventHandler(ServiceManager_ServiceAdded);
                 App.ServiceManager.ServiceRemoved += new ServiceChangedEventHandler(ServiceManager_ServiceRemoved);
                 App.ServiceManager.ServiceChanged += new ServiceChangedEventHandler(ServiceManager_ServiceChanged);
                 App.ServiceManager.ServicesRefreshed += new EventHandler(ServiceManager_ServicesRefreshed);				
             }
             else
             {
-                App.ServiceManager.ServiceAdded -= new ServiceChangedEventHandler(ServiceGroupManager_ServiceAdded);
+                App.ServiceManager.ServiceAdded -= new ServiceChangedEventHandler(ServiceManager_ServiceAdded);
                 App.ServiceManager.ServiceRemoved -= new ServiceChangedEventHandler(ServiceManager_ServiceRemoved);
                 App.ServiceManager.ServiceChanged -= new ServiceChangedEventHandler(ServiceManager_ServiceChanged);
                 App.ServiceManager.ServicesRefreshed -= new EventHandler(ServiceManager_ServicesRefreshed);
             }
         }
 
-        private static void ServiceGroupManager_ServiceAdded(object sender, ServiceChangedEventArgs e)
+        private static void ServiceManager_ServiceAdded(object sender, ServiceChangedEventArgs e)
         {
             ServiceCollections.addItem(installedGames, e.Service);
         }

@@ -394,10 +394,10 @@ namespace Comrade.GroupManagement
 				case NotifyCollectionChangedAction.Reset:
 					// Just get the original folder in here and rip 'em out.
 					ItemList itemList = sender as ItemList;
-					int g = this.IndexOf(itemList.Owner);
-					if (g >= 0)
+					int ownerIndex = this.IndexOf(itemList.Owner);
+					if (ownerIndex >= 0)
 					{
-						this.removeChildren(g, itemList.Owner);
+						this.removeChildren(ownerIndex, itemList.Owner);
 					}
 					else if (itemList.Owner == this.treeRoot)
 					{

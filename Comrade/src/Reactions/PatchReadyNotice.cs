@@ -46,14 +46,14 @@ namespace Comrade.Reactions
         { 
             get 
             { 
-                string draft;
+                string description;
                 // The service's common name is preferred, and the patch title is used only when no
                 // service is set.
                 if (patchInfo.Service != null)
-                    draft = String.Format("Patch Ready: {0}", patchInfo.Service.CommonName);
+                    description = String.Format("Patch Ready: {0}", patchInfo.Service.CommonName);
                 else
-                    draft = String.Format(Resources.MessagePatch, _item.PatchTitle);
-                return draft;
+                    description = String.Format(Resources.MessagePatch, _item.PatchTitle);
+                return description;
             } 
         }
         public DigitalItem DigitalItem 

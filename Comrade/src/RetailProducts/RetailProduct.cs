@@ -38,7 +38,7 @@ namespace Comrade.RetailProducts
 				if (this.key == value)
 					return;
 				this.key = value;
-				OnPropertyChagned("Key");
+				OnPropertyChanged("Key");
 			}
 		}
 
@@ -53,7 +53,7 @@ namespace Comrade.RetailProducts
 				if (this.title == value)
 					return;
 				this.title = value;
-				OnPropertyChagned("Title");
+				OnPropertyChanged("Title");
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace Comrade.RetailProducts
 				if (this.productID == value)
 					return;
 				this.productID = value;
-				OnPropertyChagned("ProductID");
+				OnPropertyChanged("ProductID");
 			}
 		}
 
@@ -83,7 +83,7 @@ namespace Comrade.RetailProducts
 				if (this.activationCount == value)
 					return;
 				this.activationCount = value;
-				OnPropertyChagned("ActivationCount");
+				OnPropertyChanged("ActivationCount");
 			}
 		}
 
@@ -98,7 +98,7 @@ namespace Comrade.RetailProducts
 				if (this.remainingActivationCount == value)
 					return;
 				this.remainingActivationCount = value;
-				OnPropertyChagned("RemainingActivationCount");
+				OnPropertyChanged("RemainingActivationCount");
 			}
 		}
 
@@ -113,7 +113,7 @@ namespace Comrade.RetailProducts
 				if (this.description == value)
 					return;
 				this.description = value;
-				OnPropertyChagned("Description");
+				OnPropertyChanged("Description");
 			}
 		}
 
@@ -128,7 +128,7 @@ namespace Comrade.RetailProducts
 				if (this.expirationDate == value)
 					return;
 				this.expirationDate = value;
-				OnPropertyChagned("ExpirationDate");
+				OnPropertyChanged("ExpirationDate");
 			}
 		}
 
@@ -143,7 +143,7 @@ namespace Comrade.RetailProducts
 				if (this.purpose == value)
 					return;
 				this.purpose = value;
-				OnPropertyChagned("Purpose");
+				OnPropertyChanged("Purpose");
 			}
 		}
 		#endregion
@@ -152,7 +152,7 @@ namespace Comrade.RetailProducts
 		/// The event is raised with the property name as a literal string, so renaming a property
 		/// needs the matching string changed too or bound controls stop updating.
 		/// </summary>
-		private void OnPropertyChagned(string property)
+		private void OnPropertyChanged(string property)
 		{
 			if (PropertyChanged != null)
 				PropertyChanged(this, new PropertyChangedEventArgs(property));
