@@ -33,10 +33,10 @@ namespace Comrade
 			// kept separately for text.
 			if (ver < NVIDIA_MIN_VERSION)
 			{
-				NoticeBase nb = DriverNotice.CreateNotice(driver_desc, ver.ToString());
-				if (nb != null)
+				NoticeBase notice = DriverNotice.CreateNotice(driver_desc, ver.ToString());
+				if (notice != null)
 				{
-					App.Notices.Add(nb);
+					App.Notices.Add(notice);
 				}
 			}
 		}

@@ -15,11 +15,11 @@ namespace Comrade
 		public static ProcessWatcher CreateProcessWatcher(string path,ProcessEndedDelegate processEndedDelegate)
 		{
 			// constructor that checks validity
-			ProcessWatcher pw = new ProcessWatcher();
-			pw.Start(path,processEndedDelegate);
+			ProcessWatcher watcher = new ProcessWatcher();
+			watcher.Start(path,processEndedDelegate);
 			// A failed start leaves _process null, so the caller gets null instead of a watcher
 			// that will never report.
-			return pw.IsActive ? pw : null;
+			return watcher.IsActive ? watcher : null;
 		}
 		private ProcessWatcher(){}	// prevent direct occurrence
 		private void Start(string path,ProcessEndedDelegate processEndedDelegate)

@@ -152,24 +152,24 @@ namespace Comrade
             // Removals are gathered into a separate list because installedGames cannot be changed
             // while it is being enumerated.
             var toBeRemoved = new ServiceItemList();
-            foreach (var service in installedGames)
+            foreach (var item in installedGames)
             {
-                if (!newList.Contains(service))
+                if (!newList.Contains(item))
                 {
-                    toBeRemoved.Add(service);
+                    toBeRemoved.Add(item);
                 }
             }
 
-            foreach (var service in toBeRemoved)
+            foreach (var item in toBeRemoved)
             {
-                installedGames.Remove(service);
+                installedGames.Remove(item);
             }
 
-            foreach (var service in newList)
+            foreach (var item in newList)
             {
-                if (!installedGames.Contains(service))
+                if (!installedGames.Contains(item))
                 {
-                    installedGames.Add(service);
+                    installedGames.Add(item);
                 }
             }
 

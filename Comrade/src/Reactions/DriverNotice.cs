@@ -10,14 +10,14 @@ namespace Comrade.Reactions
 
         public static DriverNotice CreateNotice(string description, string version)
         {
-            NoticeRecord nr = App.ProfileOptions.NvidiaDriverNotice;
+            NoticeRecord record = App.ProfileOptions.NvidiaDriverNotice;
             // Once dismissed, no notice is created and callers receive null.
-            if (nr.Dismissed)
+            if (record.Dismissed)
                 return null;
 
             // Only the Seen flag carries over into the new instance; a dismissed record already
             // returned null above, so Dismissed starts unset here.
-            return new DriverNotice(description, version) { _seen = nr.Seen };
+            return new DriverNotice(description, version) { _seen = record.Seen };
         }
 
         string _downloadURL = "http://www.nvidia.com/Download/index.aspx?lang=en-us";
@@ -38,11 +38,11 @@ namespace Comrade.Reactions
                 // A fresh record is built from both flags on every change, so the stored profile
                 // always holds the current Seen and Dismissed together rather than one stale
                 // value.
-                NoticeRecord nr = new NoticeRecord();
-                nr.Seen = Seen;
-                nr.Dismissed = Dismissed;
+                NoticeRecord record = new NoticeRecord();
+                record.Seen = Seen;
+                record.Dismissed = Dismissed;
 
-                App.ProfileOptions.NvidiaDriverNotice = nr;
+                App.ProfileOptions.NvidiaDriverNotice = record;
             }
 
             base.OnPropertyChanged(property);

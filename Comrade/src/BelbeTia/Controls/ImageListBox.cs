@@ -23,7 +23,7 @@ namespace BelbeTia.Controls
 
 			// Repainting the whole control on selection change moves the highlight, because rows
 			// are only drawn here.
-			this.SelectedIndexChanged += new EventHandler( ComradeImageList_SelectedIndexChanged );
+			this.SelectedIndexChanged += new EventHandler( ImageListBox_SelectedIndexChanged );
 		}
 
 		public int ImageSize
@@ -115,7 +115,7 @@ namespace BelbeTia.Controls
 			}
 		}
 
-		private void ComradeImageList_SelectedIndexChanged( object sender, EventArgs e )
+		private void ImageListBox_SelectedIndexChanged( object sender, EventArgs e )
 		{
 			this.Invalidate();
 		}
