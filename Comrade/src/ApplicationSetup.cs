@@ -127,22 +127,22 @@ namespace Comrade
 		private string getRelaunchParams(string[] args)
 		{
 			// Returns null when args is empty. For example, {"-a", "-b"} gives "-a -b".
-			string strRval = null;
-			foreach(string str in args)
+			string result = null;
+			foreach(string arg in args)
 			{
 				// Each argument after the first is joined with a single space. An empty first
-				// argument leaves strRval empty, so the next argument is also added without a
+				// argument leaves result empty, so the next argument is also added without a
 				// space.
-				if (string.IsNullOrEmpty(strRval))
+				if (string.IsNullOrEmpty(result))
 				{
-					strRval += str;
+					result += arg;
 				}
 				else
 				{
-					strRval += " " + str;
+					result += " " + arg;
 				}
 			}
-			return strRval;
+			return result;
 		}
 	}
 }
