@@ -57,7 +57,7 @@ namespace Comrade.Reactions
         {
             // The version shown is fixed text; the version passed to the constructor is not used
             // here.
-            get { return String.Format("For optimal performance, we recommend you have a driver version newer than {0}.", "174.74"); }
+            get { return String.Format("For optimal performance, we recommend you have a driver version newer than {0}.", DisplayDriverCheck.NVIDIA_MIN_VERSION_DISPLAY); }
         }
 
         public override string Description
