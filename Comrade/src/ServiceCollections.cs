@@ -83,21 +83,21 @@ namespace Comrade
 
             if (connect)
             {
-                App.ServiceManager.ServiceAdded += new ServiceChangedEventHandler(ServiceGroupManager_ServiceAdded);
+                App.ServiceManager.ServiceAdded += new ServiceChangedEventHandler(ServiceManager_ServiceAdded);
                 App.ServiceManager.ServiceRemoved += new ServiceChangedEventHandler(ServiceManager_ServiceRemoved);
                 App.ServiceManager.ServiceChanged += new ServiceChangedEventHandler(ServiceManager_ServiceChanged);
                 App.ServiceManager.ServicesRefreshed += new EventHandler(ServiceManager_ServicesRefreshed);				
             }
             else
             {
-                App.ServiceManager.ServiceAdded -= new ServiceChangedEventHandler(ServiceGroupManager_ServiceAdded);
+                App.ServiceManager.ServiceAdded -= new ServiceChangedEventHandler(ServiceManager_ServiceAdded);
                 App.ServiceManager.ServiceRemoved -= new ServiceChangedEventHandler(ServiceManager_ServiceRemoved);
                 App.ServiceManager.ServiceChanged -= new ServiceChangedEventHandler(ServiceManager_ServiceChanged);
                 App.ServiceManager.ServicesRefreshed -= new EventHandler(ServiceManager_ServicesRefreshed);
             }
         }
 
-        private static void ServiceGroupManager_ServiceAdded(object sender, ServiceChangedEventArgs e)
+        private static void ServiceManager_ServiceAdded(object sender, ServiceChangedEventArgs e)
         {
             ServiceCollections.addItem(installedGames, e.Service);
         }
@@ -152,24 +152,24 @@ namespace Comrade
             // Removals are gathered into a separate list because installedGames cannot be changed
             // while it is being enumerated.
             var toBeRemoved = new ServiceItemList();
-            foreach (var service in installedGames)
+            foreach (var item in installedGames)
             {
-                if (!newList.Contains(service))
+                if (!newList.Contains(item))
                 {
-                    toBeRemoved.Add(service);
+                    toBeRemoved.Add(item);
                 }
             }
 
-            foreach (var service in toBeRemoved)
+            foreach (var item in toBeRemoved)
             {
-                installedGames.Remove(service);
+                installedGames.Remove(item);
             }
 
-            foreach (var service in newList)
+            foreach (var item in newList)
             {
-                if (!installedGames.Contains(service))
+                if (!installedGames.Contains(item))
                 {
-                    installedGames.Add(service);
+                    installedGames.Add(item);
                 }
             }
 
