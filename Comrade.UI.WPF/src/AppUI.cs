@@ -137,7 +137,7 @@ namespace Comrade.UI.WPF
         /// </summary>
         private void spi_DataReceived(object sender, DataReceivedEventArgs e)
         {
-            if (state != null && state.Initailized)
+            if (state != null && state.Initialized)
             {
                 processCmdLine(e.Data);
             }
@@ -358,7 +358,7 @@ namespace Comrade.UI.WPF
         /// </summary>
         private void SwitchLogin(String login, string password, CommandLine commandline)
         {
-            if (state == null || !state.Initailized)
+            if (state == null || !state.Initialized)
                 return;
 
             state.ShowMainWindow(false);

@@ -51,7 +51,7 @@ namespace Comrade
 		/// </summary>
 		public IntPtr Handle { get; set; }
 
-		public bool Initailized { get; private set; }
+		public bool Initialized { get; private set; }
 
 		public bool ShuttingDown { get; private set; }
 
@@ -77,7 +77,7 @@ namespace Comrade
 		public void Start()
 		{
 			StartApplication();
-			Initailized = true;
+			Initialized = true;
 			_readyState = ReadyState.Login;
 			if (ReadyStateChanged != null)
 				ReadyStateChanged(this, EventArgs.Empty);

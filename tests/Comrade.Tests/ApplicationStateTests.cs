@@ -100,7 +100,7 @@ namespace Comrade.Tests
                 state.Start();
                 state.SaveProtocol(setup.CommandLine.Login, setup.CommandLine.ProtocolString);
                 setup.CommandLine.ConsumeProtocol();
-                Assert.True(state.Initailized);
+                Assert.True(state.Initialized);
                 Assert.IsType<ApplicationUpdateNotice>(state.Notices.Single());
 
                 Assert.True(state.LogOn("alice", "alice-pass"));
