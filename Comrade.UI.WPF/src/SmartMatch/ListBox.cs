@@ -75,7 +75,7 @@ namespace Comrade.UI.WPF.SmartMatch
 
 			//  No need to call OnSelectionChanged(), so do our own thing
 			System.Collections.IList selectedItems = new ObservableCollection<object>();
-			string[] values = host.UserValue.Split( Comrade.SmartMatch.GameRuleHost.Delimeter.ToCharArray() );
+			string[] values = host.UserValue.Split( Comrade.SmartMatch.GameRuleHost.Delimiter.ToCharArray() );
 			int valueCount	= values.GetLength( 0 );
 
 			//  Need to use this explicit call so the UI actually updates
@@ -123,7 +123,7 @@ namespace Comrade.UI.WPF.SmartMatch
 						if( value == null )
 							value = pair.Key;
 						else
-							value = value + Comrade.SmartMatch.GameRuleHost.Delimeter + pair.Key;
+							value = value + Comrade.SmartMatch.GameRuleHost.Delimiter + pair.Key;
 						break;
 					}
 				}

@@ -15,7 +15,7 @@ namespace Comrade.SmartMatch
 		/// <summary>
 		/// Separates the values of a filter that takes several.
 		/// </summary>
-		public static string Delimeter = ";";
+		public static string Delimiter = ";";
 
 		private readonly GameRule gameRule;
 		private readonly RuleTranslator translator;

@@ -4,7 +4,7 @@ using BelbeTia.Services;
 namespace Comrade.SmartMatch
 {
 	/// <summary>
-	/// A filter on several of the values the servers have (separated by Delimeter): a server with
+	/// A filter on several of the values the servers have (separated by Delimiter): a server with
 	/// any of them matches.
 	/// </summary>
 	public class ListBoxHost : ComboBoxHost
@@ -20,7 +20,7 @@ namespace Comrade.SmartMatch
 			{
 				if (String.IsNullOrEmpty(GameRule.Query) || String.IsNullOrEmpty(UserValue))
 					return null;
-				string[] values = UserValue.Split(Delimeter.ToCharArray());
+				string[] values = UserValue.Split(Delimiter.ToCharArray());
 				for (int i = 0; i < values.Length; i++)
 					values[i] = String.Format(GameRule.Query, values[i]);
 				return "(" + String.Join(" or ", values) + ")";
