@@ -75,12 +75,12 @@ namespace Comrade.UI.WPF.Controls
 		}
 		#endregion Commands
 
-		#region What was here before
+		#region Fields
 		private bool _scrollBottomOnLoad = true;
 		private bool _scrolledToBottom = true;
 
 		private bool _waitingOnReparse = false;
-		#endregion What was here before
+		#endregion Fields
 
 		#region Constructor
 		public ChatControl()

@@ -21,7 +21,7 @@ namespace Comrade.UI.WPF.Controls
             InitializeComponent();
         }
 
-        private void FishSelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
         }
     }
