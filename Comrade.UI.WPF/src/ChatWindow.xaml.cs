@@ -149,7 +149,7 @@ namespace Comrade.UI.WPF
 
         #endregion
 
-        #region Utiltiy Functions
+        #region Utility Functions
         /// <summary>
         /// -1 means never saved. Position is restored only when both X and Y are saved, otherwise
         /// the window centres. Width and height each fall back on their own: buddy value, then

@@ -82,7 +82,7 @@ namespace Comrade.UI.WPF
         /// When a link is clicked in the RTF display, spin up 
         /// the browser to visit that website location.
         /// </summary>
-        /// <param name="sender">Hyperlink that was clicked -- need to type cast it to a Hyperling</param>
+        /// <param name="sender">Hyperlink that was clicked -- need to type cast it to a Hyperlink</param>
         /// <param name="e">Event handler components</param>
         void hyperlink_Click(object sender, RoutedEventArgs e)
         {

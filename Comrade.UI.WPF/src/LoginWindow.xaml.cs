@@ -19,7 +19,7 @@ namespace Comrade.UI.WPF
 		public static RoutedCommand GarbageCollectCmd = new RoutedCommand();
 
 		/*
-		 * Construcotr.
+		 * Constructor.
 		 */
 
 		public LoginWindow()

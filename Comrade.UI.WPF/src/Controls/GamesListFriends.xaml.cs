@@ -14,7 +14,7 @@ namespace Comrade.UI.WPF.Controls
     /// </summary>
     public partial class GamesListFriends : UserControl
     {
-        #region DependenyProperties
+        #region Dependency Properties
 
         /// <summary>
         /// Profile whose game stats open from a game link; -1 until it is set.
