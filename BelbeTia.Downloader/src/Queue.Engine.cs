@@ -97,7 +97,7 @@ namespace BelbeTia.Downloader
             this._downloadQueue->Erase(pDL, false);
         }
 
-        private unsafe void bkn()
+        private unsafe void ReleaseUnmanaged()
         {
             if (this._downloadQueue != null)
             {

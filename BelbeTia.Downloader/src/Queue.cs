@@ -19,7 +19,7 @@ namespace BelbeTia.Downloader
     {
         private unsafe CServiceReport* _serviceReport;
         private unsafe CDownloadQueue* _downloadQueue;
-        private unsafe CFileHelperThread* _FHThread;
+        private unsafe CFileHelperThread* _fileHelperThread;
         private ObservableCollection<Record> _records;
         private unsafe CUpdateItemInfo* _info;
         private unsafe PostWindow* _postWindow;
@@ -57,7 +57,7 @@ namespace BelbeTia.Downloader
         }
 
         [SpecialName]
-        protected virtual void raise_PropertyChanged(object value0, PropertyChangedEventArgs value1)
+        protected virtual void raise_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Copying the delegate to a local first means a handler removed on another thread
             // between the check and the call cannot cause a null invocation.
@@ -65,55 +65,53 @@ namespace BelbeTia.Downloader
             handler = this._propertyChanged;
             if (handler != null)
             {
-                handler(value0, value1);
+                handler(sender, e);
             }
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public static bool IsProtocolString(string @string)
+        public static bool IsProtocolString(string text)
         {
-            bool h;
+            bool isProtocol;
             // The match is case-insensitive and the scheme may appear anywhere in the string. A
             // null argument throws NullReferenceException.
-            if (@string.ToLower().Contains("comrade:"))
+            if (text.ToLower().Contains("comrade:"))
             {
-                h = true;
+                isProtocol = true;
             }
             else
             {
-                h = false;
+                isProtocol = false;
             }
-            return h;
+            return isProtocol;
         }
 
-        public static DownloadProtocol Parse(string @string)
+        public static DownloadProtocol Parse(string text)
         {
             DownloadProtocol protocol;
-            DownloadProtocol protocol2;
+            DownloadProtocol result;
             string[] components = null;
-            string str = null;
             char[] separator = null;
             Uri uri = null;
-            int num;
+            int schemeIndex;
             string optionSource = null;
             protocol = null;
             separator = null;
             components = null;
-            str = @string;
             // IndexOf here is case-sensitive, unlike IsProtocolString. A string that holds only
             // "COMRADE:" passes IsProtocolString but makes Parse return null.
-            num = str.IndexOf("comrade:");
-            if (num < 0)
+            schemeIndex = text.IndexOf("comrade:");
+            if (schemeIndex < 0)
             {
-                protocol2 = null;
+                result = null;
             }
             else
             {
                 // A malformed link gives null, as a link of another scheme does. Text before the
                 // scheme is ignored for parsing, but Protocol keeps the full input string.
-                if (!Uri.TryCreate(str.Substring(num), UriKind.Absolute, out uri) || string.Compare(uri.Scheme, "comrade") != 0)
+                if (!Uri.TryCreate(text.Substring(schemeIndex), UriKind.Absolute, out uri) || string.Compare(uri.Scheme, "comrade") != 0)
                 {
-                    protocol2 = null;
+                    result = null;
                 }
                 else
                 {
@@ -124,7 +122,7 @@ namespace BelbeTia.Downloader
                     protocol = new DownloadProtocol();
                     separator = new char[] { '&' };
                     components = optionSource.Split(separator);
-                    protocol.Protocol = str;
+                    protocol.Protocol = text;
                     protocol.FileId = GetOptionParameter(components, "fileid");
                     // TryParse leaves NibId at 0 when the option is missing or not an integer. Add
                     // treats 0 as absent.
@@ -153,31 +151,31 @@ namespace BelbeTia.Downloader
                     // FileId is the only required field. Every other field may be empty or zero.
                     if (protocol.IsValid)
                     {
-                        protocol2 = protocol;
+                        result = protocol;
                     }
                     else
                     {
-                        protocol2 = null;
+                        result = null;
                     }
                 }
             }
-            return protocol2;
+            return result;
         }
 
         private static string GetOptionParameter(string[] options, string option)
         {
-            string str;
-            int num;
-            str = null;
-            for (num = 0; num < options.Length; num++)
+            string entry;
+            int i;
+            entry = null;
+            for (i = 0; i < options.Length; i++)
             {
-                str = options[num];
+                entry = options[i];
                 // The name matches as a case-insensitive prefix and must be followed by ':' or
                 // '='. The length test requires a non-empty value, so "fileid=" is skipped. The
                 // first matching option wins.
-                if (str.StartsWith(option, true, CultureInfo.CurrentCulture) && (str.Length > (option.Length + 1)) && ((str[option.Length] == ':') || (str[option.Length] == '=')))
+                if (entry.StartsWith(option, true, CultureInfo.CurrentCulture) && (entry.Length > (option.Length + 1)) && ((entry[option.Length] == ':') || (entry[option.Length] == '=')))
                 {
-                    return HttpUtility.UrlDecode(str.Substring(option.Length + 1));
+                    return HttpUtility.UrlDecode(entry.Substring(option.Length + 1));
                 }
             }
             // A missing option yields string.Empty, never null.
@@ -192,16 +190,16 @@ namespace BelbeTia.Downloader
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                bool hasCurrentIstance;
+                bool isCreated;
                 if (currentInstance != null)
                 {
-                    hasCurrentIstance = true;
+                    isCreated = true;
                 }
                 else
                 {
-                    hasCurrentIstance = false;
+                    isCreated = false;
                 }
-                return hasCurrentIstance;
+                return isCreated;
             }
         }
 
@@ -209,16 +207,16 @@ namespace BelbeTia.Downloader
         {
             get
             {
-                  Queue queueController = null;
-                queueController = currentInstance;
+                Queue instance = null;
+                instance = currentInstance;
                 // A new Queue is registered only weakly. The returned reference is what keeps it
                 // alive.
-                if (queueController == null)
+                if (instance == null)
                 {
-                    queueController = new Queue();
-                    _weakInstance = new WeakReference(queueController);
+                    instance = new Queue();
+                    _weakInstance = new WeakReference(instance);
                 }
-                return queueController;
+                return instance;
             }
         }
 
@@ -324,8 +322,8 @@ namespace BelbeTia.Downloader
             set
             {
                 // The ANSI copy of the ticket exists only for the duration of the SetTicket call.
-                IntPtr ptrToStringAnsi = Marshal.StringToHGlobalAnsi(value);
-                sbyte* pszTicket = (sbyte*) ptrToStringAnsi.ToPointer();
+                IntPtr ansiTicket = Marshal.StringToHGlobalAnsi(value);
+                sbyte* pszTicket = (sbyte*) ansiTicket.ToPointer();
                 CRanking.SetTicket(pszTicket);
                 Marshal.FreeHGlobal((IntPtr) pszTicket);
             }
@@ -370,12 +368,12 @@ namespace BelbeTia.Downloader
         public static unsafe bool Add(DownloadProtocol protocol, int userId)
         {
             RegistryKey key;
-            RegistryKey localMachine = null;
+            RegistryKey currentUser = null;
             key = null;
             bool result;
-            Queue queueController;
+            Queue instance;
             ValueType subscriptionId = null;
-            queueController = null;
+            instance = null;
             // A FileId already queued for this user counts as success. Nothing is written and the
             // list is not reloaded.
             if (protocol == null || !protocol.IsValid)
@@ -389,15 +387,15 @@ namespace BelbeTia.Downloader
             else
             {
                 result = true;
-                localMachine = null;
+                currentUser = null;
                 key = null;
                 try
                 {
                     // Each request gets its own subkey under the subscription key in HKCU, named
                     // by a new GUID in braces.
                     subscriptionId = Guid.NewGuid();
-                    localMachine = Registry.CurrentUser;
-                    key = localMachine.CreateSubKey(new string((char*)CDownloadQueue.KeySubscription()) + @"\{" + subscriptionId + "}");
+                    currentUser = Registry.CurrentUser;
+                    key = currentUser.CreateSubKey(new string((char*)CDownloadQueue.KeySubscription()) + @"\{" + subscriptionId + "}");
                     if (!string.IsNullOrEmpty(protocol.Protocol))
                     {
                         key.SetValue("Protocol", protocol.Protocol);
@@ -449,17 +447,17 @@ namespace BelbeTia.Downloader
                 {
                     key.Close();
                 }
-                if (localMachine != null)
+                if (currentUser != null)
                 {
-                    localMachine.Close();
+                    currentUser.Close();
                 }
                 // The live list is reloaded only when the request belongs to the current user.
                 if (result && (_userId == userId))
                 {
-                    queueController = currentInstance;
-                    if (queueController != null)
+                    instance = currentInstance;
+                    if (instance != null)
                     {
-                        queueController.InitList();
+                        instance.InitList();
                     }
                 }
             }
@@ -487,7 +485,7 @@ namespace BelbeTia.Downloader
         public unsafe void InitList()
         {
             CDownloadRecord* record;
-            int num2;
+            int i;
             Record item = null;
             // With no user set (zero or negative), the list is left as it is.
             if (_userId <= 0)
@@ -496,15 +494,15 @@ namespace BelbeTia.Downloader
             else
             {
                 this._downloadQueue->InitList(this._serviceReport, this._info, this._pauseAll ? 1 : 0, _userId);
-                for (num2 = 0; num2 < this._downloadQueue->Size(); num2++)
+                for (i = 0; i < this._downloadQueue->Size(); i++)
                 {
-                    record = this._downloadQueue->Item(num2);
+                    record = this._downloadQueue->Item(i);
                     // Records with a pending NIB are removed from the native queue instead of
                     // being shown.
                     if (record->IsNIBPending() != 0)
                     {
                         this._downloadQueue->Remove(record);
-                        num2--;
+                        i--;
                     }
                     else
                     {
@@ -550,10 +548,10 @@ namespace BelbeTia.Downloader
             }
             finally
             {
-              IDisposable implicit3 = enumerator;
-              if (implicit3 != null)
+              IDisposable disposable = enumerator;
+              if (disposable != null)
               {
-                 implicit3.Dispose();
+                 disposable.Dispose();
               }
             }
             return null;
@@ -571,17 +569,17 @@ namespace BelbeTia.Downloader
             bytesFree = 0L;
             if (record.Data != null)
             {
-                ulong num = record.Data->GetByteSize();
-                if (num == 0L)
+                ulong byteSize = record.Data->GetByteSize();
+                if (byteSize == 0L)
                 {
                     result = true;
                 }
                 else
                 {
-                    ulong num2;
+                    ulong totalFree;
                     ulong totalBytes = 0L;
-                    num2 = 0L;
-                    if (!GetDiskFreeSpace(directory, out bytesFree, out totalBytes, out num2))
+                    totalFree = 0L;
+                    if (!GetDiskFreeSpace(directory, out bytesFree, out totalBytes, out totalFree))
                     {
                         result = false;
                     }
@@ -589,7 +587,7 @@ namespace BelbeTia.Downloader
                     {
                         // Free space must be strictly larger than the size. For example, a
                         // 100-byte download with exactly 100 bytes free returns false.
-                        if (bytesFree > num)
+                        if (bytesFree > byteSize)
                         {
                             result = true;
                         }
@@ -732,10 +730,10 @@ namespace BelbeTia.Downloader
             }
             finally
             {
-              IDisposable implicit3 = enumerator;
-              if (implicit3 != null)
+              IDisposable disposable = enumerator;
+              if (disposable != null)
               {
-                 implicit3.Dispose();
+                 disposable.Dispose();
               }
             }
         }
@@ -754,14 +752,14 @@ namespace BelbeTia.Downloader
         {
             IEnumerator<Record> enumerator;
             Record current;
-            Record record2 = null;
+            Record found = null;
             enumerator = null;
             current = null;
             if (pDL == null)
             {
                 return null;
             }
-            record2 = null;
+            found = null;
             enumerator = this._records.GetEnumerator();
             try
             {
@@ -770,20 +768,20 @@ namespace BelbeTia.Downloader
                     current = enumerator.Current;
                     if (current.Data == pDL)
                     {
-                        record2 = current;
+                        found = current;
                         break;
                     }
                 }
             }
             finally
             {
-              IDisposable implicit3 = enumerator;
-              if (implicit3 != null)
+              IDisposable disposable = enumerator;
+              if (disposable != null)
               {
-                 implicit3.Dispose();
+                 disposable.Dispose();
               }
             }
-            return record2;
+            return found;
         }
 
         public unsafe void ProgressChanged(CDownloadRecord* pDL)
@@ -804,18 +802,18 @@ namespace BelbeTia.Downloader
         {
             get
             {
-                Queue queueController;
+                Queue instance;
                 if (_weakInstance != null)
                 {
                     // Target is null once the instance has been collected, even though
                     // _weakInstance is set.
-                    queueController = (Queue) _weakInstance.Target;
+                    instance = (Queue) _weakInstance.Target;
                 }
                 else
                 {
-                    queueController = null;
+                    instance = null;
                 }
-                return queueController;
+                return instance;
             }
         }
 
@@ -833,7 +831,7 @@ namespace BelbeTia.Downloader
 
         private void ReleaseOnDispose()
         {
-            this.bkn();
+            this.ReleaseUnmanaged();
         }
 
         protected void OnNotifyPropertyChanged(string propertyName)
@@ -861,7 +859,7 @@ namespace BelbeTia.Downloader
             }
             else
             {
-                this.bkn();
+                this.ReleaseUnmanaged();
             }
         }
 
