@@ -61,8 +61,7 @@ namespace BelbeTia.Downloader
         {
             // Copying the delegate to a local first means a handler removed on another thread
             // between the check and the call cannot cause a null invocation.
-            PropertyChangedEventHandler handler = null;
-            handler = this._propertyChanged;
+            PropertyChangedEventHandler handler = this._propertyChanged;
             if (handler != null)
             {
                 handler(sender, e);
@@ -88,16 +87,13 @@ namespace BelbeTia.Downloader
 
         public static DownloadProtocol Parse(string text)
         {
-            DownloadProtocol protocol;
+            DownloadProtocol protocol = null;
             DownloadProtocol result;
             string[] components = null;
             char[] separator = null;
             Uri uri = null;
             int schemeIndex;
             string optionSource = null;
-            protocol = null;
-            separator = null;
-            components = null;
             // IndexOf here is case-sensitive, unlike IsProtocolString. A string that holds only
             // "COMRADE:" passes IsProtocolString but makes Parse return null.
             schemeIndex = text.IndexOf("comrade:");
@@ -164,9 +160,8 @@ namespace BelbeTia.Downloader
 
         private static string GetOptionParameter(string[] options, string option)
         {
-            string entry;
+            string entry = null;
             int i;
-            entry = null;
             for (i = 0; i < options.Length; i++)
             {
                 entry = options[i];
@@ -207,8 +202,7 @@ namespace BelbeTia.Downloader
         {
             get
             {
-                Queue instance = null;
-                instance = currentInstance;
+                Queue instance = currentInstance;
                 // A new Queue is registered only weakly. The returned reference is what keeps it
                 // alive.
                 if (instance == null)
@@ -224,8 +218,7 @@ namespace BelbeTia.Downloader
         {
             get
             {
-                ObservableCollection<Record> records = this._records;
-                return records;
+                return this._records;
             }
         }
 
@@ -233,8 +226,7 @@ namespace BelbeTia.Downloader
         {
             get
             {
-                TraceLevel debugLevel = _debugLevel;
-                return debugLevel;
+                return _debugLevel;
             }
             set
             {
@@ -246,8 +238,7 @@ namespace BelbeTia.Downloader
         {
             get
             {
-                string debugPath = _debugPath;
-                return debugPath;
+                return _debugPath;
             }
             set
             {
@@ -261,22 +252,20 @@ namespace BelbeTia.Downloader
         {
             get
             {
-                int userId = _userId;
-                return userId;
+                return _userId;
             }
             // Setting the same user again does nothing. A new user reloads the live instance's
             // list.
             set
             {
-                Queue instance = null;
                 if (value != _userId)
                 {
                     _userId = value;
-                    instance = currentInstance;
-                  if (instance != null)
-                  {
-                     instance.InitList();
-                  }
+                    Queue instance = currentInstance;
+                    if (instance != null)
+                    {
+                        instance.InitList();
+                    }
                 }
             }
         }
@@ -285,10 +274,8 @@ namespace BelbeTia.Downloader
         {
             get
             {
-                string software;
                 // The native result is read as a null-terminated UTF-16 string.
-                software = new string((char*)CDownloadQueue.KeySoftware());
-                return software;
+                return new string((char*)CDownloadQueue.KeySoftware());
             }
         }
 
@@ -367,13 +354,11 @@ namespace BelbeTia.Downloader
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool Add(DownloadProtocol protocol, int userId)
         {
-            RegistryKey key;
+            RegistryKey key = null;
             RegistryKey currentUser = null;
-            key = null;
             bool result;
-            Queue instance;
+            Queue instance = null;
             ValueType subscriptionId = null;
-            instance = null;
             // A FileId already queued for this user counts as success. Nothing is written and the
             // list is not reloaded.
             if (protocol == null || !protocol.IsValid)
@@ -387,8 +372,6 @@ namespace BelbeTia.Downloader
             else
             {
                 result = true;
-                currentUser = null;
-                key = null;
                 try
                 {
                     // Each request gets its own subkey under the subscription key in HKCU, named
@@ -467,9 +450,7 @@ namespace BelbeTia.Downloader
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool IsDownloading([MarshalAs(UnmanagedType.U1)] bool checkLoading)
         {
-            Queue instance;
-            instance = null;
-            instance = currentInstance;
+            Queue instance = currentInstance;
             bool result;
             if (instance == null)
             {
@@ -521,8 +502,7 @@ namespace BelbeTia.Downloader
 
         public unsafe int GetStateCount(CDownloadRecord.DownloadState dlState)
         {
-            int stateCount = this._downloadQueue->GetStateCount(dlState);
-            return stateCount;
+            return this._downloadQueue->GetStateCount(dlState);
         }
 
         /// <summary>
@@ -531,9 +511,8 @@ namespace BelbeTia.Downloader
         /// </summary>
         public Record GetNextItem(Record.DownloadState dlState)
         {
-            IEnumerator<Record> enumerator = null;
+            IEnumerator<Record> enumerator = this._records.GetEnumerator();
             Record current = null;
-            enumerator = this._records.GetEnumerator();
             try
             { 
                 while (enumerator.MoveNext())
@@ -541,8 +520,7 @@ namespace BelbeTia.Downloader
                     current = enumerator.Current;
                     if (current.State == dlState)
                     {
-                        Record record = current;
-                        return record;
+                        return current;
                     }
                 }
             }
@@ -576,9 +554,8 @@ namespace BelbeTia.Downloader
                 }
                 else
                 {
-                    ulong totalFree;
+                    ulong totalFree = 0L;
                     ulong totalBytes = 0L;
-                    totalFree = 0L;
                     if (!GetDiskFreeSpace(directory, out bytesFree, out totalBytes, out totalFree))
                     {
                         result = false;
@@ -613,14 +590,12 @@ namespace BelbeTia.Downloader
 
         public unsafe int ContainsSubscriberRecord()
         {
-            int num = this._downloadQueue->ContainsSubscriberRecord();
-            return num;
+            return this._downloadQueue->ContainsSubscriberRecord();
         }
 
         public static unsafe void Think(DateTime now)
         {
-            Queue instance = null;
-            instance = currentInstance;
+            Queue instance = currentInstance;
             if (instance == null)
             {
             }
@@ -661,8 +636,7 @@ namespace BelbeTia.Downloader
 
         public unsafe int GetSize()
         {
-            int num = this._downloadQueue->Size();
-            return num;
+            return this._downloadQueue->Size();
         }
 
         /// <summary>
@@ -709,9 +683,8 @@ namespace BelbeTia.Downloader
 
         public unsafe void Remove(int fileID, [MarshalAs(UnmanagedType.U1)] bool deleteFiles)
         {
-            IEnumerator<Record> enumerator = null;
+            IEnumerator<Record> enumerator = this._records.GetEnumerator();
             Record record = null;
-            enumerator = this._records.GetEnumerator();
             try
             { 
                 while (enumerator.MoveNext())
@@ -750,16 +723,13 @@ namespace BelbeTia.Downloader
         /// </summary>
         public unsafe Record LookUpRecord(CDownloadRecord* pDL)
         {
-            IEnumerator<Record> enumerator;
-            Record current;
+            IEnumerator<Record> enumerator = null;
+            Record current = null;
             Record found = null;
-            enumerator = null;
-            current = null;
             if (pDL == null)
             {
                 return null;
             }
-            found = null;
             enumerator = this._records.GetEnumerator();
             try
             {
@@ -786,8 +756,7 @@ namespace BelbeTia.Downloader
 
         public unsafe void ProgressChanged(CDownloadRecord* pDL)
         {
-            Record record = null;
-            record = this.LookUpRecord(pDL);
+            Record record = this.LookUpRecord(pDL);
             // Progress for a record that has no wrapper is ignored.
             if (record == null)
             {
