@@ -130,9 +130,9 @@ namespace BelbeTia.Downloader
         /// The sender is always this operation, so subclasses that override raise_PropertyChanged
         /// still get the right source.
         /// </summary>
-        protected virtual void OnPropertyChanged(string propertyChanged)
+        protected virtual void OnPropertyChanged(string propertyName)
         {
-            raise_PropertyChanged(this, new PropertyChangedEventArgs(propertyChanged));
+            raise_PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
     }
     #endregion

@@ -72,8 +72,7 @@ namespace BelbeTia.Downloader
 
         private void ProgressUpdate(object e)
         {
-            ProgressChangedEventArgs pce = null;
-            pce = (ProgressChangedEventArgs)e;
+            ProgressChangedEventArgs pce = (ProgressChangedEventArgs)e;
             raise_ProgressChanged(this, pce);
             // Also raised so bindings re-read PercentComplete, which queries the native thread on
             // every get.
@@ -82,14 +81,13 @@ namespace BelbeTia.Downloader
 
         private void CompleteUpdate(object e)
         {
-            AsyncCompletedEventArgs ace = null;
-            ace = (AsyncCompletedEventArgs)e;
+            AsyncCompletedEventArgs ace = (AsyncCompletedEventArgs)e;
             raise_Completed(this, ace);
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (e)
+            if (disposing)
             {
                 ReleaseManaged();
             }

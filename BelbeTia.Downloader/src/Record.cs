@@ -154,7 +154,7 @@ namespace BelbeTia.Downloader
 
         // temporary holder for the GCHand used to map the callback holder class.
         private GCHandle _handle;
-        private unsafe PSPCallback* pspCallback; // direct GCHand mapped pointer.
+        private unsafe PSPCallback* _pspCallback; // direct GCHand mapped pointer.
 
         #endregion
 
@@ -369,7 +369,7 @@ namespace BelbeTia.Downloader
 
             set
             {
-                 _currentFileOperation = value;
+                _currentFileOperation = value;
 
                 NotifyPropertyChanged("CurrentFileOperation");
             }
@@ -387,8 +387,8 @@ namespace BelbeTia.Downloader
         // indicate that the end user has accepted the EULA
         public unsafe void AcceptEULA()
         {
-	        if (_downloadRecord == null)
-		        return;
+            if (_downloadRecord == null)
+                return;
 
             // Accepting the licence raises no property change, so listeners have to wait for a
             // later state update.
