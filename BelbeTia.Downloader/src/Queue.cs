@@ -275,7 +275,7 @@ namespace BelbeTia.Downloader
             get
             {
                 // The native result is read as a null-terminated UTF-16 string.
-                return new string((char*)CDownloadQueue.KeySoftware());
+                return new string(CDownloadQueue.KeySoftware());
             }
         }
 
@@ -378,7 +378,7 @@ namespace BelbeTia.Downloader
                     // by a new GUID in braces.
                     subscriptionId = Guid.NewGuid();
                     currentUser = Registry.CurrentUser;
-                    key = currentUser.CreateSubKey(new string((char*)CDownloadQueue.KeySubscription()) + @"\{" + subscriptionId + "}");
+                    key = currentUser.CreateSubKey(new string(CDownloadQueue.KeySubscription()) + @"\{" + subscriptionId + "}");
                     if (!string.IsNullOrEmpty(protocol.Protocol))
                     {
                         key.SetValue("Protocol", protocol.Protocol);
