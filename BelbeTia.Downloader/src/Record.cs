@@ -420,7 +420,7 @@ namespace BelbeTia.Downloader
                 return false;
 
             // call into the downloader to start the download.
-            if (DownloaderControl.Start(_downloadRecord, DownloaderControl.GetDownloadID(DownloaderControl.GetDownloadPtr()), 32782, _downloadRecord, 0) == 1)
+            if (DownloaderControl.Start(_downloadRecord, DownloaderControl.GetDownloadID(DownloaderControl.GetDownloadPtr()), DownloaderControl.WM_STARTDOWNLOAD, _downloadRecord, 0) == 1)
                 return true;
             else
                 return false;

@@ -8,7 +8,7 @@ namespace BelbeTia.Downloader
     internal static unsafe class DownloaderControl
     {
         /// <summary>The message that asks the downloader to start the record it carries (WM_APP + 14).</summary>
-        private const int WM_STARTDOWNLOAD = 0x800E;
+        internal const int WM_STARTDOWNLOAD = 0x800E;
 
         internal static int GetState(CDownloadRecord* pDL) { return (int)pDL->Job.MainState; }
 
