@@ -35,7 +35,7 @@ namespace BelbeTia.Downloader
             _isAsyncStarted = true;
             _currentState = State.Working;
             _handle = GCHandle.Alloc(this, GCHandleType.Weak);
-            _unzipThread = CUnzipThread.Start(_inFile, _outDirectory, _handle);
+            CUnzipThread.Start(_inFile, _outDirectory, _handle, out _unzipThread);
         }
 
         // unzips and waits for the end

@@ -18,15 +18,17 @@ namespace BelbeTia.Downloader
         internal int Cancel;
         private IntPtr _thread;
 
-        internal static CUnzipThread* Start(string inFile, string outDirectory, GCHandle owner)
+        /// <summary>
+        /// Starts the thread once unzipThread, the owner's field, holds it, so the owner's callbacks find it.
+        /// </summary>
+        internal static void Start(string inFile, string outDirectory, GCHandle owner, out CUnzipThread* unzipThread)
         {
-            CUnzipThread* unzipThread = (CUnzipThread*)Marshal.AllocHGlobal(sizeof(CUnzipThread));
+            unzipThread = (CUnzipThread*)Marshal.AllocHGlobal(sizeof(CUnzipThread));
             *unzipThread = new CUnzipThread();
             IntPtr self = (IntPtr)unzipThread;
             Thread thread = new Thread(() => Run((CUnzipThread*)self, inFile, outDirectory, (FileOperationUnzip)owner.Target)) { IsBackground = true, Name = "Unzip " + inFile };
             unzipThread->_thread = GCHandle.ToIntPtr(GCHandle.Alloc(thread));
             thread.Start();
-            return unzipThread;
         }
 
         internal static void Wait(CUnzipThread* unzipThread)
